@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DorreNixHelper;
+using AppComHelper;
 using MainDll.general;
 
 namespace IxroTor
@@ -1059,7 +1059,7 @@ namespace IxroTor
         ///<param name="landType">Категория/Тип/Вид землепользования</param>
         ///
         ///<returns>Обменный код объекта</returns>
-        public static int GetExcode(List<SEMANTIC> semantics, ContourType conType, LandType landType)
+        public static int GetExcode(List<SEMANTIC> semantics, ContourType conType, LandType landType = LandType.None)
         {
             ObjType objtype = (ObjType)(-1);
 

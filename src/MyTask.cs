@@ -9,7 +9,7 @@ using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using DorreNixHelper;
+using AppComHelper;
 using MainDll;
 using MainDll.general;
 using MainDll.KP;
@@ -161,7 +161,7 @@ namespace IxroTor
         /// <summary>
         /// Помощник модуля
         /// </summary>
-        public PanDorreNixHelper PACH;
+        public PanAppComHelper PACH;
         /// <summary>
         /// Текущий объект
         /// </summary>
@@ -1211,7 +1211,7 @@ namespace IxroTor
                     // passed, in this call or an earlier one.
                     if (MSF.GetCCSEmpty() == false && ExpTask.TestConnection)
                     {
-                        PACH = new PanDorreNixHelper(this, CEN);
+                        PACH = new PanAppComHelper(this, CEN);
                         string dateV = MSF.GetDateValidity();
                         if (!string.IsNullOrEmpty(dateV))
                         {

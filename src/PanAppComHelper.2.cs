@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using ASKMP. Classes;
 using AppComHelper;
 using MainDll;
 using MainDll.MP_v09;

@@ -275,7 +275,7 @@ namespace IxroTor
         /// Hands the site and the closed maps to the drafts panel. The edit and view flags of the
         /// main site are switched off here and are not restored by this method.
         /// </summary>
-        void SetDraftsSetting(int hSite, string typeMap, object[] maps, VP vp, CreateDraft dmp)
+        void SetDraftsSetting(int hSite, string typeMap, object[] maps, VP vp, CreateDraft dmp = null)
         {
             if (MapAccess.mapGetSiteEditFlag(hMap, hMap) == MainDll.general.Constants.TRUE)
                 MapAccess.mapSetSiteEditFlag(hMap, hMap, MainDll.general.Constants.FALSE);
@@ -471,7 +471,7 @@ namespace IxroTor
             ImpClass.panViewMapPoint(myTask.mapDoc, ref dpoint, ref point);
         }
 
-        public void CreateObjectOnPlan(ClassBorder border, List<SEMANTIC> semantics, bool draftDef)
+        public void CreateObjectOnPlan(ClassBorder border, List<SEMANTIC> semantics, bool draftDef = false)
         {
             MPLF.CreateObjectOnPlan(hMap, hMap, border, semantics, draftDef);
         }

@@ -1,0 +1,10 @@
+namespace MainDll.GP_v10
+{
+    /// <summary>
+    /// Документы версии 10. PanAppComHelper.3.cs подключает это пространство имён; своих типов,
+    /// которые вызывались бы, у него нет.
+    /// </summary>
+    internal static class NamespaceDoc
+    {
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+
+namespace IxroTor.Tests
+{
+    /// <summary>
+    /// The task as the host starts it: ExpTask.CreatePanTask on the stand-in's sample map, on a
+    /// machine prepared by scripts/prepare.sh (database, settings, engineer certificate). ExpTask
+    /// keeps its state in static fields, so one task serves every test of the collection.
+    /// </summary>
+    public sealed class TaskFixture
+    {
+        public readonly MyTask Task;
+        public readonly int HMap;
+        public readonly string MapFile;
+        public readonly List<string> StartMessages;
+
+        public TaskFixture()
+        {
+            // What the framework's installer writes on Windows, read by ExpTask.CheckFramework.
+            foreach (string ndp in new[] { "v3.5", @"v4\Full" })
+            {
+                Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\" + ndp).SetValue("Install", 1);
+            }
+            // The engineer's certificate chosen once in the module's settings.
+            X509Store store = new X509Store(StoreName.My);
+            store.Open(OpenFlags.ReadOnly);
+            X509Certificate2 cert = store.Certificates.Cast<X509Certificate2>().First(c => c.HasPrivateKey);
+            store.Close();
+            ExpTask.SetSetting("ENGINE", cert.Subject);
+
+            string dir = Path.Combine(Path.GetTempPath(), "ixrotor-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (string file in new[] { "sample.map", "sample.rsc" })
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(dir, file));
+            }
+            MapFile = Path.Combine(dir, "sample.map");
+            HMap = MapAccess.OpenMap(MapFile);
+            new MapWindow(HMap);
+
+            TASKPARM parm = new TASKPARM();
+            parm.Init();
+            IntPtr ident;
+            // The start shows the validity refusal of the account service in a message box.
+            using (Dialogs dialogs = new Dialogs(form => DialogResult.OK))
+            {
+                ident = ExpTask.CreatePanTask((IntPtr)HMap, ref parm, MapFile);
+                StartMessages = dialogs.Seen;
+            }
+            Assert.NotEqual(IntPtr.Zero, ident);
+            Task = ExpTask.ListMyTask.Last();
+            Task.CreateTaskPanel(1);
+        }
+    }
+
+    [CollectionDefinition("task")]
+    public class TaskCollection : ICollectionFixture<TaskFixture>
+    {
+    }
+}
