@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -57,6 +58,30 @@ namespace IxroTor.Tests
             Assert.NotEqual(IntPtr.Zero, ident);
             Task = ExpTask.ListMyTask.Last();
             Task.CreateTaskPanel(1);
+        }
+
+        /// <summary>
+        /// Puts one object on the map, given as a block of the stand-in's map format without its
+        /// key ("object 0 EXCODE LOCAL KIND", then sem/point/subject lines); returns its key.
+        /// </summary>
+        public int AddObject(string block)
+        {
+            byte[] record = Encoding.UTF8.GetBytes(block);
+            int hObj = MapAccess.mapPutObjectRecord(HMap, HMap, record, record.Length);
+            Assert.NotEqual(0, hObj);
+            int key = MapAccess.mapObjectKey(hObj);
+            MapAccess.mapFreeObject(hObj);
+            return key;
+        }
+
+        /// <summary>
+        /// A click on the object with this key in the current map action, as the host passes it.
+        /// </summary>
+        public int Pick(int key)
+        {
+            int hObj = Task.MapWindow.PickObject(key);
+            Assert.NotEqual(0, hObj);
+            return utsExpPanAction.utsSelectObject((HPANACTION)Task.MapWindow.Action, hObj);
         }
     }
 
