@@ -1771,7 +1771,7 @@ namespace IxroTor
 
                 for (int i = 0; i < t.Count; i++)
                 {
-                    MapAccess.mapCloseSiteForMap(hMap, MapAccess.mapGetSiteIdent(hMap, i + 1));
+                    MapAccess.mapCloseSiteForMap(hMap, MapAccess.mapGetSiteIdent(hMap, 1));
                 }
                 // null comes back both when the map has no sites and after a logged error.
                 return (t.Count > 0) ? t.ToArray() : null;
