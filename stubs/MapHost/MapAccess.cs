@@ -481,7 +481,13 @@ namespace IxroTor
         {
             ObjHandle h = Get<ObjHandle>(hObj);
             if (h == null || !h.Doc.Edit || h.Doc.Objects.RemoveAll(o => o.Key == h.Obj.Key) == 0) return 0;
-            h.Doc.Selection.Remove(h.Obj.Key);
+            // The selection walk (mapTotalSeekObject) goes on with the object after the deleted one.
+            int i = h.Doc.Selection.IndexOf(h.Obj.Key);
+            if (i >= 0)
+            {
+                h.Doc.Selection.RemoveAt(i);
+                if (i <= h.Doc.SelectionCursor) h.Doc.SelectionCursor--;
+            }
             if (h.Doc.Owner != null) h.Doc.Write();
             return 1;
         }
