@@ -2916,7 +2916,7 @@ namespace IxroTor
                                 // listed zone code and whose folder holds at least one .vri file
                                 // supplies the permitted uses, and the rest are skipped. A later
                                 // matching boundary object of the same zone replaces that list.
-                                for (int k = 0; k < MapAccess.mapSemanticAmount(cObj); k++)
+                                for (int k = 1; k <= MapAccess.mapSemanticAmount(cObj); k++)
                                 {
                                     string vri = MapAccess.netSemanticValue(cObj, k);
                                     List<ClassPermittedUse> vris = new List<ClassPermittedUse>();

@@ -627,6 +627,7 @@ namespace IxroTor
                         MapAccess.mapSemanticCleare(hObj, 34009);
                         MapAccess.mapSemanticCleare(hObj, (int)AppComHelper.IDS.TP_GUID);
                         MapAccess.mapSemanticCleare(hObj, (int)AppComHelper.IDS.MP_GUID);
+                        MapAccess.mapCommitObject(hObj);
                     }
                 }
             }

@@ -777,6 +777,7 @@ namespace IxroTor
                             int excodeOKSP = MPLF.GetExcode(lSemantic, ContourType.Square);
                             MPLF.CreateObject(hMap, hMap, excodeOKSP, OBJLOCAL.SQUARE, lSemantic, border.Contours[i], false, type == ObjType.Source && border.Contours.Count > 1 ? i : 0);
                         }
+                        MapAccess.mapSelectSemanticClear(ctxObj);
                     }
                 }
             }

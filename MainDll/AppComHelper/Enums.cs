@@ -60,9 +60,10 @@ namespace AppComHelper
         /// <summary>Объект незавершенного строительства</summary>
         OKN = 52,
         Uncompleted = OKN,
-        ConstructionProject = 53,
-        ExistingBuilding = 54,
-        RealtyOKS = 55,
+        // The map side names the three kinds of objects of a technical plan so as well.
+        ConstructionProject = OKN,
+        ExistingBuilding = SOO,
+        RealtyOKS = OKS,
         BoundaryOfObjectRealty = 56,
         spenk = 57
     }
