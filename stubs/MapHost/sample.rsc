@@ -57,6 +57,8 @@ class 40105002 TITLE OPISANIE
 class 40105004 TITLE OPISANIE
 class 40105005 TITLE OPISANIE
 class 40063000 POINT OPISANIE
+# inset frame on a layer (semantic 9: its scale, or scale_angle): the pictures paint each inset too
+class 40106001 SQUARE OPISANIE
 # geodetic network
 class 40110 POINT LAYER2423
 class 40120 POINT LAYER2423
