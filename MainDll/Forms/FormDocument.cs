@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using MainDll.general;
 
 namespace AppComHelper
 {
@@ -17,6 +18,12 @@ namespace AppComHelper
         /// <summary>Ход построения слоя</summary>
         protected ProgressBar progressBar;
 
+        /// <summary>Форма открыта после выбора объектов на карте ее кнопкой "Выбрать на карте"</summary>
+        protected readonly bool IsSelect;
+        /// <summary>Форма закрыта для работы на карте (выбор, слой)</summary>
+        protected bool ToMap { get; private set; }
+
+        private static bool selecting;
         private readonly ListView fields;
         private readonly FlowLayoutPanel reports;
 
@@ -25,6 +32,8 @@ namespace AppComHelper
         protected FormDocument(string title, bool isSave)
         {
             FormParts.Init(this, title, 520, 420);
+            this.IsSelect = selecting;
+            selecting = false;
             this.tabControl = new TabControl { Dock = DockStyle.Fill };
             TabPage main = new TabPage("Сведения");
             this.fields = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, HeaderStyle = ColumnHeaderStyle.Nonclickable };
@@ -48,10 +57,53 @@ namespace AppComHelper
         /// <summary>Сохранение документа (через его Save)</summary>
         protected abstract void SaveDocument();
 
-        /// <summary>Строка вкладки сведений</summary>
-        protected void AddField(string name, object value)
+        /// <summary>Строка вкладки сведений; tag - объект документа строки (для "Контуры с карты")</summary>
+        protected void AddField(string name, object value, object tag = null)
         {
-            this.fields.Items.Add(new ListViewItem(new[] { name, Convert.ToString(value) }));
+            this.fields.Items.Add(new ListViewItem(new[] { name, Convert.ToString(value) }) { Tag = tag });
+        }
+
+        /// <summary>
+        /// Документ формы становится текущим для карты: закрываются документы, которые MSF.GetVP
+        /// и открытие формы после выбора (CmStart) ставят впереди него.
+        /// </summary>
+        protected virtual void MakeCurrent()
+        {
+        }
+
+        /// <summary>
+        /// Кнопки вкладки сведений: "Выбрать на карте" (выделенные затем объекты карты забирает
+        /// в документ форма, открытая после выбора) и "Контуры с карты" (контуры для объекта
+        /// выбранной строки: contours дает по ее tag стартовую форму или null).
+        /// Форма закрывается, выбор идет на карте.
+        /// </summary>
+        protected void AddMapButtons(Func<object, ClassStartForm> contours)
+        {
+            FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 34 };
+            Button select = new Button { Text = "Выбрать на карте", Width = 150 };
+            select.Click += (s, e) => this.OnMap(() => { selecting = true; MSF.ACH.SelectObjectsOnMap(); });
+            Button cont = new Button { Text = "Контуры с карты", Width = 150 };
+            cont.Click += (s, e) =>
+            {
+                ClassStartForm sf = contours(this.fields.SelectedItems.Count > 0 ? this.fields.SelectedItems[0].Tag : null);
+                if (sf == null)
+                    MessageBox.Show("Выберите объект в списке");
+                else
+                    this.OnMap(() => MSF.ACH.SelectContoursOnMap(sf));
+            };
+            panel.Controls.Add(select);
+            panel.Controls.Add(cont);
+            this.tabControl.TabPages[0].Controls.Add(panel);
+        }
+
+        private void OnMap(Action start)
+        {
+            if (MSF.ACH == null) return;
+            this.MakeCurrent();
+            this.ToMap = true;
+            this.DialogResult = DialogResult.Cancel;
+            this.Close();
+            start();
         }
 
         /// <summary>
@@ -66,6 +118,7 @@ namespace AppComHelper
                 if (MSF.ACH == null) return;
                 if (this.Run(text, create))
                 {
+                    this.ToMap = true;
                     this.DialogResult = DialogResult.Cancel;
                     this.Close();
                 }

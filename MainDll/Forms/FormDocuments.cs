@@ -1,3 +1,4 @@
+using System;
 using MainDll.general;
 using MainDll.KP;
 using MainDll.MP_v09;
@@ -16,12 +17,38 @@ namespace AppComHelper
             : base("Межевой план", true)
         {
             ClassMP_v09 mp = MSF.MP9;
+            // После "Выбрать на карте" выделенные участки и кадастровые участки входят в план.
+            if (sf != null && sf.IsSelect)
+            {
+                MSF.ACH.GetSelectObjects(this.progressBar);
+                MSF.ACH.UpdateMPGUID(mp);
+            }
+            // Участок и часть без границы (новые) берут ее с карты.
+            foreach (ClassParcel_v09 p in mp.Parcels)
+            {
+                if (p.Border == null || p.Border.Empty)
+                {
+                    p.Border = MSF.ACH.GetBorder(ObjType.Parcel, mp.GUID, p.GUID, Guid.Empty);
+                    p.Area = MSF.ConvertToInt32(p.Border.Area);
+                }
+                foreach (ClassSubParcel_v09 s in p.SubParcels)
+                    if (s.Border == null || s.Border.Empty)
+                    {
+                        s.Border = MSF.ACH.GetBorder(ObjType.ParcelSub, mp.GUID, p.GUID, s.GUID);
+                        s.Area = MSF.ConvertToInt32(s.Border.Area);
+                    }
+            }
             this.AddField("GUID", mp.GUID);
             this.AddField("Номер", mp.Number);
             this.AddField("Вид работ", mp.WT);
             this.AddField("СНИЛС инженера", mp.Engine_SNILS);
             foreach (ClassParcel_v09 p in mp.Parcels)
-                this.AddField("Участок " + p.Definition, p.CadastralBlock + ", " + p.Area + " кв. м, частей: " + p.SubParcels.Count);
+            {
+                this.AddField("Участок " + p.Definition, p.CadastralBlock + ", " + p.Area + " кв. м, частей: " + p.SubParcels.Count, new ClassStartForm { ObjGuid = p.GUID });
+                foreach (ClassSubParcel_v09 s in p.SubParcels)
+                    this.AddField("Часть " + s.FullDefinition, s.Area + " кв. м", new ClassStartForm { ObjGuid = p.GUID, SubGuid = s.GUID });
+            }
+            this.AddMapButtons(tag => tag as ClassStartForm);
             this.AddLayer("Чертеж", () => MSF.ACH.CreateDraftMP(MSF.MP9));
             this.AddLayer("Схема", () => MSF.ACH.CreateSchemaMP(MSF.MP9));
             this.AddLayer("СГП", () => MSF.ACH.CreateGeodesicMP(MSF.MP9));
@@ -33,6 +60,13 @@ namespace AppComHelper
         protected override void SaveDocument()
         {
             MSF.MP9.Save();
+            MSF.ACH.UpdateMPGUID(MSF.MP9);
+            MSF.ACH.UpdateMPName(MSF.MP9);
+        }
+
+        protected override void MakeCurrent()
+        {
+            MSF.TP7 = null;
         }
     }
 
@@ -46,13 +80,17 @@ namespace AppComHelper
             : base("Технический план", true)
         {
             ClassTP_v07 tp = MSF.TP7;
+            // После "Выбрать на карте" выделенные кадастровые участки становятся исходными.
+            if (sf != null && sf.IsSelect)
+                MSF.ACH.GetSelectParents(ref MSF.TP7);
             this.AddField("GUID", tp.GUID);
             this.AddField("Наименование", tp.Name);
             this.AddField("Кадастровый номер", tp.Number);
             this.AddField("Вид объекта", tp.Type);
             this.AddField("СНИЛС инженера", tp.Engine_SNILS);
             foreach (ClassOKS_v07 o in tp.Objects)
-                this.AddField("Объект " + o.Type, o.GUID);
+                this.AddField("Объект " + o.Type, o.GUID, new ClassStartForm { ObjGuid = o.GUID });
+            this.AddMapButtons(tag => tag as ClassStartForm);
             this.AddLayer("Чертеж", () => MSF.ACH.CreateDraftTP(MSF.TP7));
             this.AddLayer("Схема", () => MSF.ACH.CreateSchemaTP(MSF.TP7));
             this.AddLayer("СГП", () => MSF.ACH.CreateGeodesicTP(MSF.TP7));
@@ -62,6 +100,12 @@ namespace AppComHelper
         protected override void SaveDocument()
         {
             MSF.TP7.Save();
+            MSF.ACH.UpdateTPName(MSF.TP7);
+        }
+
+        protected override void MakeCurrent()
+        {
+            MSF.MP9 = null;
         }
     }
 
@@ -95,14 +139,33 @@ namespace AppComHelper
             : base("Зона", isSave)
         {
             ClassZone z = MSF.Zone;
+            // После "Выбрать на карте" выделенные объекты зон становятся контурами зоны.
+            if (this.IsSelect)
+                MSF.ACH.GetSelectObjects(ref z);
             this.AddField("GUID", z.GUID);
             this.AddField("Номер", z.Index);
+            this.AddField("Контуров", z.Border.ContourCount);
+            this.AddMapButtons(tag => new ClassStartForm { ObjGuid = MSF.Zone.GUID });
             this.AddLayer("Чертеж", () => MSF.ACH.CreateDraftZone(MSF.Zone, this.progressBar));
         }
 
         protected override void SaveDocument()
         {
             MSF.Zone.Save();
+        }
+
+        protected override void MakeCurrent()
+        {
+            MSF.MP9 = null;
+            MSF.TP7 = null;
+        }
+
+        /// <summary>Закрытая (не для выбора на карте) форма зоны возвращает старт к набору зон</summary>
+        protected override void OnFormClosed(System.Windows.Forms.FormClosedEventArgs e)
+        {
+            if (!this.ToMap)
+                MSF.Zone = null;
+            base.OnFormClosed(e);
         }
     }
 
@@ -120,16 +183,33 @@ namespace AppComHelper
         {
             this.tabPageReports = this.tabPageReport;
             ClassZones zs = MSF.Zones;
+            // После "Выбрать на карте" каждый выделенный объект зон становится новой зоной.
+            if (this.IsSelect)
+                MSF.ACH.GetSelectObjects();
             this.AddField("Номер", zs.ID);
             this.AddField("Тип", zs.Type);
             foreach (ClassZone z in zs.Zones)
-                this.AddField("Зона " + z.Index, z.GUID);
+                this.AddField("Зона " + z.Index, z.GUID, z);
+            // Контуры идут в выбранную зону (MSF.Zone).
+            this.AddMapButtons(tag =>
+            {
+                ClassZone z = tag as ClassZone;
+                if (z == null) return null;
+                MSF.Zone = z;
+                return new ClassStartForm { ObjGuid = z.GUID };
+            });
             this.AddLayer("Карта (план)", () => MSF.ACH.CreateDraftZones(MSF.Zones, this.progressBar));
         }
 
         protected override void SaveDocument()
         {
             MSF.Zones.Save();
+        }
+
+        protected override void MakeCurrent()
+        {
+            MSF.MP9 = null;
+            MSF.TP7 = null;
         }
     }
 

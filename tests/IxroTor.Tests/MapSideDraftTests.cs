@@ -33,12 +33,19 @@ namespace IxroTor.Tests
             // The library reaches the map side through MSF.ACH, as the task's start command sets it.
             MSF.ACH = fixture.Task.PACH;
             ach = MSF.ACH;
+            // Documents that other tests left current would be the ones the start reopens.
+            DropDocuments();
         }
 
         public void Dispose()
         {
             // A panel left open by a failed test is cancelled; the documents are dropped.
             if (Application.OpenForms.OfType<FrmDraftSave>().Any()) Finish(false);
+            DropDocuments();
+        }
+
+        private static void DropDocuments()
+        {
             MSF.MP9 = null;
             MSF.TP7 = null;
             MSF.Zone = null;
