@@ -42,21 +42,6 @@ namespace IxroTor.Tests
             }
         }
 
-        private string Semantic(int key, int code)
-        {
-            int hObj = MapAccess.mapCreateObject(fixture.HMap);
-            try
-            {
-                Assert.NotEqual(0, MapAccess.mapSeekSiteObject(fixture.HMap, fixture.HMap, hObj, key));
-                int n = MapAccess.mapSemanticNumber(hObj, code);
-                return n == 0 ? null : MapAccess.netSemanticValue(hObj, n);
-            }
-            finally
-            {
-                MapAccess.mapFreeObject(hObj);
-            }
-        }
-
         [Fact]
         public void ParcelPickedGetsANewSavedPlanThatTheNextPickLoads()
         {
@@ -72,8 +57,8 @@ namespace IxroTor.Tests
             Assert.Same(mp, parcel.MP);
             Assert.Empty(parcel.SubParcels);
             // The plan and its parcel are written to the object, the plan to the database.
-            Assert.Equal(mp.GUID.ToString(), Semantic(key, 34011));
-            Assert.Equal(parcel.GUID.ToString(), Semantic(key, 34005));
+            Assert.Equal(mp.GUID.ToString(), fixture.Semantic(key, 34011));
+            Assert.Equal(parcel.GUID.ToString(), fixture.Semantic(key, 34005));
             Assert.True(ClassSaveMPs_v09.Exists(mp.GUID));
             Assert.Equal(mp.Engine_SNILS, MSF.SelectObj("select SNILS from tmp9 where GUID = :0", mp.GUID.ToString()));
 
@@ -85,7 +70,7 @@ namespace IxroTor.Tests
             Assert.Equal(parcel.GUID, Assert.Single(again.Parcels).GUID);
             Assert.Same(again, again.Parcels[0].MP);
             Assert.Equal("16:52:010101:901", again.Number);
-            Assert.Equal(mp.GUID.ToString(), Semantic(key, 34011));
+            Assert.Equal(mp.GUID.ToString(), fixture.Semantic(key, 34011));
         }
 
         [Fact]
@@ -98,9 +83,9 @@ namespace IxroTor.Tests
             ClassParcel_v09 parcel = Assert.Single(mp.Parcels);
             ClassSubParcel_v09 sub = Assert.Single(parcel.SubParcels);
             Assert.Same(parcel, sub.Parcel);
-            Assert.Equal(mp.GUID.ToString(), Semantic(key, 34011));
-            Assert.Equal(parcel.GUID.ToString(), Semantic(key, 34005));
-            Assert.Equal(sub.GUID.ToString(), Semantic(key, 34006));
+            Assert.Equal(mp.GUID.ToString(), fixture.Semantic(key, 34011));
+            Assert.Equal(parcel.GUID.ToString(), fixture.Semantic(key, 34005));
+            Assert.Equal(sub.GUID.ToString(), fixture.Semantic(key, 34006));
             // The saved plan keeps the part under its parcel.
             ClassMP_v09 saved = ClassMP_v09.Create(mp.GUID, string.Empty);
             Assert.Equal(sub.GUID, Assert.Single(Assert.Single(saved.Parcels).SubParcels).GUID);
@@ -128,7 +113,7 @@ namespace IxroTor.Tests
             Assert.Equal(new[] { "MessageBox: Выберите объект слоя \"УЧАСТОК\" или \"ЧАСТИ_УЧАСТКА\"" }, Pick(building, out mp, out result));
             Assert.Equal(0, result);
             Assert.Null(MSF.MP9);
-            Assert.Null(Semantic(building, 34011));
+            Assert.Null(fixture.Semantic(building, 34011));
         }
     }
 }

@@ -39,6 +39,37 @@ namespace IxroTor.Tests
             return text != null ? "MessageBox: " + text.GetValue(form) : form.GetType().Name;
         }
 
+        /// <summary>
+        /// Answers a file dialog (on Mono a form whose owner is the dialog) as a user does: types
+        /// the path and presses Open. Other dialogs get OK.
+        /// </summary>
+        public static DialogResult OpenFile(Form form, string path)
+        {
+            FileDialog dialog = Owner(form) as FileDialog;
+            if (dialog != null)
+            {
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = path;
+                ((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
+            }
+            return DialogResult.OK;
+        }
+
+        /// <summary>
+        /// Answers a folder dialog with this folder. Other dialogs get OK.
+        /// </summary>
+        public static DialogResult ChooseFolder(Form form, string path)
+        {
+            FolderBrowserDialog dialog = Owner(form) as FolderBrowserDialog;
+            if (dialog != null) dialog.SelectedPath = path;
+            return DialogResult.OK;
+        }
+
+        private static object Owner(Form form)
+        {
+            FieldInfo owner = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance);
+            return owner != null ? owner.GetValue(form) : null;
+        }
+
         public void Dispose()
         {
             timer.Stop();

@@ -59,14 +59,7 @@ namespace IxroTor.Tests
         {
             string file = Path.Combine(Path.GetTempPath(), "extract-" + Guid.NewGuid().ToString("N") + ".xml");
             File.WriteAllText(file, xml);
-            using (Dialogs d = new Dialogs(form =>
-            {
-                // On Mono the OpenFileDialog is shown through a form whose owner is the dialog.
-                FileDialog dialog = (FileDialog)form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = file;
-                ((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
-                return DialogResult.OK;
-            }))
+            using (Dialogs d = new Dialogs(form => Dialogs.OpenFile(form, file)))
             {
                 fixture.Task.GetAction(MyTask.CMB_EXPORT_XML, 1);
                 return d.Seen;

@@ -27,15 +27,6 @@ namespace IxroTor.Tests
             this.fixture = fixture;
         }
 
-        /// <summary>
-        /// A click on an item of the database menu: the task's handler gets the item as sender.
-        /// </summary>
-        private void Click(string handler, string text = null)
-        {
-            typeof(MyTask).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(fixture.Task, new object[] { new ToolStripMenuItem(text), EventArgs.Empty });
-        }
-
         private static IEnumerable<Control> All(Control parent)
         {
             foreach (Control c in parent.Controls)
@@ -102,7 +93,7 @@ namespace IxroTor.Tests
                         return DialogResult.OK;
                     }))
                     {
-                        Click("SettingMenuItem_Click", "Настройки модуля");
+                        fixture.Click("SettingMenuItem_Click", "Настройки модуля");
                         Assert.Equal(new[] { "FrmSettingModule" }, d.Seen);
                     }
                     Assert.Equal(ico, MSF.ConvertToInt32(MSF.GetSetting("ICO")));
@@ -128,7 +119,7 @@ namespace IxroTor.Tests
                 return DialogResult.Cancel;
             }))
             {
-                Click("EngineMenuItem_Click", "Кадастровый инженер");
+                fixture.Click("EngineMenuItem_Click", "Кадастровый инженер");
                 Assert.Equal(new[] { "FormEngine" }, d.Seen);
             }
             Assert.Contains("Ф.И.О.: Иванов Иван Иванович", rows);
@@ -155,7 +146,7 @@ namespace IxroTor.Tests
                 return DialogResult.OK;
             }))
             {
-                Click("ClientMenuItem_Click", "Заказчики");
+                fixture.Click("ClientMenuItem_Click", "Заказчики");
                 Assert.Equal(new[] { "FormManual" }, d.Seen);
             }
             Assert.Equal("Заказчики", title);
@@ -181,7 +172,7 @@ namespace IxroTor.Tests
                     return DialogResult.Cancel;
                 }))
                 {
-                    Click("GeoBasesMenuItem_Click", "Пункты геодезической сети");
+                    fixture.Click("GeoBasesMenuItem_Click", "Пункты геодезической сети");
                     Assert.Equal(new[] { "FrmGeoBases" }, d.Seen);
                 }
             }
@@ -213,14 +204,9 @@ namespace IxroTor.Tests
             string odt = Path.Combine(sub, "plan.odt");
             Assert.True(File.Exists(odt));
 
-            using (Dialogs d = new Dialogs(form =>
+            using (Dialogs d = new Dialogs(form => Dialogs.ChooseFolder(form, dir)))
             {
-                // On Mono the FolderBrowserDialog is shown through a form whose owner is the dialog.
-                ((FolderBrowserDialog)form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).SelectedPath = dir;
-                return DialogResult.OK;
-            }))
-            {
-                Click("Test2PathMenuItem_Click", "Тест2");
+                fixture.Click("Test2PathMenuItem_Click", "Тест2");
                 Assert.Single(d.Seen);
             }
             byte[] pdf = File.ReadAllBytes(odt + ".pdf");

@@ -242,8 +242,7 @@ namespace IxroTor.Tests
             {
                 using (Dialogs d = new Dialogs(form => DialogResult.OK))
                 {
-                    typeof(MyTask).GetMethod("ClipMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Invoke(fixture.Task, new object[] { null, System.EventArgs.Empty });
+                    fixture.Click("ClipMenuItem_Click");
                     Assert.Empty(d.Seen);
                 }
             }

@@ -24,36 +24,6 @@ namespace IxroTor.Tests
             this.fixture = fixture;
         }
 
-        /// <summary>
-        /// Answers a file dialog as a user does: types the path and presses Open; other dialogs
-        /// (the job's message boxes) get OK.
-        /// </summary>
-        private static DialogResult OpenFile(Form form, string path)
-        {
-            Control[] controls = All(form).ToArray();
-            ComboBox name = controls.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
-            if (name == null)
-                return DialogResult.OK;
-            name.Text = path;
-            controls.OfType<Button>().First(b => b.Text.Replace("&", "") == "Open").PerformClick();
-            return DialogResult.OK;
-        }
-
-        private static System.Collections.Generic.IEnumerable<Control> All(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                yield return c;
-                foreach (Control child in All(c))
-                    yield return child;
-            }
-        }
-
-        private void Click(string handler)
-        {
-            typeof(MyTask).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(fixture.Task, new object[] { null, EventArgs.Empty });
-        }
 
         [Fact]
         public void StartConnectsFromSettingsAndAccountServiceRefusesThePlanButtons()
@@ -119,9 +89,9 @@ namespace IxroTor.Tests
             byte[] content = System.Text.Encoding.UTF8.GetBytes("<plan>подпись</plan>");
             File.WriteAllBytes(file, content);
 
-            using (Dialogs d = new Dialogs(form => OpenFile(form, file)))
+            using (Dialogs d = new Dialogs(form => Dialogs.OpenFile(form, file)))
             {
-                Click("SignFileMenuItem_Click");
+                fixture.Click("SignFileMenuItem_Click");
                 Assert.Equal("MessageBox: Операция успешно завершена", d.Seen.Last());
             }
 
@@ -142,8 +112,8 @@ namespace IxroTor.Tests
             File.WriteAllBytes(file, loaded);
             string temp = Path.Combine(MSF.TempPath, "symbolsMP.odt");
 
-            using (new Dialogs(form => OpenFile(form, file)))
-                Click("TempMPAddMenuItem_Click");
+            using (new Dialogs(form => Dialogs.OpenFile(form, file)))
+                fixture.Click("TempMPAddMenuItem_Click");
             Assert.Equal(1, MSF.SelectInt32("select count(*) from tfile where name = :0", "symbolsMP.odt"));
             Assert.Equal(loaded, MSF.SelectObj("select body from tfile where name = :0", "symbolsMP.odt"));
 
@@ -154,7 +124,7 @@ namespace IxroTor.Tests
                 return DialogResult.Yes;
             }))
             {
-                Click("TempMPEditMenuItem_Click");
+                fixture.Click("TempMPEditMenuItem_Click");
                 Assert.Equal(new[] { "MessageBox: Сохранить изменения в БД?" }, d.Seen);
             }
             Assert.Equal(edited, MSF.SelectObj("select body from tfile where name = :0", "symbolsMP.odt"));

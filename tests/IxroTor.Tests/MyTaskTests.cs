@@ -67,10 +67,10 @@ namespace IxroTor.Tests
             {
                 MapDoc map = MapAccess.GetMap(fixture.HMap);
                 Func<int, MapDoc> site = h => map.Sites.Single(s => s.Handle == h);
-                Click("MyToolStripMenuItem1_Click");
+                fixture.Click("MyToolStripMenuItem1_Click");
                 Assert.Equal(new long[] { 6, 0 }, new[] { site(zone36).Bright, site(other).Bright });
                 Assert.Equal(new[] { 0, 1 }, new[] { site(zone36).ViewOrder, site(other).ViewOrder });
-                Click("MyToolStripMenuItem2_Click");
+                fixture.Click("MyToolStripMenuItem2_Click");
                 Assert.Equal(new long[] { 0, 0 }, new[] { site(zone36).Bright, site(other).Bright });
                 Assert.Equal(new[] { 1, 1 }, new[] { site(zone36).ViewOrder, site(other).ViewOrder });
             }
@@ -79,14 +79,6 @@ namespace IxroTor.Tests
                 MapAccess.mapCloseSiteForMap(fixture.HMap, zone36);
                 MapAccess.mapCloseSiteForMap(fixture.HMap, other);
             }
-        }
-
-        /// <summary>
-        /// A click on an item of the database menu (CmDirect), which calls the task's handler.
-        /// </summary>
-        private void Click(string handler)
-        {
-            typeof(MyTask).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fixture.Task, new object[] { null, EventArgs.Empty });
         }
     }
 }

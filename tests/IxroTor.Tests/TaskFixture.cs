@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
@@ -72,6 +73,34 @@ namespace IxroTor.Tests
             int key = MapAccess.mapObjectKey(hObj);
             MapAccess.mapFreeObject(hObj);
             return key;
+        }
+
+        /// <summary>
+        /// The value of the object's semantic with this code, or null when it has none.
+        /// </summary>
+        public string Semantic(int key, int code)
+        {
+            int hObj = MapAccess.mapCreateObject(HMap);
+            try
+            {
+                Assert.NotEqual(0, MapAccess.mapSeekSiteObject(HMap, HMap, hObj, key));
+                int n = MapAccess.mapSemanticNumber(hObj, code);
+                return n == 0 ? null : MapAccess.netSemanticValue(hObj, n);
+            }
+            finally
+            {
+                MapAccess.mapFreeObject(hObj);
+            }
+        }
+
+        /// <summary>
+        /// A click on an item of a menu that the task builds (the database menu of CmDirect):
+        /// the task's handler gets the item as sender.
+        /// </summary>
+        public void Click(string handler, string text = null)
+        {
+            typeof(MyTask).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Task, new object[] { new ToolStripMenuItem(text), EventArgs.Empty });
         }
 
         /// <summary>

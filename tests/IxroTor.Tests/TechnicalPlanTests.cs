@@ -33,9 +33,8 @@ namespace IxroTor.Tests
         // The GUID kept in a semantic of the object, or Guid.Empty.
         private Guid SemanticGuid(int key, int code)
         {
-            int hObj = fixture.Task.MapWindow.PickObject(key);
-            int n = MapAccess.mapSemanticNumber(hObj, code);
-            return n == 0 ? Guid.Empty : Guid.Parse(MapAccess.netSemanticValue(hObj, n));
+            string value = fixture.Semantic(key, code);
+            return value == null ? Guid.Empty : Guid.Parse(value);
         }
 
         // Starts the action of a technical-plan button as the host does, then clicks the object.

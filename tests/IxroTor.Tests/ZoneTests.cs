@@ -49,21 +49,6 @@ namespace IxroTor.Tests
             }
         }
 
-        private string Semantic(int key, int code)
-        {
-            int hObj = MapAccess.mapCreateObject(fixture.HMap);
-            try
-            {
-                Assert.NotEqual(0, MapAccess.mapSeekSiteObject(fixture.HMap, fixture.HMap, hObj, key));
-                int n = MapAccess.mapSemanticNumber(hObj, code);
-                return n == 0 ? null : MapAccess.netSemanticValue(hObj, n);
-            }
-            finally
-            {
-                MapAccess.mapFreeObject(hObj);
-            }
-        }
-
         [Fact]
         public void ZoneObjectPickedGetsANewZoneSetThatTheNextPickLoads()
         {
@@ -77,9 +62,9 @@ namespace IxroTor.Tests
             Assert.Same(fixture.Task.PACH.Enginer, zones.Engine);
             // The tzone row stamped with the engineer's SNILS, its ID and group written to the object.
             Assert.Equal(fixture.Task.PACH.Enginer.ShotSnils, MSF.SelectObj("select SNILS from tzone where ID = :0", zones.ID));
-            Assert.Equal(zones.ID.ToString(), Semantic(key, 34301));
-            Assert.Equal("0", Semantic(key, 34001));
-            Assert.Equal("0", Semantic(key, 34002));
+            Assert.Equal(zones.ID.ToString(), fixture.Semantic(key, 34301));
+            Assert.Equal("0", fixture.Semantic(key, 34001));
+            Assert.Equal("0", fixture.Semantic(key, 34002));
             // The first zone is the object's contour, saved with the set.
             ClassZone zone = Assert.Single(zones.Zones);
             Assert.Equal(0, zone.Index);
@@ -124,7 +109,7 @@ namespace IxroTor.Tests
                 Assert.Equal(0, fixture.Pick(key));
                 Assert.Equal(new[] { "FormTypeZones" }, d.Seen);
             }
-            Assert.Null(Semantic(key, 34301));
+            Assert.Null(fixture.Semantic(key, 34301));
             Assert.Null(MSF.Zones);
             Assert.Equal(last, MSF.SelectInt32("select max(ID) from tzone"));
 
@@ -160,16 +145,10 @@ namespace IxroTor.Tests
             MapAccess.SetSelection(fixture.HMap, keys);
             int docs = MSF.SelectInt32("select count(*) from tkpdoc where KIND = 'ZT'");
 
-            MethodInfo click = typeof(MyTask).GetMethod("TestPathMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Instance);
-            using (Dialogs d = new Dialogs(form =>
+            // The folder of permitted uses is chosen in the folder dialog.
+            using (Dialogs d = new Dialogs(form => Dialogs.ChooseFolder(form, vriDir)))
             {
-                // The folder of permitted uses is chosen in the folder dialog.
-                FieldInfo owner = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance);
-                if (owner != null && owner.GetValue(form) is FolderBrowserDialog) ((FolderBrowserDialog)owner.GetValue(form)).SelectedPath = vriDir;
-                return DialogResult.OK;
-            }))
-            {
-                click.Invoke(fixture.Task, new object[] { null, EventArgs.Empty });
+                fixture.Click("TestPathMenuItem_Click");
                 Assert.Equal(new[] { "DialogForm", "Form", "MessageBox: Готово!" }, d.Seen);
             }
             MapAccess.SetSelection(fixture.HMap, new int[0]);
