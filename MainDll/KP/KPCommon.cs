@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Security.Cryptography;
-using System.Text;
 using AppComHelper;
 using MainDll.general;
 
@@ -24,17 +22,7 @@ namespace MainDll.KP
         /// <summary>Отпечаток координат всех точек границы (null для пустой границы).</summary>
         internal static string BorderSign(ClassBorder border)
         {
-            if (border == null)
-                return null;
-            StringBuilder sb = new StringBuilder();
-            foreach (ClassPolygon poly in border.Polys)
-            {
-                foreach (ClassPoint pt in poly.Points)
-                    sb.Append(CoordKey(pt.Coord)).Append(';');
-                sb.Append('|');
-            }
-            using (MD5 md5 = MD5.Create())
-                return Convert.ToBase64String(md5.ComputeHash(Encoding.UTF8.GetBytes(sb.ToString())));
+            return border == null ? null : ClassBorder.Sign(new[] { border });
         }
 
         /// <summary>

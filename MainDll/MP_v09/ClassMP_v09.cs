@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Xml.Serialization;
 using AppComHelper;
 using MainDll.general;
@@ -284,22 +282,7 @@ namespace MainDll.MP_v09
         // Отпечаток координат всех точек границ участков и частей.
         private string BorderSign()
         {
-            StringBuilder sb = new StringBuilder();
-            foreach (ClassBorder b in this.Borders())
-                foreach (ClassPolygon poly in b.Polys)
-                {
-                    foreach (ClassPoint pt in poly.Points)
-                        sb.Append(CoordKey(pt.Coord)).Append(';');
-                    sb.Append('|');
-                }
-            using (MD5 md5 = MD5.Create())
-                return Convert.ToBase64String(md5.ComputeHash(Encoding.UTF8.GetBytes(sb.ToString())));
-        }
-
-        private static string CoordKey(DOUBLEPOINT p)
-        {
-            return Math.Round(p.X, 2).ToString(System.Globalization.CultureInfo.InvariantCulture) + " " +
-                   Math.Round(p.Y, 2).ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return ClassBorder.Sign(this.Borders());
         }
     }
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Text;
 using System.Xml.Serialization;
 using AppComHelper;
 using MainDll.general;
@@ -238,19 +236,7 @@ namespace MainDll.TP_v07
         // Отпечаток координат всех точек границ объектов.
         private string BorderSign()
         {
-            StringBuilder sb = new StringBuilder();
-            foreach (ClassBorder border in this.ObjectBorders)
-            {
-                foreach (ClassPolygon poly in border.Polys)
-                {
-                    foreach (ClassPoint pt in poly.Points)
-                        sb.Append(pt.Coord.X.ToString("R", System.Globalization.CultureInfo.InvariantCulture)).Append(' ')
-                          .Append(pt.Coord.Y.ToString("R", System.Globalization.CultureInfo.InvariantCulture)).Append(';');
-                    sb.Append('|');
-                }
-            }
-            using (MD5 md5 = MD5.Create())
-                return Convert.ToBase64String(md5.ComputeHash(Encoding.UTF8.GetBytes(sb.ToString())));
+            return ClassBorder.Sign(this.ObjectBorders);
         }
 
         private static byte[] MapToXml(ClassMap map)

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Xml.Serialization;
 using AppComHelper;
 
@@ -25,6 +28,25 @@ namespace MainDll.general
         }
 
         public List<ClassContour> Contours { get; } = new List<ClassContour>();
+
+        /// <summary>
+        /// Отпечаток координат всех точек границ (до сантиметра): по нему документ видит, что
+        /// границы изменились после сохранения чертежа.
+        /// </summary>
+        public static string Sign(IEnumerable<ClassBorder> borders)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (ClassBorder border in borders)
+                foreach (ClassPolygon poly in border.Polys)
+                {
+                    foreach (ClassPoint pt in poly.Points)
+                        sb.Append(Math.Round(pt.Coord.X, 2).ToString(CultureInfo.InvariantCulture)).Append(' ')
+                          .Append(Math.Round(pt.Coord.Y, 2).ToString(CultureInfo.InvariantCulture)).Append(';');
+                    sb.Append('|');
+                }
+            using (MD5 md5 = MD5.Create())
+                return Convert.ToBase64String(md5.ComputeHash(Encoding.UTF8.GetBytes(sb.ToString())));
+        }
 
         public int ContourCount
         {
