@@ -217,7 +217,7 @@ namespace MainDll.MP_v09
         {
             MSF.ExecNonQuery("replace into tmp9 (GUID, NAME, SNILS, BODY, DRAFT, SCHEMA_MAP, GEODESIC, REDISTRIBUTION, SRZUONKPT, SGP) values (:0, :1, :2, :3, :4, :5, :6, :7, :8, :9)",
                 this.GUID.ToString(), this.Number, this.Engine_SNILS, MSF.SerializeObj2XML(this, false, false),
-                MapToXml(this.Draft), MapToXml(this.Schema), MapToXml(this.Geodesic), MapToXml(this.Redistribution), MapToXml(this.SRZUonKPT), MapToXml(this.SGP));
+                ClassMap.ToXml(this.Draft), ClassMap.ToXml(this.Schema), ClassMap.ToXml(this.Geodesic), ClassMap.ToXml(this.Redistribution), ClassMap.ToXml(this.SRZUonKPT), ClassMap.ToXml(this.SGP));
         }
 
         /// <summary>
@@ -233,13 +233,13 @@ namespace MainDll.MP_v09
             if (mp == null)
                 return null;
             string sign = mp.DraftSign;
-            mp.Draft = XmlToMap(cols[1]);
+            mp.Draft = ClassMap.FromXml(cols[1]);
             mp.DraftSign = sign;
-            mp.Schema = XmlToMap(cols[2]);
-            mp.Geodesic = XmlToMap(cols[3]);
-            mp.Redistribution = XmlToMap(cols[4]);
-            mp.SRZUonKPT = XmlToMap(cols[5]);
-            mp.SGP = XmlToMap(cols[6]);
+            mp.Schema = ClassMap.FromXml(cols[2]);
+            mp.Geodesic = ClassMap.FromXml(cols[3]);
+            mp.Redistribution = ClassMap.FromXml(cols[4]);
+            mp.SRZUonKPT = ClassMap.FromXml(cols[5]);
+            mp.SGP = ClassMap.FromXml(cols[6]);
             if (string.IsNullOrEmpty(mp.Number))
                 mp.Number = name;
             mp.UpdateParent();
@@ -254,17 +254,6 @@ namespace MainDll.MP_v09
             if (mp != null && save)
                 mp.Save();
             mp = null;
-        }
-
-        private static byte[] MapToXml(ClassMap map)
-        {
-            return map == null ? null : MSF.SerializeObj2XML(map, false, false);
-        }
-
-        private static ClassMap XmlToMap(object body)
-        {
-            byte[] bytes = MSF.ConvertToBytes(body);
-            return bytes == null ? null : MSF.DeserializeXML2Obj(bytes, typeof(ClassMap), false, false) as ClassMap;
         }
 
         private IEnumerable<ClassBorder> Borders()

@@ -196,7 +196,7 @@ namespace MainDll.TP_v07
         {
             MSF.ExecNonQuery("replace into ttp_v07 (GUID, NAME, SNILS, BODY, DRAFT, SCHEME, GEODESIC, SGP) values (:0, :1, :2, :3, :4, :5, :6, :7)",
                 this.GUID.ToString(), this.Name ?? string.Empty, this.Engine_SNILS, MSF.SerializeObj2XML(this, false, false),
-                MapToXml(this.Draft), MapToXml(this.Schema), MapToXml(this.Geodesic), MapToXml(this.SGP));
+                ClassMap.ToXml(this.Draft), ClassMap.ToXml(this.Schema), ClassMap.ToXml(this.Geodesic), ClassMap.ToXml(this.SGP));
         }
 
         /// <summary>
@@ -213,11 +213,11 @@ namespace MainDll.TP_v07
             if (tp == null)
                 return null;
             string sign = tp.DraftSign;
-            tp.Draft = XmlToMap(cols[1]);
+            tp.Draft = ClassMap.FromXml(cols[1]);
             tp.DraftSign = sign;
-            tp.Schema = XmlToMap(cols[2]);
-            tp.Geodesic = XmlToMap(cols[3]);
-            tp.SGP = XmlToMap(cols[4]);
+            tp.Schema = ClassMap.FromXml(cols[2]);
+            tp.Geodesic = ClassMap.FromXml(cols[3]);
+            tp.SGP = ClassMap.FromXml(cols[4]);
             if (!string.IsNullOrEmpty(name))
                 tp.Name = name;
             return tp;
@@ -239,16 +239,6 @@ namespace MainDll.TP_v07
             return ClassBorder.Sign(this.ObjectBorders);
         }
 
-        private static byte[] MapToXml(ClassMap map)
-        {
-            return map == null ? null : MSF.SerializeObj2XML(map, false, false);
-        }
-
-        private static ClassMap XmlToMap(object body)
-        {
-            byte[] bytes = MSF.ConvertToBytes(body);
-            return bytes == null ? null : MSF.DeserializeXML2Obj(bytes, typeof(ClassMap), false, false) as ClassMap;
-        }
     }
 
     /// <summary>

@@ -32,6 +32,19 @@ namespace MainDll.general
             }
         }
 
+        /// <summary>Карта в XML для столбца документа в БД (null - карты нет).</summary>
+        public static byte[] ToXml(ClassMap map)
+        {
+            return map == null ? null : MSF.SerializeObj2XML(map, false, false);
+        }
+
+        /// <summary>Карта из столбца документа в БД (null - карты нет).</summary>
+        public static ClassMap FromXml(object body)
+        {
+            byte[] bytes = MSF.ConvertToBytes(body);
+            return bytes == null ? null : MSF.DeserializeXML2Obj(bytes, typeof(ClassMap), false, false) as ClassMap;
+        }
+
         /// <summary>Имя файлов карты без расширения (draft, schema, geodesic, other...).</summary>
         public string Type { get; set; }
 
