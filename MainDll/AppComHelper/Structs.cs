@@ -149,14 +149,6 @@ namespace AppComHelper
         }
 
         /// <summary>
-        /// Расширяет рамку до охвата точки.
-        /// </summary>
-        public void Unite(DOUBLEPOINT p)
-        {
-            Unite(new DFrame(p));
-        }
-
-        /// <summary>
         /// Рамка листа бумаги sheet (мм) в масштабе 1:scale с центром в центре этой рамки.
         /// </summary>
         public DFrame GetFrameFromSheet(Size sheet, int scale)

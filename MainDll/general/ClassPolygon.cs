@@ -13,11 +13,6 @@ namespace MainDll.general
         {
         }
 
-        public ClassPolygon(IEnumerable<ClassPoint> points)
-        {
-            Points.AddRange(points);
-        }
-
         public List<ClassPoint> Points { get; } = new List<ClassPoint>();
 
         public int PointCount

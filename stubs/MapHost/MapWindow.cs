@@ -28,7 +28,6 @@ namespace IxroTor
             public int Ident;
             public string Caption;
             public bool Open;
-            public int Dock;
             public readonly List<KeyValuePair<int, Bitmap>> Buttons = new List<KeyValuePair<int, Bitmap>>();
         }
 
@@ -299,7 +298,6 @@ namespace IxroTor
         {
             Panel panel = GetPanel(panelId);
             if (panel == null) return;
-            panel.Dock = dock;
             panel.Open = open;
         }
 
