@@ -27,8 +27,7 @@ namespace IxroTor.Tests
         /// </summary>
         private List<string> Pick(int key, out ClassMP_v09 shown, out int result)
         {
-            Assert.NotEqual(0, fixture.Task.GetAction(MyTask.CMB_MP_U, 1));
-            utsExpPanAction.utsSetup((HPANACTION)fixture.Task.MapWindow.Action);
+            Assert.NotEqual(0, fixture.Start(MyTask.CMB_MP_U));
             ClassMP_v09 mp = null;
             using (Dialogs d = new Dialogs(form =>
             {

@@ -70,8 +70,7 @@ namespace IxroTor.Tests
         /// <summary>The plan's command, then a click on the parcel; each dialog gets the answer.</summary>
         private List<string> Pick(int key, Func<Form, DialogResult> answer)
         {
-            Assert.NotEqual(0, fixture.Task.GetAction(MyTask.CMB_MP_U, 1));
-            utsExpPanAction.utsSetup((HPANACTION)fixture.Task.MapWindow.Action);
+            Assert.NotEqual(0, fixture.Start(MyTask.CMB_MP_U));
             using (Dialogs d = new Dialogs(answer))
             {
                 fixture.Pick(key);

@@ -104,6 +104,17 @@ namespace IxroTor.Tests
         }
 
         /// <summary>
+        /// Runs a command that starts a map action and sets the action up, as the host does;
+        /// returns what GetAction answered.
+        /// </summary>
+        public int Start(int command)
+        {
+            int result = Task.GetAction(command, 1);
+            utsExpPanAction.utsSetup((HPANACTION)Task.MapWindow.Action);
+            return result;
+        }
+
+        /// <summary>
         /// A click on the object with this key in the current map action, as the host passes it.
         /// </summary>
         public int Pick(int key)

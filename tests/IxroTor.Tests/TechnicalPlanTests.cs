@@ -40,8 +40,7 @@ namespace IxroTor.Tests
         // Starts the action of a technical-plan button as the host does, then clicks the object.
         private int PickIn(int command, int key)
         {
-            Assert.Equal(1, fixture.Task.GetAction(command, 1));
-            utsExpPanAction.utsSetup((HPANACTION)fixture.Task.MapWindow.Action);
+            Assert.Equal(1, fixture.Start(command));
             return fixture.Pick(key);
         }
 

@@ -33,8 +33,7 @@ namespace IxroTor.Tests
         /// </summary>
         private List<string> Pick(int key, out ClassZones shown, out int result)
         {
-            Assert.NotEqual(0, fixture.Task.GetAction(MyTask.CMB_KP_Z, 1));
-            utsExpPanAction.utsSetup((HPANACTION)fixture.Task.MapWindow.Action);
+            Assert.NotEqual(0, fixture.Start(MyTask.CMB_KP_Z));
             ClassZones zones = null;
             using (Dialogs d = new Dialogs(form =>
             {
@@ -101,8 +100,7 @@ namespace IxroTor.Tests
 
             // A new zone whose type is not chosen: no tzone row, no semantics.
             key = fixture.AddObject(string.Format(Zone, "", 4));
-            Assert.NotEqual(0, fixture.Task.GetAction(MyTask.CMB_KP_Z, 1));
-            utsExpPanAction.utsSetup((HPANACTION)fixture.Task.MapWindow.Action);
+            Assert.NotEqual(0, fixture.Start(MyTask.CMB_KP_Z));
             int last = MSF.SelectInt32("select max(ID) from tzone");
             using (Dialogs d = new Dialogs(form => DialogResult.Cancel))
             {
