@@ -18,11 +18,14 @@ create table if not exists tparcel (
   key (GROUND_ID)
 ) default charset = utf8mb4;
 
--- Zones (map-plans): the new row is stamped with the engineer's SNILS.
+-- Zones (map-plans): the new row is stamped with the engineer's SNILS; NAME is listed by the
+-- reference Границы (FormManual).
 create table if not exists tzone (
   ID int not null auto_increment primary key,
-  SNILS varchar(20) null
+  SNILS varchar(20) null,
+  NAME varchar(255) null
 ) default charset = utf8mb4;
+alter table tzone add column if not exists NAME varchar(255) null;
 
 -- Stored files by name (templates symbolsMP.odt, symbolsTP.odt, symbolsKP.odt).
 create table if not exists tfile (

@@ -3646,6 +3646,7 @@ namespace IxroTor
         /// <param name="e"></param>
         private void SGPMenuItem_Click(object sender, EventArgs e)
         {
+            MSF.ACH = PACH;
             using (FormManual form = new FormManual(sender.ToString(), "tsgp"))
             {
                 form.ShowDialog();

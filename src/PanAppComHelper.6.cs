@@ -157,7 +157,7 @@ namespace IxroTor {
                 if (context != 0) { MapAccess.mapCloseSiteForMap(this.hMap, context); }; context = 0;
                 MSF.WriteError("CreateSchemaTP", exc);
             }
-            if (hMap != 0) { this.SetDraftsSetting(hMap, "schema", null, VP.KPT); return true; }
+            if (hMap != 0) { this.SetDraftsSetting(hMap, "schema", null, VP.KPT, new CreateDraftTP_v06(b)); return true; }
             return false;
         }
         /// <summary>
@@ -420,7 +420,7 @@ namespace IxroTor {
             }
             // paramOpenSite is passed on so the previously open sites can be restored together
             // with the new layer.
-            if (hMap != 0) { this.SetDraftsSetting(hMap, "geodesic", paramOpenSite, VP.KPT); return true; }
+            if (hMap != 0) { this.SetDraftsSetting(hMap, "geodesic", paramOpenSite, VP.KPT, new CreateDraftTP_v06(build)); return true; }
             return false;
         }
         /// <summary>

@@ -145,7 +145,7 @@ namespace IxroTor
                 // Deselects every layer first, so the search below covers only the one layer
                 // selected for the type.
                 MapAccess.mapSelectLayer(ctxObj, -1, 0);
-                if (type == ObjType.Parcel || type == ObjType.OKS || type == ObjType.ParcelSub || type == ObjType.Zone || type == ObjType.ZoneSub || type == ObjType.SpatialData)
+                if (type == ObjType.Parcel || type == ObjType.OKS || type == ObjType.SOO || type == ObjType.OKN || type == ObjType.ParcelSub || type == ObjType.Zone || type == ObjType.ZoneSub || type == ObjType.SpatialData)
                 {
                     ClassBorder border = new ClassBorder();
 
@@ -161,6 +161,8 @@ namespace IxroTor
                             excode = 34011;
                             break;
                         case ObjType.OKS:        //OKS
+                        case ObjType.SOO:
+                        case ObjType.OKN:
                         case ObjType.Zone:
                         case ObjType.ZoneSub:
                         case ObjType.SpatialData:

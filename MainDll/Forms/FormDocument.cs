@@ -75,7 +75,8 @@ namespace AppComHelper
         /// Кнопки вкладки сведений: "Выбрать на карте" (выделенные затем объекты карты забирает
         /// в документ форма, открытая после выбора) и "Контуры с карты" (контуры для объекта
         /// выбранной строки: contours дает по ее tag стартовую форму или null).
-        /// Форма закрывается, выбор идет на карте.
+        /// Форма закрывается, выбор идет на карте, когда открывший форму вернется (CmStart
+        /// заменяет стартовую форму, действие на карте закрывается после ее открытия).
         /// </summary>
         protected void AddMapButtons(Func<object, ClassStartForm> contours)
         {
@@ -103,7 +104,15 @@ namespace AppComHelper
             this.ToMap = true;
             this.DialogResult = DialogResult.Cancel;
             this.Close();
-            start();
+            // Работа на карте - из цикла сообщений окна, когда открывший форму вернется.
+            Timer wait = new Timer { Interval = 1 };
+            wait.Tick += (s, e) =>
+            {
+                if (this.Modal && !this.IsDisposed) return;
+                wait.Dispose();
+                start();
+            };
+            wait.Start();
         }
 
         /// <summary>
@@ -116,6 +125,7 @@ namespace AppComHelper
             b.Click += (s, e) =>
             {
                 if (MSF.ACH == null) return;
+                this.MakeCurrent();
                 if (this.Run(text, create))
                 {
                     this.ToMap = true;

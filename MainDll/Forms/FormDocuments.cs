@@ -232,6 +232,14 @@ namespace AppComHelper
         {
             MSF.PublicEasement.Save();
         }
+
+        protected override void MakeCurrent()
+        {
+            MSF.MP9 = null;
+            MSF.TP7 = null;
+            MSF.Zones = null;
+            MSF.Zone = null;
+        }
     }
 
     /// <summary>
@@ -256,6 +264,15 @@ namespace AppComHelper
         protected override void SaveDocument()
         {
             MSF.ZoneAndTerritory.Save();
+        }
+
+        protected override void MakeCurrent()
+        {
+            MSF.MP9 = null;
+            MSF.TP7 = null;
+            MSF.Zones = null;
+            MSF.Zone = null;
+            MSF.PublicEasement = null;
         }
     }
 }

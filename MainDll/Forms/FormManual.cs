@@ -1,4 +1,6 @@
+using System;
 using System.Data;
+using System.IO;
 using System.Windows.Forms;
 
 namespace AppComHelper
@@ -25,17 +27,33 @@ namespace AppComHelper
             DataTable dt = FormParts.Load(table, columns);
             this.grid = FormParts.AddGrid(this, dt);
             this.grid.ReadOnly = !edit;
-            this.grid.AllowUserToAddRows = edit;
             this.grid.AllowUserToDeleteRows = edit;
             Button ok = FormParts.AddButtons(this, edit ? "OK" : null, edit ? "Отмена" : "Закрыть");
             this.grid.BringToFront();
             if (ok != null)
+            {
+                // Строка добавляется кнопкой: строка новой записи таблицы формы не работает под Mono.
+                this.AddButton("Добавить", () =>
+                {
+                    ((DataTable)this.grid.DataSource).Rows.Add();
+                    this.grid.CurrentCell = this.grid.Rows[this.grid.Rows.Count - 1].Cells[1];
+                    this.grid.BeginEdit(true);
+                });
                 ok.Click += (s, e) =>
                 {
                     this.grid.EndEdit();
                     this.BindingContext[this.grid.DataSource].EndCurrentEdit();
                     FormParts.Save((DataTable)this.grid.DataSource);
                 };
+            }
+        }
+
+        /// <summary>Кнопка рядом с OK</summary>
+        protected void AddButton(string text, Action click)
+        {
+            Button b = new Button { Text = text, AutoSize = true };
+            b.Click += (s, e) => click();
+            ((Control)this.AcceptButton).Parent.Controls.Add(b);
         }
 
         /// <summary>Перечитать строки из БД</summary>
@@ -70,6 +88,30 @@ namespace AppComHelper
         public FormManual(string title, string table, int mode)
             : base(title, table, "NAME", mode != 2)
         {
+            // Карты для СГП: файл карты (*.sit с классификатором рядом) загружается в выбранную
+            // строку (нет строки - в новую) и выгружается во временную папку.
+            if (table == "tsgp")
+            {
+                this.AddButton("Загрузить карту…", () =>
+                {
+                    using (OpenFileDialog dlg = new OpenFileDialog { Filter = "Карта (*.sit)|*.sit" })
+                    {
+                        if (dlg.ShowDialog(this) != DialogResult.OK) return;
+                        string name = Convert.ToString(this.Selected("NAME"));
+                        if (!MSF.ACH.InsertSGPMap(MSF.ConvertToInt32(this.Selected("ID")), name.Length > 0 ? name : Path.GetFileName(dlg.FileName), dlg.FileName))
+                            MSF.WriteError("Загрузить карту " + dlg.FileName, new FileNotFoundException("рядом с картой нет ее классификатора"), true);
+                        this.Reload();
+                    }
+                });
+                this.AddButton("Выгрузить", () =>
+                {
+                    string path = MSF.ACH.SaveSGPMap(MSF.ConvertToInt32(this.Selected("ID")));
+                    if (string.IsNullOrEmpty(path))
+                        MSF.WriteError("Выгрузить", new InvalidDataException("в строке нет карты"), true);
+                    else
+                        MessageBox.Show(path, this.Text);
+                });
+            }
         }
     }
 }

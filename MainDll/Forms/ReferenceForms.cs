@@ -98,7 +98,8 @@ namespace AppComHelper
             };
         }
 
-        internal static void Start(string target)
+        /// <param name="show">ошибку показать, а не только записать в журнал</param>
+        internal static void Start(string target, bool show = true)
         {
             try
             {
@@ -106,7 +107,7 @@ namespace AppComHelper
             }
             catch (Exception ex)
             {
-                MSF.WriteError("Открытие " + target, ex, true);
+                MSF.WriteError("Открытие " + target, ex, show);
             }
         }
     }

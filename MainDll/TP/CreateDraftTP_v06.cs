@@ -17,6 +17,12 @@ namespace MainDll.TP
             this.oks = oks;
         }
 
+        /// <summary>Объект, для которого строится чертеж.</summary>
+        public ClassOKSDraft OKS
+        {
+            get { return this.oks; }
+        }
+
         /// <summary>
         /// Вычисляет данные чертежа для масштаба 1:scale.
         /// </summary>

@@ -5,6 +5,7 @@ using AppComHelper;
 using MainDll.general;
 using MainDll.KP;
 using MainDll.MP_v09;
+using MainDll.TP;
 using MainDll.TP_v07;
 
 namespace IxroTor
@@ -23,7 +24,7 @@ namespace IxroTor
         private bool done;
 
         /// <param name="task">задача: открытый слой (HSite, typemap)</param>
-        /// <param name="vp">документ слоя: MP - MSF.MP9, TP - MSF.TP7, OKS - зона, ZONES - MSF.Zones</param>
+        /// <param name="vp">документ слоя: MP - MSF.MP9, TP - MSF.TP7 (объект 6 версии - по draft), OKS - зона, ZONES - MSF.Zones</param>
         /// <param name="draft">данные построенного чертежа (null - не строился)</param>
         public FrmDraftSave(MyTask task, VP vp, CreateDraft draft)
         {
@@ -108,6 +109,20 @@ namespace IxroTor
                     mp.Save();
                     break;
                 case VP.TP:
+                    // Слой объекта плана 6 версии - в сам объект.
+                    CreateDraftTP_v06 v06 = this.draft as CreateDraftTP_v06;
+                    if (v06 != null)
+                    {
+                        switch (map.Type)
+                        {
+                            case "draft": v06.OKS.Draft = map; break;
+                            case "schema": v06.OKS.Schema = map; break;
+                            case "geodesic": v06.OKS.Geodesic = map; break;
+                        }
+                        if (points) v06.OKS.SetPointType(v06.PointNT);
+                        v06.OKS.Parent.Save();
+                        break;
+                    }
                     ClassTP_v07 tp = MSF.TP7;
                     switch (map.Type)
                     {

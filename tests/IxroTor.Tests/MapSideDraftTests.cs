@@ -200,8 +200,12 @@ namespace IxroTor.Tests
             Assert.Single(site.Objects, o => o.Excode == 40103002);
             Assert.Equal("16:52:010105:9", site.Objects.Single(o => o.Excode == 40105002).Texts[0]);
 
-            Finish(false);
-            Assert.Null(b.Draft);
+            // Saved on the panel: the layer goes into the object and its plan's row.
+            MSF.ExecNonQuery("insert into ttp_v06 (GUID) values (:0)", b.Parent.GUID.ToString());
+            Finish(true);
+            Assert.False(b.Draft.Empty);
+            ClassTP_v06 saved = (ClassTP_v06)MSF.DeserializeXML2Obj(MSF.ConvertToBytes(MSF.SelectObj("select BODY from ttp_v06 where GUID = :0", b.Parent.GUID.ToString())), typeof(ClassTP_v06), false, false);
+            Assert.False(Assert.Single(saved.Objects).Draft.Empty);
         }
 
         [Fact]
@@ -253,8 +257,22 @@ namespace IxroTor.Tests
         {
             ClassZoneAndTerritory zone = new ClassZoneAndTerritory { CadDistrict = "16:52", Border = Square(41000000, 484000, 1305000, 20, 20) };
             MSF.ZoneAndTerritory = zone;
+            // A zone set picked before stays current; the form's "Чертеж" makes its own document current.
+            MSF.Zones = new ClassZones { ID = NewId() };
 
-            Run(() => Assert.True(ach.CreateDraftZone(zone, new ProgressBar())), Choose(0));
+            Func<Form, DialogResult> choose = Choose(0);
+            Run(() => Assert.True(fixture.Task.CallFrmZT(true)), form =>
+            {
+                FormZoneAndTerritory zt = form as FormZoneAndTerritory;
+                if (zt == null) return choose(form);
+                // Pressed once the answer has returned, so that the layer's own dialog is answered too.
+                zt.BeginInvoke(new Action(() =>
+                {
+                    zt.tabControl.SelectedTab = zt.tabPageReport;
+                    All(zt).OfType<Button>().Single(b => b.Text == "Чертеж").PerformClick();
+                }));
+                return DialogResult.None;
+            });
             MapDoc site = Site("draft");
             Assert.Equal(4, site.Objects.Count(o => o.Excode == 40102001));
             Assert.Equal(4, site.Objects.Count(o => o.Excode == 40101003));

@@ -133,13 +133,18 @@ namespace IxroTor.Tests
             string tag = Guid.NewGuid().ToString("N");
             int changed = MSF.SelectSeq("insert into tclient (NAME) values (:0)", "изменить " + tag);
             int deleted = MSF.SelectSeq("insert into tclient (NAME) values (:0)", "удалить " + tag);
+            int count = MSF.SelectInt32("select count(*) from tclient");
             string title = null;
             using (Dialogs d = new Dialogs(form =>
             {
                 title = form.Text;
-                DataTable table = (DataTable)All(form).OfType<DataGridView>().Single().DataSource;
+                DataGridView grid = All(form).OfType<DataGridView>().Single();
+                DataTable table = (DataTable)grid.DataSource;
                 Func<int, DataRow> row = id => table.Rows.Cast<DataRow>().Single(r => MSF.ConvertToInt32(r["ID"]) == id);
-                table.Rows.Add(null, "новый " + tag);
+                // A name typed into an added row; a second added row stays empty and is not written.
+                Press(form, "Добавить");
+                grid.EditingControl.Text = "новый " + tag;
+                Press(form, "Добавить");
                 row(changed)["NAME"] = "изменен " + tag;
                 row(deleted).Delete();
                 ((Button)form.AcceptButton).PerformClick();
@@ -153,6 +158,55 @@ namespace IxroTor.Tests
             Assert.Equal(1, MSF.SelectInt32("select count(*) from tclient where NAME = :0", "новый " + tag));
             Assert.Equal("изменен " + tag, MSF.SelectObj("select NAME from tclient where ID = :0", changed));
             Assert.Null(MSF.SelectObj("select NAME from tclient where ID = :0", deleted));
+            Assert.Equal(count, MSF.SelectInt32("select count(*) from tclient"));
+        }
+
+        [Fact]
+        public void SGPMapsAreLoadedIntoTheTableAndWrittenBackToTheTempFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "menu-sgp-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string name = "sgp" + Guid.NewGuid().ToString("N") + ".sit", site = Path.Combine(dir, name);
+            string text = "map sgp\nrsc sample.rsc\nscale 500\nobject 1 40120 POINT IDDOUBLE2\npoint 1 2\n";
+            File.WriteAllText(site, text);
+            string saved = Path.Combine(MSF.TempPath, "SGP", Path.GetFileNameWithoutExtension(name) + ".sit");
+            object stored = 0;
+            // The menu's command is the first after the start: the map side is not handed on yet.
+            MSF.ACH = null;
+            using (Dialogs d = new Dialogs(form =>
+            {
+                if (!(form is FormManual)) return Dialogs.OpenFile(form, site);
+                // Pressed once the answer has returned, so that the dialogs they open are answered too.
+                form.BeginInvoke(new Action(() =>
+                {
+                    try
+                    {
+                        DataGridView grid = All(form).OfType<DataGridView>().Single();
+                        grid.CurrentCell = null;
+                        Press(form, "Загрузить карту…");
+                        stored = MSF.SelectObj("select ID from tsgp where NAME = :0", name);
+                        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.rsc"), Path.Combine(dir, "sample.rsc"));
+                        grid.CurrentCell = null;
+                        Press(form, "Загрузить карту…");
+                        grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => name.Equals(r.Cells["NAME"].Value)).Cells["NAME"];
+                        Press(form, "Выгрузить");
+                    }
+                    finally
+                    {
+                        form.DialogResult = DialogResult.Cancel;
+                    }
+                }));
+                return DialogResult.None;
+            }))
+            {
+                fixture.Click("SGPMenuItem_Click", "Карты для СГП");
+                Assert.Contains("MessageBox: Ошибка Загрузить карту " + site + ": рядом с картой нет ее классификатора", d.Seen);
+                Assert.Contains("MessageBox: " + saved, d.Seen);
+            }
+            Assert.Null(stored);
+            Assert.NotNull(MSF.SelectObj("select BODY from tsgp where NAME = :0", name));
+            Assert.Equal(text, File.ReadAllText(saved));
+            Assert.True(File.Exists(Path.Combine(MSF.TempPath, "SGP", "sample.rsc")));
         }
 
         [Fact]

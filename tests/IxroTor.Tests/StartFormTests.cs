@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using AppComHelper;
 using MainDll.MP_v09;
@@ -13,7 +14,8 @@ namespace IxroTor.Tests
     /// <summary>
     /// The boundary-plan form and the map: a new plan's parcel border read from the map, the
     /// selection brought into the plan ("Выбрать на карте") and contours added to a parcel
-    /// ("Контуры с карты"), each through the task's select actions as the user drives them.
+    /// ("Контуры с карты") from the form reopened by the start command, each through the task's
+    /// select actions as the user drives them.
     /// </summary>
     [Collection("task")]
     public class StartFormTests : IDisposable
@@ -62,6 +64,16 @@ namespace IxroTor.Tests
             All(form).OfType<Button>().Single(b => b.Text == text).PerformClick();
         }
 
+        /// <summary>The host's message loop goes on for a moment: the map work that a form left to it runs.</summary>
+        private static void Loop()
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                Thread.Sleep(10);
+                Application.DoEvents();
+            }
+        }
+
         private static ListView Fields(Form form)
         {
             return All(form).OfType<ListView>().Single();
@@ -78,12 +90,27 @@ namespace IxroTor.Tests
             }
         }
 
-        /// <summary>"Выполнить операцию" of the action's right-click menu; the plan form it reopens is closed.</summary>
-        private List<string> Execute(object action)
+        /// <summary>
+        /// "Выполнить операцию" of the action's right-click menu; the plan form it reopens gets the
+        /// answer (Cancel when none). The host's message loop then runs what the form left to it.
+        /// </summary>
+        private List<string> Execute(object action, Func<Form, DialogResult> answer = null)
         {
-            using (Dialogs d = new Dialogs(form => DialogResult.Cancel))
+            using (Dialogs d = new Dialogs(answer ?? (form => DialogResult.Cancel)))
             {
                 action.GetType().GetMethod("ExecuteMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(action, new object[] { null, EventArgs.Empty });
+                Loop();
+                return d.Seen;
+            }
+        }
+
+        /// <summary>The start command (Стартовая) reopens the plan's form, which gets the answer; then the host's loop runs.</summary>
+        private List<string> Restart(Func<Form, DialogResult> answer)
+        {
+            using (Dialogs d = new Dialogs(answer))
+            {
+                Assert.Equal(1, fixture.Task.GetAction(MyTask.CMB_START, 1));
+                Loop();
                 return d.Seen;
             }
         }
@@ -124,6 +151,10 @@ namespace IxroTor.Tests
             Assert.Equal(new[] { "FormMegPlan_v09" }, Pick(key, form =>
             {
                 mp = MSF.MP9;
+                return DialogResult.Cancel;
+            }));
+            Assert.Equal(new[] { "FormMegPlan_v09" }, Restart(form =>
+            {
                 Press(form, "Выбрать на карте");
                 return DialogResult.Cancel;
             }));
@@ -152,6 +183,10 @@ namespace IxroTor.Tests
             Assert.Equal(new[] { "FormMegPlan_v09" }, Pick(key, form =>
             {
                 mp = MSF.MP9;
+                return DialogResult.Cancel;
+            }));
+            Assert.Equal(new[] { "FormMegPlan_v09" }, Restart(form =>
+            {
                 Fields(form).Items.Cast<ListViewItem>().Single(i => i.Text.StartsWith("Участок")).Selected = true;
                 Press(form, "Контуры с карты");
                 return DialogResult.Cancel;
@@ -163,7 +198,13 @@ namespace IxroTor.Tests
             fixture.Pick(c1);
             fixture.Pick(c2);
 
-            Assert.Equal(new[] { "FormMegPlan_v09" }, Execute(action));
+            // A button of the form reopened after the execution starts its mode.
+            Assert.Equal(new[] { "FormMegPlan_v09" }, Execute(action, form =>
+            {
+                Press(form, "Выбрать на карте");
+                return DialogResult.Cancel;
+            }));
+            Assert.IsType<TMyActionSelectObjectsOnMap>(fixture.Task.FAction);
             Assert.Equal(3, parcel.Border.ContourCount);
             Assert.Equal(1500, parcel.Area);
             Assert.Equal(parcel.GUID.ToString(), Sem(c2, 34005));

@@ -134,13 +134,17 @@ namespace IxroTor.Tests
 
             using (new Dialogs(Answer(ObjType.SOO)))
                 Assert.Equal(1, PickIn(MyTask.CMB_TP_C, construction));
-            Assert.IsType<ClassConstruction_v07>(Assert.Single(ClassTP_v07.Create(SemanticGuid(construction, 34010), null).Objects));
+            ClassOKS_v07 obj = Assert.IsType<ClassConstruction_v07>(Assert.Single(ClassTP_v07.Create(SemanticGuid(construction, 34010), null).Objects));
+            // Both kinds take their border from the map, as a building does.
+            double[] xs = { 481200, 481190, 481190, 481200, 481200 };
+            Assert.Equal(xs, Assert.Single(obj.Border.Polys).Points.Select(p => p.Coord.X));
 
             using (new Dialogs(Answer(ObjType.OKN)))
                 Assert.Equal(1, PickIn(MyTask.CMB_TP_U, uncompleted));
             ClassTP_v07 tp = ClassTP_v07.Create(SemanticGuid(uncompleted, 34010), null);
             Assert.Equal(ObjType.OKN, tp.Type);
-            Assert.IsType<ClassUncompleted_v07>(Assert.Single(tp.Objects));
+            obj = Assert.IsType<ClassUncompleted_v07>(Assert.Single(tp.Objects));
+            Assert.Equal(xs, Assert.Single(obj.Border.Polys).Points.Select(p => p.Coord.X));
         }
 
         [Fact]
@@ -177,7 +181,7 @@ namespace IxroTor.Tests
         }
 
         [Fact]
-        public void TechPlansButtonEditsThePropertyList()
+        public void TechPlansAndBordersButtonsEditTheirTables()
         {
             string name = "ТП " + Guid.NewGuid();
             using (Dialogs d = new Dialogs(form =>
@@ -189,9 +193,11 @@ namespace IxroTor.Tests
             }))
             {
                 Assert.Equal(1, fixture.Task.GetAction(MyTask.CMB_TP_P, 1));
-                Assert.Equal(new[] { "FormManual" }, d.Seen);
+                Assert.Equal(1, fixture.Task.GetAction(MyTask.CMB_KP_B, 1));
+                Assert.Equal(new[] { "FormManual", "FormManual" }, d.Seen);
             }
             Assert.Equal(1, MSF.SelectInt32("select count(*) from tproperty where NAME = :0", name));
+            Assert.Equal(1, MSF.SelectInt32("select count(*) from tzone where NAME = :0", name));
         }
 
         [Fact]
