@@ -678,10 +678,10 @@ namespace IxroTor
 
                         if (contour != null)
                         {
-                            MapAccess.mapAppendSemantic(hObj, (int)AppComHelper.IDS.GroupBordersZone, zone.Index.ToString(), 18);
+                            MapAccess.mapSemanticUpdate(hObj, (int)AppComHelper.IDS.GroupBordersZone, zone.Index.ToString(), 18);
                             // The index is the contour count before the add, so it is zero-based:
                             // the first contour of a zone is tagged 0.
-                            MapAccess.mapAppendSemantic(hObj, (int)AppComHelper.IDS.IndexInGroupBorderZone, zone.Border.Contours.Count.ToString(), 18);
+                            MapAccess.mapSemanticUpdate(hObj, (int)AppComHelper.IDS.IndexInGroupBorderZone, zone.Border.Contours.Count.ToString(), 18);
 
                             zone.Border.Contours.Add(contour);
                         }
@@ -765,7 +765,7 @@ namespace IxroTor
                 MapAccess.mapAppendSemantic(selObj, (int)AppComHelper.IDS.Zone_KP, AppComHelper.MSF.Zones.ID.ToString(), 18);
                 // The group number is the zone count before the add, i.e. the zero-based index the
                 // new zone gets in Zones.
-                MapAccess.mapAppendSemantic(selObj, (int)AppComHelper.IDS.GroupBordersZone, AppComHelper.MSF.Zones.Zones.Count.ToString(), 18);
+                MapAccess.mapSemanticUpdate(selObj, (int)AppComHelper.IDS.GroupBordersZone, AppComHelper.MSF.Zones.Zones.Count.ToString(), 18);
                 // The object is committed before the database update and again after it. The map
                 // then holds the new semantics whether or not UpdateBorderBD changes the object.
                 MapAccess.mapCommitObject(selObj);
@@ -1012,6 +1012,7 @@ namespace IxroTor
                     if (MapAccess.mapSeekSelectObjectCount(hMap, hSelCon) == 1)
                         return MapAccess.mapSeekSelectObject(hMap, hObj, hSelCon, SEEKTYPE.FIRST);
                 }
+                MapAccess.mapFreeObject(hObj);
                 return 0;
             }
             finally
@@ -1048,7 +1049,10 @@ namespace IxroTor
                     return cadastral;
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                AppComHelper.MSF.WriteError("GetCadastarlMultyContour_v06", e);
+            }
             
             return null;
         }

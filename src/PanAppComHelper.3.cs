@@ -165,7 +165,7 @@ namespace IxroTor
                     { hDraft = MapAccess.mapOpenSiteForMap(this.hMap, draftPath); }
                     if (hDraft == 0)
                     {
-                        if (this.enginer.X509Cert == null) { return false; }
+                        if (this.enginer.X509Cert == null) { MPLF.OpenSiteForMap(this.hMap, params_map); return false; }
                         createDraftMp.CreateDraftMP(scale);
                         List<PointDraft> ListPoints = createDraftMp.PointNT.Values.ToList();
                         List<EdgeDraft> ListEdge = createDraftMp.ListEdge;
@@ -184,7 +184,7 @@ namespace IxroTor
                         createSite.SecondMainParallel = 0.0;
                         createSite.AxisMeridian = 0.0;
                         createSite.MainPointParallel = 0.0;
-                        if (this.enginer.X509Cert == null) { return false; }
+                        if (this.enginer.X509Cert == null) { MPLF.OpenSiteForMap(this.hMap, params_map); return false; }
                         hDraft = MapAccess.mapCreateAndAppendSite(this.hMap, draftPath, cPath, ref createSite);
                         // Throwing here sends the failure into the catch block, which restores the
                         // detached sites and logs the error.
@@ -477,7 +477,7 @@ namespace IxroTor
                 { hGeodesic = MapAccess.mapOpenSiteForMap(this.hMap, geoPath); }
                 if (hGeodesic == 0)
                 {
-                    if (this.enginer.X509Cert == null) { return false; }
+                    if (this.enginer.X509Cert == null) { MPLF.OpenSiteForMap(this.hMap, params_map); return false; }
                     if (MSF.MP9.Draft == null || MSF.MP9.Draft.Empty || !MSF.MP9.Draft.SaveFile(MSF.TempPath))
                     { throw new Exception("Ошибка файлов \"Чертежа\""); }
                     CREATESITE createSite = new CREATESITE();
@@ -490,7 +490,7 @@ namespace IxroTor
                     createSite.SecondMainParallel = 0.0;
                     createSite.AxisMeridian = 0.0;
                     createSite.MainPointParallel = 0.0;
-                    if (this.enginer.X509Cert == null) { return false; }
+                    if (this.enginer.X509Cert == null) { MPLF.OpenSiteForMap(this.hMap, params_map); return false; }
                     hGeodesic = MapAccess.mapCreateAndAppendSite(this.hMap, geoPath, cPath, ref createSite);
                     if (hGeodesic == 0) { throw new Exception("Ошибка создания \"СГП\""); }
                     DialogResult rs = DialogResult.No;
@@ -526,6 +526,7 @@ namespace IxroTor
                             MapAccess.mapDeleteSelectContext(hSelect);
                         }
                         MapAccess.mapCloseSiteForMap(this.hMap, hDraft);
+                        hDraft = 0;
                         MPLF.MapDeleteFile(MSF.TempPath, "draft");
                     }
                     string sgpPath = Path.Combine(MSF.TempPath, "SGP");
@@ -556,6 +557,7 @@ namespace IxroTor
                             MapAccess.mapDeleteSelectContext(hSelect);
                         }
                         MapAccess.mapCloseSiteForMap(this.hMap, hSGP);
+                        hSGP = 0;
                         ground.SGP.DeleteFile(sgpPath);
                     }
                     else if (ground.Geodesics != null)

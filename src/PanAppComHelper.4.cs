@@ -59,9 +59,11 @@ namespace IxroTor
                 // failed.
                 if (hMapOther == 0)
                 {
-                    // Without a certificate the method returns false and logs nothing.
+                    // Without a certificate the method reopens the closed sites and returns false,
+                    // logging nothing.
                     if (ground.Engine.X509Cert == null)
                     {
+                        MPLF.OpenSiteForMap(hMap, NameObj);
                         return false;
                     }
                     if (MSF.MP9.Draft == null || MSF.MP9.Draft.Empty || !MSF.MP9.Draft.SaveFile(MSF.TempPath, 0))
@@ -88,6 +90,8 @@ namespace IxroTor
 
                     if (enginer.X509Cert == null)
                     {
+                        MapAccess.mapCloseSiteForMap(hMap, hMapDefine);
+                        MPLF.OpenSiteForMap(hMap, NameObj);
                         return false;
                     }
 
@@ -374,6 +378,7 @@ namespace IxroTor
                 {
                     if (enginer.X509Cert == null)
                     {
+                        MPLF.OpenSiteForMap(hMap, NameObj);
                         return false;
                     }
 
@@ -403,6 +408,7 @@ namespace IxroTor
 
                     if (enginer.X509Cert == null)
                     {
+                        MPLF.OpenSiteForMap(hMap, NameObj);
                         return false;
                     }
                     string rscName = System.IO.Path.Combine(MapAccess.netGetMapPath(hMap), MapAccess.netGetRscName(MapAccess.mapGetRscIdent(hMap, hMap)));

@@ -264,6 +264,7 @@ namespace IxroTor
                 {
                     if (this.enginer.X509Cert == null)
                     {
+                        MPLF.OpenSiteForMap(this.hMap, registerObjs);
                         return false;
                     }
                     // Unlike the schema build, an empty draft is not rejected here. Only a missing
@@ -286,6 +287,7 @@ namespace IxroTor
                     };
                     if (this.enginer.X509Cert == null)
                     {
+                        MPLF.OpenSiteForMap(this.hMap, registerObjs);
                         return false;
                     }
                     string sitFile = Path.Combine(MSF.TempPath, MSF.TP7.Draft.Rsc_Name);
@@ -381,7 +383,7 @@ namespace IxroTor
                         finally
                         {
                             MapAccess.mapCloseSiteForMap(this.hMap, st);
-                            MPLF.MapDeleteFile(MSF.TempPath, techPlan.SGP.Type);
+                            MPLF.MapDeleteFile(path, techPlan.SGP.Type);
                         }
                     }
                     else if (techPlan.Geodesics != null)
@@ -447,7 +449,7 @@ namespace IxroTor
 
                     List<EDGE> lengths = new List<EDGE>();
                     EDGE min = new EDGE();
-                    // 100000.0 marks that no distance has been found yet, and the check below uses
+                    // 100000.0 marks that no distance has been found yet, and the checks below use
                     // it to tell whether any candidate was measured. A distance of 100000 or more
                     // never becomes the minimum.
                     double minL = 100000.0;
@@ -496,8 +498,8 @@ namespace IxroTor
                         }
                     }
                     // Schematic mode draws only the shortest edge, plus a 40063000 point at its
-                    // border-point end.
-                    if (dr == DialogResult.Yes)
+                    // border-point end, once an edge was measured.
+                    if (dr == DialogResult.Yes && minL != 100000.0)
                     {
                         lengths.Add(min);
                         int iObject = MapAccess.mapCreateSiteObject(this.hMap, geodesic, KIND.IDDOUBLE2, 1);
@@ -652,6 +654,7 @@ namespace IxroTor
                 {
                     if (this.enginer.X509Cert == null)
                     {
+                        MPLF.OpenSiteForMap(this.hMap, registerObjs);
                         return false;
                     }
                     draftB.Create(scale);
@@ -673,6 +676,7 @@ namespace IxroTor
                     };
                     if (this.enginer.X509Cert == null)
                     {
+                        MPLF.OpenSiteForMap(this.hMap, registerObjs);
                         return false;
                     }
                     draft = MapAccess.mapCreateAndAppendSite(this.hMap, filename_sitF, RscFile, ref createSite);

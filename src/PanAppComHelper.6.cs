@@ -196,7 +196,7 @@ namespace IxroTor {
                 }
                 
                 if (hMap == 0) { 
-                    if (enginer.X509Cert == null) { return false; }
+                    if (enginer.X509Cert == null) { MPLF.OpenSiteForMap(this.hMap, paramOpenSite); return false; }
                     DialogResult msgResult = DialogResult.No;
                     // The question is asked only when the SCHEMA setting is 1, and defaults to No.
                     // Otherwise msgResult stays No and the full draft is always used.
@@ -242,7 +242,7 @@ namespace IxroTor {
                         finally {
                             MapAccess.mapFreeObject(obj); MapAccess.mapDeleteSelectContext(ctxLine);
                         }
-                        MapAccess.mapCloseSiteForMap(this.hMap, drContext);
+                        MapAccess.mapCloseSiteForMap(this.hMap, drContext); drContext = 0;
                         MPLF.MapDeleteFile(MSF.TempPath, "draft");
                     }
                     string dir = Path.Combine(MSF.TempPath, "SGP");
@@ -269,7 +269,7 @@ namespace IxroTor {
                         finally {
                             MapAccess.mapFreeObject(obj); MapAccess.mapDeleteSelectContext(ctxLine);
                         }
-                        MapAccess.mapCloseSiteForMap(this.hMap, context);
+                        MapAccess.mapCloseSiteForMap(this.hMap, context); context = 0;
                         build.Parent.SGP.DeleteFile(dir);
                     }
                     else if (build.Parent.GeodesicsSpecified) {
@@ -325,8 +325,8 @@ namespace IxroTor {
                     List<EDGE> listEdge = new List<EDGE>();
                     EDGE edgeForDraft = new EDGE();
                     // 100000 is a sentinel. It stays unchanged when no survey point and no P-type
-                    // boundary point are found, and then the length label is skipped. Edges of
-                    // 100000 or longer are never chosen.
+                    // boundary point are found, and then the schematic edge and the length label are
+                    // skipped. Edges of 100000 or longer are never chosen.
                     double newLenght = 100000;
                     if (build.Parent.GeodesicsSpecified) {
                         foreach (ClassGeodesic geod in build.Parent.Geodesics) {
@@ -359,8 +359,8 @@ namespace IxroTor {
                         }
                     }
                     // In schematic mode only the shortest edge is drawn, with a point of code
-                    // 40063000 at its boundary end (point2).
-                    if (msgResult == DialogResult.Yes) {
+                    // 40063000 at its boundary end (point2), once an edge was found.
+                    if (msgResult == DialogResult.Yes && newLenght != 100000) {
                         listEdge.Add(edgeForDraft);
                         int geodObj = MapAccess.mapCreateSiteObject(this.hMap, hMap, KIND.IDDOUBLE2, 1);
                         try {

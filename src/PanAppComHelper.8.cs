@@ -171,7 +171,7 @@ namespace IxroTor
                                                 if (parts != null)
                                                 {
                                                     newScale = MSF.ConvertToInt32(parts[0]);
-                                                    angle = MSF.ConvertToInt32(parts[1]);
+                                                    angle = MSF.ConvertToInt32(parts.ElementAtOrDefault(1));
                                                 }
                                             }
                                             else
@@ -310,7 +310,7 @@ namespace IxroTor
                                 DFrame frame_print = frame.Centre.GetFrameFromSheet(sheet, scale_print);
                                 string[] names = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame_print, scale_print);
                                 if (names != null)
-                                    lst.Add(GetStrJpgFile(names) + "|" + scale.ToString());
+                                    lst.Add(GetStrJpgFile(names) + "|" + scale_print.ToString());
 
                                 int ctxt = MPLF.CreateSiteSelectContext(hMap, map_id, OBJLOCAL.SQUARE, "OPISANIE");
                                 try
@@ -344,7 +344,7 @@ namespace IxroTor
                                                     DFrame frame_print2 = MPLF.CreateMultiContour(tobj).Frame.Expand(2, scale2);
                                                     string[] names2 = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame_print2, scale2);
                                                     if (names2 != null)
-                                                        lst.Add(GetStrJpgFile(names2) + "|" + scale.ToString());
+                                                        lst.Add(GetStrJpgFile(names2) + "|" + scale2.ToString());
 
 
                                                 }
@@ -373,7 +373,7 @@ namespace IxroTor
                                 DFrame frame_print = frame.Centre.GetFrameFromSheet(sheet, scale_mason);
                                 string[] names = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame_print, scale_mason);
                                 if (names != null)
-                                    lst.Add(GetStrJpgFile(names) + "|" + scale.ToString());
+                                    lst.Add(GetStrJpgFile(names) + "|" + scale_mason.ToString());
                                 // The second image frames the TP7 or MP9 plan frame, drawn from
                                 // the geodesic site that is open now.
                                 DFrame frame2 = vp == VP.TP ? MSF.TP7.Frame : MSF.MP9.Frame;
@@ -381,7 +381,7 @@ namespace IxroTor
                                 frame2 = frame2.Centre.GetFrameFromSheet(sheet, scale_plan);
                                 string[] names2 = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame2, scale_plan);
                                 if (names2 != null)
-                                    lst.Add(GetStrJpgFile(names2) + "|" + scale.ToString());
+                                    lst.Add(GetStrJpgFile(names2) + "|" + scale_plan.ToString());
                             }
                         }
                         finally
@@ -470,7 +470,7 @@ namespace IxroTor
                                 DFrame frame_print = frame.Centre.GetFrameFromSheet(sheet, scale_print);
                                 string[] names = MapAccess.PaintToBmp(customPaperSize,customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame_print, scale_print);
                                 if (names != null)
-                                    lst.Add(GetStrJpgFile(names) + "|" + scale.ToString());
+                                    lst.Add(GetStrJpgFile(names) + "|" + scale_print.ToString());
 
                                 int ctxt = MPLF.CreateSiteSelectContext(hMap, map_id, OBJLOCAL.SQUARE, "OPISANIE");
                                 try
@@ -499,7 +499,7 @@ namespace IxroTor
                                                     DFrame frame_print2 = MPLF.CreateMultiContour(tobj).Frame.Expand(2, scale2);
                                                     string[] names2 = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame_print2, scale2);
                                                     if (names2 != null)
-                                                        lst.Add(GetStrJpgFile(names2) + "|" + scale.ToString());
+                                                        lst.Add(GetStrJpgFile(names2) + "|" + scale2.ToString());
 
 
                                                 }
@@ -525,14 +525,14 @@ namespace IxroTor
                                 DFrame frame_print = frame.Centre.GetFrameFromSheet(sheet, scale_mason);
                                 string[] names = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame_print, scale_mason);
                                 if (names != null)
-                                    lst.Add(GetStrJpgFile(names) + "|" + scale.ToString());
+                                    lst.Add(GetStrJpgFile(names) + "|" + scale_mason.ToString());
                                 // The plan image uses oks.Frame where the VP overload uses the TP7
                                 // or MP9 frame.
                                 int scale_plan = MPLF.GetScale(oks.Frame, sheet,1.3f);
                                 DFrame frame2 = oks.Frame.Centre.GetFrameFromSheet(sheet, scale_plan);
                                 string[] names2 = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame2, scale_plan);
                                 if (names2 != null)
-                                    lst.Add(GetStrJpgFile(names2) + "|" + scale.ToString());
+                                    lst.Add(GetStrJpgFile(names2) + "|" + scale_plan.ToString());
                             }
                         }
                         finally
@@ -728,7 +728,7 @@ namespace IxroTor
                                                 if (parts != null)
                                                 {
                                                     newScale = MSF.ConvertToInt32(parts[0]);
-                                                    angle = MSF.ConvertToInt32(parts[1]);
+                                                    angle = MSF.ConvertToInt32(parts.ElementAtOrDefault(1));
                                                 }
                                             }
                                             else

@@ -123,7 +123,7 @@ namespace IxroTor
                                                     picFile = MapAccess.PaintToBmp(customPaperSize,
                                                         customPaperOrientation, hMap, path + (id++).ToString(), nframe, nscale, 0);
                                                     if (picFile != null)
-                                                        files.Add(GetStrJpgFile(picFile) + "|" + scale.ToString());
+                                                        files.Add(GetStrJpgFile(picFile) + "|" + nscale.ToString());
                                                 }
                                             }
                                             finally
@@ -150,14 +150,14 @@ namespace IxroTor
                                 picFile = MapAccess.PaintToBmp(customPaperSize,
                                     customPaperOrientation, hMap, path + (id++).ToString(), outLeftFrame, scaleLeft, 0);
                                 if (picFile != null)
-                                    files.Add(GetStrJpgFile(picFile) + "|" + scale.ToString());
+                                    files.Add(GetStrJpgFile(picFile) + "|" + scaleLeft.ToString());
                                 int scaleRigth = MPLF.GetScale(frame, size, 1.3f);
                                 centre = frame.Centre;
                                 DFrame outRightFrame = centre.GetFrameFromSheet(size, scaleRigth);
                                 picFile = MapAccess.PaintToBmp(customPaperSize,
                                     customPaperOrientation, hMap, path + (id++).ToString(), outRightFrame, scaleRigth, 0);
                                 if (picFile != null)
-                                    files.Add(GetStrJpgFile(picFile) + "|" + scale.ToString());
+                                    files.Add(GetStrJpgFile(picFile) + "|" + scaleRigth.ToString());
                             }
                         }
                         finally

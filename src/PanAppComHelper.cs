@@ -561,8 +561,8 @@ namespace IxroTor
                         lSemantic.Add(new SEMANTIC(SemanticType.Type, type));
                         switch (sem)
                         {
-                            case 34008: lSemantic.Add(new SEMANTIC(SemanticType.ZONEGUID, guid)); break;
-                            case 34009: lSemantic.Add(new SEMANTIC(SemanticType.PARCELGUID, guid)); break;
+                            case 34010: lSemantic.Add(new SEMANTIC((SemanticType)IDS.TP_GUID, guid)); break;
+                            case 34011: lSemantic.Add(new SEMANTIC((SemanticType)IDS.MP_GUID, guid)); break;
                             case 32900: lSemantic.Add(new SEMANTIC(SemanticType.SKGUID, guid)); break;
                         }
 
@@ -600,7 +600,9 @@ namespace IxroTor
         }
 
         /// <summary>
-        /// Same steps as the Guid overload, with the main identifier given as a string.
+        /// Same steps as the Guid overload, with the main identifier given as a string. It is kept
+        /// in 34008 for OKS and zones and 34009 for parcels and parts, as the string overload of
+        /// GetBorder stamps it.
         /// </summary>
         public void SetBorder(ObjType type, string guid, Guid guid_obj, Guid guid_sub, ClassBorder border)
         {
@@ -615,11 +617,11 @@ namespace IxroTor
                     case ObjType.Zone:
                     case ObjType.SpatialData:
                     case ObjType.ZoneSub:
-                        sem = 34010;
+                        sem = 34008;
                         break;
                     case ObjType.Parcel:        //Parcel
                     case ObjType.ParcelSub:        //SubParcel
-                        sem = 34011;
+                        sem = 34009;
                         break;
                     case ObjType.Source:
                     case ObjType.SourceSub:

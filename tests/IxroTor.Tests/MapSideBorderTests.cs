@@ -211,7 +211,15 @@ namespace IxroTor.Tests
             Assert.Null(Obj(copy));
             MapObject created = MapAccess.GetMap(fixture.HMap).Objects.Single(o => Sem(o, 34007) == added.GUID.ToString());
             Assert.Equal(parcel.ToString(), Sem(created, 34005));
+            Assert.Equal(mp.ToString(), Sem(created, 34011));
             Assert.Equal(5, created.Subjects[0].Count);
+
+            // By the parcel's id: a new contour gets the id in 34009, the plan's objects keep its GUID.
+            ClassContour byId = new ClassContour(Ring(482300, 1303000));
+            border.Contours.Add(byId);
+            Ach.SetBorder(ObjType.Parcel, "ЗУ-9", parcel, Guid.Empty, border);
+            Assert.Equal("ЗУ-9", Sem(MapAccess.GetMap(fixture.HMap).Objects.Single(o => Sem(o, 34007) == byId.GUID.ToString()), 34009));
+            Assert.Equal(mp.ToString(), Sem(key, 34011));
         }
 
         [Fact]
@@ -399,7 +407,7 @@ namespace IxroTor.Tests
         {
             MSF.Zones = new ClassZones { ID = NewId() };
             ClassZone zone = new ClassZone { Index = 2 };
-            int a = Add(Zone, 482000, 1303900, "34301 99");
+            int a = Add(Zone, 482000, 1303900, "34301 99", "34001 5", "34002 7");
             int b = Add(Zone, 482050, 1303900);
             int other = Add(Parcel, 482100, 1303900);
             Select(a, b, other);
@@ -408,8 +416,8 @@ namespace IxroTor.Tests
 
             Assert.Equal(2, zone.Border.ContourCount);
             Assert.Equal(new[] { MSF.Zones.ID.ToString() }, Obj(a).Semantics.Where(s => s.Key == 34301).Select(s => s.Value));
-            Assert.Equal("2", Sem(a, 34001));
-            Assert.Equal("0", Sem(a, 34002));
+            Assert.Equal(new[] { "2" }, Obj(a).Semantics.Where(s => s.Key == 34001).Select(s => s.Value));
+            Assert.Equal(new[] { "0" }, Obj(a).Semantics.Where(s => s.Key == 34002).Select(s => s.Value));
             Assert.Equal("1", Sem(b, 34002));
             Assert.Null(Sem(other, 34301));
         }
@@ -419,7 +427,7 @@ namespace IxroTor.Tests
         {
             int id = NewId();
             MSF.Zones = new ClassZones { ID = id };
-            int a = Add(Zone, 482000, 1304000);
+            int a = Add(Zone, 482000, 1304000, "34001 9");
             int b = Add(Zone, 482050, 1304000);
             int parcel = Add(Parcel, 482100, 1304000);
             Select(a, b);
@@ -432,7 +440,7 @@ namespace IxroTor.Tests
             {
                 ClassZone zone = MSF.Zones.Zones[i];
                 Assert.Equal(Sem(keys[i], 34007), zone.GUID.ToString());
-                Assert.Equal(i.ToString(), Sem(keys[i], 34001));
+                Assert.Equal(new[] { i.ToString() }, Obj(keys[i]).Semantics.Where(s => s.Key == 34001).Select(s => s.Value));
                 Assert.Equal(id.ToString(), Sem(keys[i], 34301));
                 Assert.Single(zone.Border.Contours);
             }
@@ -681,6 +689,9 @@ namespace IxroTor.Tests
             Assert.Contains("Ошибка CreateSchemaMP: Ошибка файлов \"Чертежа\"", log);
             Assert.Contains("Ошибка CreateGeodesicMP: Ошибка файлов \"Чертежа\"", log);
 
+            // Without a certificate nothing is built, and a user map open with the main one stays.
+            CREATESITE parm = new CREATESITE { MapName = "user" };
+            MapAccess.mapCreateAndAppendSite(fixture.HMap, Path.Combine(MSF.TempPath, "user.sit"), MapAccess.netGetMapPath(fixture.HMap) + "sample.rsc", ref parm);
             PropertyInfo cert = typeof(ClassEngine).GetProperty("X509Cert");
             X509Certificate2 own = Ach.Enginer.X509Cert;
             cert.SetValue(Ach.Enginer, null);
@@ -695,9 +706,10 @@ namespace IxroTor.Tests
                 cert.SetValue(Ach.Enginer, own);
             }
             Assert.Null(mp.Draft);
-            AssertLayerClosed("draft");
-            AssertLayerClosed("schema");
-            AssertLayerClosed("geodesic");
+            AssertLayerClosed("draft", "user.sit");
+            AssertLayerClosed("schema", "user.sit");
+            AssertLayerClosed("geodesic", "user.sit");
+            MapAccess.mapCloseSiteForMap(fixture.HMap, MapAccess.mapGetSiteIdent(fixture.HMap, 1));
         }
     }
 }

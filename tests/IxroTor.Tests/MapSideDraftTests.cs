@@ -246,6 +246,20 @@ namespace IxroTor.Tests
 
             Finish(false);
             Assert.Null(b.Geodesic);
+
+            // Drawn schematically with no projected point to measure to: no edge and no flag.
+            b.Border = Square(20000001, 482600, 1303600, 10, 10);
+            ExpTask.SetSetting("SCHEMA", "1");
+            try
+            {
+                Run(() => Assert.True(ach.CreateGeodesicTP_B(b)), form => DialogResult.Yes);
+            }
+            finally
+            {
+                ExpTask.SetSetting("SCHEMA", null);
+            }
+            Assert.DoesNotContain(Site("geodesic").Objects, o => o.Excode == 40230 || o.Excode == 40063000);
+            Finish(false);
         }
 
         #endregion
@@ -385,17 +399,20 @@ namespace IxroTor.Tests
             CustomPaperOrientation orient = CustomPaperOrientation.Portrait;
             string[] pictures = null;
 
-            // "No": one picture fitted to the whole network.
+            // "No": one picture fitted to the whole network, entered at the scale it is painted at.
             List<string> seen = Run(() => pictures = ach.CreateGeodesicPicture(VP.MP, ref paper, ref orient), Choose(0, 500, other: DialogResult.No));
             Assert.Equal("FrmSelectOp", seen[0]);
             Assert.StartsWith("MessageBox: Создать СГП с врезкой?", seen[1]);
-            AssertPicture(Path.Combine(MSF.TempPath, "geodesic0.jpg") + "|500", pictures.Single(), new Size(793, 1122));
+            AssertPicture(Path.Combine(MSF.TempPath, "geodesic0.jpg") + "|286", pictures.Single(), new Size(793, 1122));
 
             // "Yes": the network and the object's frame, each on half the sheet.
             ClassOKSDraft oks = new ClassOKSDraft { Border = Square(20000001, 485210, 1306210, 10, 10), Geodesic = geodesic };
             Run(() => pictures = ach.CreateGeodesicPicture(oks, ref paper, ref orient), Choose(0, 500, other: DialogResult.Yes));
             Assert.Equal(2, pictures.Length);
-            AssertPicture(Path.Combine(MSF.TempPath, "geodesic1.jpg") + "|500", pictures[1], new Size(793, 1122));
+            AssertPicture(Path.Combine(MSF.TempPath, "geodesic1.jpg") + "|88", pictures[1], new Size(793, 1122));
+            // Each half is entered at the scale it is fitted and painted at.
+            Run(() => pictures = ach.CreateGeodesicPicture(geodesic, oks.Frame, ref paper, ref orient), Choose(0, 500, other: DialogResult.Yes));
+            Assert.Equal(new[] { "geodesic0.jpg|405", "geodesic1.jpg|88" }, pictures.Select(Path.GetFileName));
 
             // "Cancel": nothing is painted.
             File.Delete(Path.Combine(MSF.TempPath, "geodesic0.jpg"));
@@ -550,6 +567,11 @@ namespace IxroTor.Tests
             mp.Draft = Layer("draft", "500_0_0", Line(40103001, 487000, 1308000, 487000, 1308010));
             CustomPaperSize paper = CustomPaperSize.A4;
             CustomPaperOrientation orient = CustomPaperOrientation.Portrait;
+            ClassOKSDraft b = NewOKS(Square(20000001, 487000, 1308000, 12, 10), null, null);
+            // A user map open with the main one stays open.
+            string other = Path.Combine(MSF.TempPath, "open" + Guid.NewGuid().ToString("N") + ".sit");
+            File.WriteAllText(other, "map open\nrsc sample.rsc\nscale 500\n");
+            MapAccess.mapOpenSiteForMap(fixture.HMap, other);
             PropertyInfo cert = typeof(ClassEngine).GetProperty("X509Cert");
             object saved = cert.GetValue(ach.Enginer);
             cert.SetValue(ach.Enginer, null);
@@ -560,17 +582,21 @@ namespace IxroTor.Tests
                     Assert.False(ach.CreateDraftTP(tp));
                     Assert.False(ach.CreateRedistribution(mp));
                     Assert.False(ach.CreateSRZUonKPT(mp));
+                    Assert.False(ach.CreateGeodesicTP(tp));
+                    Assert.False(ach.CreateDraftTP_B(b));
+                    Assert.False(ach.CreateGeodesicTP_B(b));
                     Assert.Null(ach.CreateDraftPicture(mp.Draft, new DOUBLEPOINT(487000, 1308005), ref paper, ref orient));
                     Assert.Null(ach.CreateSchemaPicture(VP.TP, "schema", ref paper, ref orient));
                 }, Choose(0));
-                Assert.Equal(new[] { "FrmSelectOp" }, seen);
+                Assert.Equal(new[] { "FrmSelectOp", "FrmSelectOp" }, seen);
+                Assert.Equal(0, fixture.Task.HSite);
+                Assert.Equal(new[] { other }, MapAccess.GetMap(fixture.HMap).Sites.Select(d => d.Path));
             }
             finally
             {
                 cert.SetValue(ach.Enginer, saved);
+                foreach (MapDoc d in MapAccess.GetMap(fixture.HMap).Sites.ToList()) MapAccess.mapCloseSiteForMap(fixture.HMap, d.Handle);
             }
-            Assert.Equal(0, fixture.Task.HSite);
-            Assert.Equal(0, MapAccess.mapGetSiteCount(fixture.HMap));
         }
 
         [Fact]
@@ -719,6 +745,19 @@ namespace IxroTor.Tests
             Assert.Equal(new[] { "schema0.jpg|500", "schema1.jpg|2000" }, pictures.Select(Path.GetFileName));
             Run(() => pictures = ach.CreateSchemaPicture(schema, new DFrame(487500, 1308500, 487510, 1308560), "schema", ref paper, ref orient), Choose(0, other: DialogResult.No));
             Assert.Equal(new[] { "schema0.jpg|500" }, pictures.Select(Path.GetFileName));
+
+            // "1000_" has a scale and no angle; each overload paints the inset at it.
+            NewTP(Square(20000001, 487500, 1308500, 10, 60)).Schema = Layer("schema", "schema", line, Inset("1000_", 487500, 1308550));
+            Run(() => pictures = ach.CreateSchemaPicture(VP.TP, "schema", ref paper, ref orient), Choose(0, other: DialogResult.Yes));
+            Assert.Equal(new[] { "schema0.jpg|500", "schema1.jpg|1000" }, pictures.Select(Path.GetFileName));
+            Run(() => pictures = ach.CreateSchemaPicture(MSF.TP7.Schema, new DFrame(487500, 1308500, 487510, 1308560), "schema", ref paper, ref orient), Choose(0, other: DialogResult.Yes));
+            Assert.Equal(new[] { "schema0.jpg|500", "schema1.jpg|1000" }, pictures.Select(Path.GetFileName));
+
+            // A geodesic plan's inset, after the overall picture, is entered at its own scale.
+            Func<Form, DialogResult> insets = Choose(0, other: DialogResult.Yes);
+            Run(() => pictures = ach.CreateGeodesicPicture(Layer("geodesic", "geodesic", line, Inset("1000", 487500, 1308550)), new DFrame(487500, 1308500, 487510, 1308560), ref paper, ref orient),
+                form => Dialogs.Describe(form).Contains("с врезкой?") ? DialogResult.No : insets(form));
+            Assert.Equal("geodesic2.jpg|1000", Path.GetFileName(pictures[1]));
         }
 
         [Fact]
