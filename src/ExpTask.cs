@@ -134,6 +134,7 @@ namespace IxroTor
                     i = 3;
                     // Hooked only after a certificate is chosen; the handler also refuses to load
                     // anything while cert is null.
+                    System.AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(AppDomain_AssemblyResolve);
                     System.AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AppDomain_AssemblyResolve);
                     i = 4;
                     // Gives a folder named ASKI directly inside the temp path.
@@ -268,6 +269,7 @@ namespace IxroTor
             if (rkSites != null)
             {
                 Object o = rkSites.GetValue(SettingName, null);
+                rkSites.Close();
                 return o;
             }
             return null;
@@ -291,6 +293,7 @@ namespace IxroTor
             }
             else
                 rkSites.DeleteValue(SettingName, false);
+            rkSites.Close();
         }
 
         //эта функция выполняется, когда .NET не находит требуемую библиотеку
@@ -302,8 +305,8 @@ namespace IxroTor
             {
                 string s1 = args.Name.Split(new char[] { ',' })[0].Trim();
                 // The second comma part is usually "Version=x.x.x.x"; versions are matched by
-                // substring.
-                string s2 = args.Name.Split(new char[] { ',' })[1].Trim();
+                // substring, and a simple name gives an empty one.
+                string s2 = (args.Name + ",").Split(new char[] { ',' })[1].Trim();
                 // MainDll must carry this assembly's own version.
                 if (s1.Equals("MainDll") && s2.Contains(Assembly.GetExecutingAssembly().GetName().Version.ToString())) return MyLoadLibrary(s1, Resources.MainDll_dll);
                 if (s1.Equals("CryptDll") && s2.Contains("2.0.0.2")) return MyLoadLibrary(s1, Resources.CryptDll_dll);

@@ -1841,7 +1841,7 @@ namespace IxroTor
                             MapAccess.mapCreateSubject(hModifyObj);
                         }
 
-                        for (int j = 1; j < MapAccess.mapPointCount(hobjIn, i); j++)
+                        for (int j = 1; j <= MapAccess.mapPointCount(hobjIn, i); j++)
                         {
                             DOUBLEPOINT t = new DOUBLEPOINT(MapAccess.mapXPlane(hobjIn, j, i), MapAccess.mapYPlane(hobjIn, j, i));
 

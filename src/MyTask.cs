@@ -1835,8 +1835,9 @@ namespace IxroTor
                     return 0;
                 }
                 zone_id = MSF.SelectSeq("insert into tzone (SNILS) values (:0)", PACH.Enginer.ShotSnils);
-                // The semantics are appended and committed again until semantic 34301 can be found
-                // on the object. An insert that returns 0 skips this step, and 0 is returned.
+                // The semantics are appended and committed once; when semantic 34301 cannot then be
+                // found on the object, 0 is returned. An insert that returns 0 skips this step, and
+                // 0 is returned.
                 while (zone_id != 0)
                 {
                     MapAccess.mapAppendSemantic(aObj, 34301, zone_id.ToString(), 18); //уникальный код Зоны
@@ -1847,6 +1848,7 @@ namespace IxroTor
                     {
                         break;
                     }
+                    zone_id = 0;
                 }
             }
             return zone_id;
@@ -2935,11 +2937,9 @@ namespace IxroTor
                                         case "П-2":
                                         case "ОП":
                                         case "ОП-М":
-                                            // The folder named after the zone code must exist
-                                            // under the chosen path. Directory.GetFiles throws
-                                            // DirectoryNotFoundException otherwise, and nothing in
-                                            // this handler catches it.
-                                            string[] vriFiles = Directory.GetFiles(Path.Combine(path, vri), "*.vri", SearchOption.TopDirectoryOnly);
+                                            // A zone code without its folder under the chosen
+                                            // path supplies nothing, as one without .vri files.
+                                            string[] vriFiles = Directory.Exists(Path.Combine(path, vri)) ? Directory.GetFiles(Path.Combine(path, vri), "*.vri", SearchOption.TopDirectoryOnly) : null;
                                             if (vriFiles != null && vriFiles.Length != 0)
                                             {
                                                 foreach(string vriFile in vriFiles)

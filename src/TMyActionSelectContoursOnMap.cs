@@ -154,9 +154,10 @@ namespace IxroTor
             GSelect = MapAccess.mapCreateSiteSelectContext(HMap, HMap);
             MapAccess.mapClearSample(GSelect);
             MapAccess.mapSelectObject(GSelect, -1, 0);
-            // The list is reset here, so a repeated Setup does not carry keys over from an earlier
-            // run.
+            // The list and the pick counter are reset here, so a repeated Setup does not carry
+            // keys over from an earlier run.
             ListHOBJ = new List<int>();
+            GCountHOBJs = 0;
         }//Setup
 
 

@@ -101,6 +101,19 @@ namespace IxroTor.Tests
             Assert.Equal(Set(hole), Set(a.Subjects[1]));
             Assert.Equal(Set(outerB), Set(b.Subjects[0]));
             Assert.Equal(source.Subjects.Sum(s => s.Count), created.Sum(o => o.Subjects.Sum(s => s.Count)));
+
+            // A copy of the object keeps every point of every path.
+            lastKey = Map.LastKey;
+            hObj = Handle(key);
+            try
+            {
+                Assert.True(MPLF.CopyObject(fixture.HMap, fixture.HMap, fixture.HMap, hObj));
+            }
+            finally
+            {
+                MapAccess.mapFreeObject(hObj);
+            }
+            Assert.Equal(source.Subjects, Assert.Single(NewObjects(lastKey)).Subjects);
         }
 
         [Fact]

@@ -126,10 +126,10 @@ namespace IxroTor.Tests
             Directory.CreateDirectory(Path.Combine(vriDir, "Ж-1"));
             File.WriteAllText(Path.Combine(vriDir, "Ж-1", "2.1.vri"), "Код=2.1\nВид=Основной\nНаименование=Малоэтажная жилая застройка\n");
 
-            // The account's border with its zone code, then the zones: a square with a triangular
+            // The account's border with a zone code that has no folder and its zone code, then the zones: a square with a triangular
             // hole and a square of the account, a square of another account, one without an
             // account, a parcel, and a zone object after it that the scan no longer reaches.
-            fixture.AddObject("object 0 2000000049 LINE IDDOUBLE2\nsem 32900 " + account + "\nsem 32901 Ж-1\npoint 483000 1302000\npoint 483000 1302040\n");
+            fixture.AddObject("object 0 2000000049 LINE IDDOUBLE2\nsem 32900 " + account + "\nsem 32905 Ж-2\nsem 32901 Ж-1\npoint 483000 1302000\npoint 483000 1302040\n");
             int[] keys =
             {
                 fixture.AddObject("object 0 41000000 SQUARE IDDOUBLE2\nsem 32900 " + account + "\npoint 483000 1302000\npoint 483000 1302040\npoint 483030 1302040\npoint 483030 1302000\npoint 483000 1302000\n" +
