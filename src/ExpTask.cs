@@ -178,8 +178,7 @@ namespace IxroTor
         /// </summary>
         public static String userGetTaskName(Int32 alanguage)
         {
-            string str = "модуль АС-КИ";
-            return str;
+            return "модуль АС-КИ";
         }
 
         /// <summary>
