@@ -14,11 +14,11 @@ namespace IxroTor
         #region Поля
 
         /// <summary>
-        /// w and h are shared by every caller of mapSetScale and are passed by reference to
+        /// viewX and viewY are shared by every caller of mapSetScale and are passed by reference to
         /// mapSetViewScale.
         /// </summary>
-        public static int w;
-        public static int h;
+        public static int viewX;
+        public static int viewY;
 
         #endregion
 
@@ -32,16 +32,16 @@ namespace IxroTor
         /// </summary>
         public static int GetScale(DFrame frame, System.Drawing.Size size, double k = 1.2f)
         {
-            var size1 = (int)Math.Round((frame.Height * 1000 * k / size.Height));
-            var size2 = (int)Math.Round((frame.Width * 1000 * k / size.Width));
+            var heightScale = (int)Math.Round((frame.Height * 1000 * k / size.Height));
+            var widthScale = (int)Math.Round((frame.Width * 1000 * k / size.Width));
             
-            if(size1 > size2)
+            if(heightScale > widthScale)
             {
-                return (int)size1;
+                return heightScale;
             }
             else
             {
-                return (int)size2;
+                return widthScale;
             }
         }
 
@@ -272,25 +272,25 @@ namespace IxroTor
             // Идентификатор родительского объекта
             if (objGuid != Guid.Empty)
             {
-                MapAccess.mapSemanticUpdate(aObj, 34005, objGuid.ToString(), 256);
+                MapAccess.mapSemanticUpdate(aObj, (int)IDS.CadastralObject, objGuid.ToString(), 256);
             }
 
             // Идентификатор связанного объекта
             if (subGuid != Guid.Empty)
             {
-                MapAccess.mapSemanticUpdate(aObj, 34006, subGuid.ToString(), 256);
+                MapAccess.mapSemanticUpdate(aObj, (int)IDS.CadastralObjectPart, subGuid.ToString(), 256);
             }
 
             // Идентификатор контура
             if (conGuid != Guid.Empty)
             {
-                MapAccess.mapSemanticUpdate(aObj, 34007, conGuid.ToString(), 256);
+                MapAccess.mapSemanticUpdate(aObj, (int)IDS.CadastralBound, conGuid.ToString(), 256);
             }
             else if (k > 0)
             {
                 // A contour number is written only when no contour GUID is given. CreateContour
                 // reads such a number back through its index output.
-                MapAccess.mapSemanticUpdate(aObj, 34007, k.ToString(), 256);
+                MapAccess.mapSemanticUpdate(aObj, (int)IDS.CadastralBound, k.ToString(), 256);
             }
 
             // The commit happens even when every Guid is empty and k is 0, in which case nothing
@@ -388,7 +388,7 @@ namespace IxroTor
                 
               
                 // Читаем Само GUID контура из объекта
-                int num = MapAccess.mapSemanticNumber(aObj, 34007);
+                int num = MapAccess.mapSemanticNumber(aObj, (int)IDS.CadastralBound);
 				if (num != 0)
 				{
                     if (Guid.TryParse(MapAccess.netSemanticValue(aObj, num), out var temp))
@@ -404,7 +404,7 @@ namespace IxroTor
                         // take the GUID branch and leave index at 0.
                         index = MSF.ConvertToInt32(MapAccess.netSemanticValue(aObj, num));
                         // Устанавливаем новый идентификатор объекта
-						if (MapAccess.mapSemanticUpdate(aObj, 34007, cont.GUID.ToString(), 256))
+						if (MapAccess.mapSemanticUpdate(aObj, (int)IDS.CadastralBound, cont.GUID.ToString(), 256))
 					    {
 						        MapAccess.mapCommitObject(aObj);
 						}
@@ -413,7 +413,7 @@ namespace IxroTor
                 else
                 {
                     // Устанавливаем новый идентификатор объекта
-					if (MapAccess.mapSemanticUpdate(aObj, 34007, cont.GUID.ToString(), 256))
+					if (MapAccess.mapSemanticUpdate(aObj, (int)IDS.CadastralBound, cont.GUID.ToString(), 256))
 					{
 						MapAccess.mapCommitObject(aObj);
 					}
@@ -531,8 +531,6 @@ namespace IxroTor
         ///<returns>Ключ созданного объекта</returns>
         public static int CreateObjectPoint(int hMap, int hSite, int excode, SEMANTIC[] semantics, DOUBLEPOINT point, int gangKey = -1)
         {
-            int objectKey;
-
             int aObj = MapAccess.mapCreateSiteObject(hMap, hSite, KIND.IDDOUBLE2, 0);
 
             try
@@ -569,8 +567,7 @@ namespace IxroTor
                 {
                     if (gangKey == 0)
                     {
-                        objectKey = MapAccess.mapObjectKey(aObj);
-                        gangKey = objectKey;
+                        gangKey = MapAccess.mapObjectKey(aObj);
                     }
                     MapAccess.mapAppendSemantic(aObj, 32803, MSF.ConvertToString(gangKey)); // * Связанный объект *
                     MapAccess.mapCommitObject(aObj);
@@ -616,8 +613,6 @@ namespace IxroTor
         ///<returns>Ключ созданного объекта</returns>
         public static int CreateObjectLine(int hMap, int hSite, int excode, SEMANTIC[] semantics, List<ClassPoint> points, int gangKey = -1)
         {
-            int objectKey;
-
             int aObj = MapAccess.mapCreateSiteObject(hMap, hSite, KIND.IDDOUBLE2, 0);
 
             try
@@ -647,8 +642,7 @@ namespace IxroTor
                 {
                     if (gangKey == 0)
                     {
-                        objectKey = MapAccess.mapObjectKey(aObj);
-                        gangKey = objectKey;
+                        gangKey = MapAccess.mapObjectKey(aObj);
                     }
                     MapAccess.mapAppendSemantic(aObj, 32803, MSF.ConvertToString(gangKey)); // * Связанный объект *
                     MapAccess.mapCommitObject(aObj);
@@ -694,8 +688,6 @@ namespace IxroTor
         ///<returns>Ключ созданного объекта</returns>
         public static int CreateObjectSquare(int hMap, int hSite, int excode, SEMANTIC[] semantics, List<ClassPoint> points, int gangKey = -1)
         {
-            int objectKey;
-
             int aObj = MapAccess.mapCreateSiteObject(hMap, hSite, KIND.IDDOUBLE2, 0);
 
             try
@@ -725,8 +717,7 @@ namespace IxroTor
                 {
                     if (gangKey == 0)
                     {
-                        objectKey = MapAccess.mapObjectKey(aObj);
-                        gangKey = objectKey;
+                        gangKey = MapAccess.mapObjectKey(aObj);
                     }
                     MapAccess.mapAppendSemantic(aObj, 32803, MSF.ConvertToString(gangKey)); // * Связанный объект *
                     MapAccess.mapCommitObject(aObj);
@@ -1152,23 +1143,23 @@ namespace IxroTor
                 // Регистрируем объект
                 MapAccess.mapRegisterObject(aObj, excode, local);
 
-                int tempInt1 = 0;
+                int pathNumber = 0;
 
                 // Разбиваем контур на полигон/подполигоны
                 foreach (ClassPolygon polygon in contour.Polygons)
                 {
                     // The first polygon goes into path 0. Each later one needs mapCreateSubject
-                    // first, so that path tempInt1 exists before points are appended to it.
-                    if (tempInt1 > 0)
+                    // first, so that path pathNumber exists before points are appended to it.
+                    if (pathNumber > 0)
                     {
                         MapAccess.mapCreateSubject(aObj);
                     }
 
                     foreach (ClassPoint point in polygon.Points)
                     {
-                        MapAccess.mapAppendPointPlane(aObj, point.Coord, tempInt1);
+                        MapAccess.mapAppendPointPlane(aObj, point.Coord, pathNumber);
                     }
-                    ++tempInt1;
+                    ++pathNumber;
                 }
 
                 MapAccess.mapCommitObject(aObj);
@@ -1308,7 +1299,7 @@ namespace IxroTor
 
                 MapAccess.mapRegisterObject(aObj, excode, OBJLOCAL.SQUARE);
 
-                int tempInt1 = 0;
+                int pathNumber = 0;
 
                 //  Разбиваем контур на полигон/подполигоны
                 foreach (ClassContour contour in mc.Contours)
@@ -1317,16 +1308,16 @@ namespace IxroTor
                     // object.
                     foreach (ClassPolygon polygon in contour.Polygons)
                     {
-                        if (tempInt1 > 0)
+                        if (pathNumber > 0)
                         {
                             MapAccess.mapCreateSubject(aObj);
                         }
 
                         foreach (ClassPoint point in polygon.Points)
                         {
-                            MapAccess.mapAppendPointPlane(aObj, point.Coord, tempInt1);
+                            MapAccess.mapAppendPointPlane(aObj, point.Coord, pathNumber);
                         }
-                        ++tempInt1;
+                        ++pathNumber;
                     }
                 }
 
@@ -1357,8 +1348,8 @@ namespace IxroTor
             {
 				if (semantics != null)
 				{
-                    int tempNum = 0;
-                    ObjType tempObj = (ObjType)(-1);
+                    int quarterNumber = 0;
+                    ObjType objectType = (ObjType)(-1);
 					foreach (SEMANTIC sem in semantics)
 					{
                         if (sem.Code > 0)
@@ -1369,11 +1360,11 @@ namespace IxroTor
                         {
                             if (sem.Type == SemanticType.CADASTRAL_QUARTER)
                             {
-                                tempNum = MSF.ConvertToInt32(sem.Value);
+                                quarterNumber = MSF.ConvertToInt32(sem.Value);
                             }
                             if (sem.Type == SemanticType.OBJECT_TYPE)
                             {
-                                tempObj = (ObjType)MSF.ConvertToInt32(sem.Value);
+                                objectType = (ObjType)MSF.ConvertToInt32(sem.Value);
                             }
                         }       
 					}
@@ -1381,30 +1372,30 @@ namespace IxroTor
                     // The quarter semantic is added only when both values were found and the
                     // quarter number is non-zero. It goes to 34200 for CONTOURS_EL, 34201 for
                     // CONTOURS_LESH and 34100 for PARCEL, BOUNDARY and KV; other types get none.
-                    if (tempObj != (ObjType)(-1) && tempNum != 0)
+                    if (objectType != (ObjType)(-1) && quarterNumber != 0)
                     {
-                        int tempSem = 0;
-                        switch (tempObj)
+                        int quarterSemantic = 0;
+                        switch (objectType)
                         {
                             case ObjType.CONTOURS_EL:
-                                tempSem = 34200;
+                                quarterSemantic = 34200;
                                 break;
                             case ObjType.CONTOURS_LESH:
-                                tempSem = 34201;
+                                quarterSemantic = 34201;
                                 break;
                             case ObjType.PARCEL:
                             case ObjType.BOUNDARY:
                             case ObjType.KV:
-                                tempSem = 34100;
+                                quarterSemantic = (int)IDS.CadastralBlock;
                                 break;
                             default:
-                                tempSem = 0;
+                                quarterSemantic = 0;
                                 break;
                         }
 
-                        if (tempSem > 0)
+                        if (quarterSemantic > 0)
                         {
-                            MapAccess.mapAppendSemantic(aObj, tempSem, MSF.ConvertToString(tempNum));
+                            MapAccess.mapAppendSemantic(aObj, quarterSemantic, MSF.ConvertToString(quarterNumber));
                         }
                     }
 				}
@@ -1533,7 +1524,7 @@ namespace IxroTor
             float lastScale = MapAccess.mapGetViewScale(hMap);
         
             // A requested value of 5 or less is replaced by 3 on a map whose scale is 500 and by 5
-            // on any other map. The shared w and h are reset to 0 first.
+            // on any other map. The shared viewX and viewY are reset to 0 first.
             if (scale <= 5)
             {
                 if (MapAccess.mapGetMapScale(hMap) == 500)
@@ -1544,13 +1535,13 @@ namespace IxroTor
                 {
                     scale = 5;
                 }
-                w = 0;
-                h = 0;
+                viewX = 0;
+                viewY = 0;
             }
 
-            // w and h are passed by reference, so the call may change them. They keep their values
-            // between calls whenever the scale is above 5.
-            MapAccess.mapSetViewScale(hMap, ref w, ref h, scale);
+            // viewX and viewY are passed by reference, so the call may change them. They keep their
+            // values between calls whenever the scale is above 5.
+            MapAccess.mapSetViewScale(hMap, ref viewX, ref viewY, scale);
          
             return lastScale;
         }
@@ -1759,22 +1750,22 @@ namespace IxroTor
                 // Name, view flag and edit flag are collected for every site before any is closed,
                 // one object[3] per site in the shape OpenSiteForMap reads back. Site idents are
                 // looked up by 1-based number.
-                List<object> t = new List<object>();
+                List<object> sites = new List<object>();
                 for (int i = 0; i < MapAccess.mapGetSiteCount(hMap); i++)
                 {
                     object[] vals = new object[3];
                     vals[0] = MapAccess.netGetSiteFileName(hMap, MapAccess.mapGetSiteIdent(hMap, i + 1));
                     vals[1] = MapAccess.mapGetSiteViewFlag(hMap, MapAccess.mapGetSiteIdent(hMap, i + 1));
                     vals[2] = MapAccess.mapGetSiteEditFlag(hMap, MapAccess.mapGetSiteIdent(hMap, i + 1));
-                    t.Add(vals);
+                    sites.Add(vals);
                 }
 
-                for (int i = 0; i < t.Count; i++)
+                for (int i = 0; i < sites.Count; i++)
                 {
                     MapAccess.mapCloseSiteForMap(hMap, MapAccess.mapGetSiteIdent(hMap, 1));
                 }
                 // null comes back both when the map has no sites and after a logged error.
-                return (t.Count > 0) ? t.ToArray() : null;
+                return (sites.Count > 0) ? sites.ToArray() : null;
             }
             catch (Exception ex)
             {
@@ -1896,12 +1887,10 @@ namespace IxroTor
                     isCadastral = true;
                 }
 
-                bool isCecond = false;
-                item = semantics.Find(p => p.Type == SemanticType.OBJECT_TYPE);
-                objType = (ObjType)item.Value;
+                bool isWorkPlan = false;
                 if (objType == ObjType.WORK_PLAN)
                 {
-                    isCecond = true;
+                    isWorkPlan = true;
                 }
 
                 int k = 0;
@@ -1928,7 +1917,7 @@ namespace IxroTor
                         }
 
                        
-                        if (isCecond)
+                        if (isWorkPlan)
                         {
                             var tmpContour = semList.Find(p => p.Type == SemanticType.INVENTORY_NUMBER);
                             var tmpIndex = semList.IndexOf(tmpContour);
