@@ -189,15 +189,15 @@ namespace IxroTor
         {
             // The menu is built again on every right click and shown at the screen cursor; the
             // point argument is not used.
-            ContextMenuStrip addObj = new ContextMenuStrip();
+            ContextMenuStrip operationMenu = new ContextMenuStrip();
             ToolStripMenuItem executeMenuItem = new ToolStripMenuItem("Выполнить операцию");
             executeMenuItem.Click += new EventHandler(ExecuteMenuItem_Click);
             ToolStripMenuItem cancelMenuItem = new ToolStripMenuItem("Отменить");
             cancelMenuItem.Click += new EventHandler(CancelMenuItem_Click);
-            addObj.Items.Add(executeMenuItem);
-            addObj.Items.Add(new ToolStripSeparator());
-            addObj.Items.Add(cancelMenuItem);
-            addObj.Show(Cursor.Position);
+            operationMenu.Items.Add(executeMenuItem);
+            operationMenu.Items.Add(new ToolStripSeparator());
+            operationMenu.Items.Add(cancelMenuItem);
+            operationMenu.Show(Cursor.Position);
             return 1;
         }//RightDown
 
@@ -219,22 +219,22 @@ namespace IxroTor
                 //Приставляем эти контура к признакам создаваемого объекта
                 Guid guid_parentzu = Guid.Empty;
                 int id_parentzu = 0;
-                int ifmap_layer = 0;
+                int parentSemantic = 0;
                 // The mode decides the parent link: TP and MP use a GUID and zones use an integer
                 // ID, each under its own semantic code.
                 switch (vp)
                 {
                     case VP.TP_CS:
                         guid_parentzu = MSF.TP7.GUID;
-                        ifmap_layer = 34010;
+                        parentSemantic = (int)IDS.TP_GUID;
                         break;
                     case VP.MP_OKS:
                         guid_parentzu = MSF.MP9.GUID;
-                        ifmap_layer = 34011;
+                        parentSemantic = (int)IDS.MP_GUID;
                         break;
                     case VP.ZP:
                         id_parentzu = MSF.Zones.ID;
-                        ifmap_layer = 34301;
+                        parentSemantic = (int)IDS.Zone_KP;
                         break;
                 }
 
@@ -249,26 +249,25 @@ namespace IxroTor
                 {
                     if (MapAccess.mapSeekSiteObject(HMap, HMap, obj, aObj) == 0)
                         continue;
-                    int zu_type;
-                    ClassContour cont = MPLF.CreateContour(obj, out zu_type);
+                    ClassContour cont = MPLF.CreateContour(obj, out _);
                     if (cont == null)
                         continue;
 
                     // The zone parent is written as the text of its integer ID, and the other
                     // parents as GUID text.
                     if (id_parentzu != 0)
-                        MapAccess.mapSemanticUpdate(obj, ifmap_layer, id_parentzu.ToString(), 18);
+                        MapAccess.mapSemanticUpdate(obj, parentSemantic, id_parentzu.ToString(), 18);
                     else if (guid_parentzu != Guid.Empty)
-                        MapAccess.mapSemanticUpdate(obj, ifmap_layer, guid_parentzu.ToString(), 256);
+                        MapAccess.mapSemanticUpdate(obj, parentSemantic, guid_parentzu.ToString(), 256);
 
                     // 34005 receives the target object GUID. 34006 receives the part GUID or is
                     // cleared, so a contour attached to the whole object does not keep an old part
                     // link.
-                    MapAccess.mapSemanticUpdate(obj, 34005, myTask.StartForm.ObjGuid.ToString(), 256);
+                    MapAccess.mapSemanticUpdate(obj, (int)IDS.CadastralObject, myTask.StartForm.ObjGuid.ToString(), 256);
                     if (myTask.StartForm.SubGuid != Guid.Empty)
-                        MapAccess.mapSemanticUpdate(obj, 34006, myTask.StartForm.SubGuid.ToString(), 256);
+                        MapAccess.mapSemanticUpdate(obj, (int)IDS.CadastralObjectPart, myTask.StartForm.SubGuid.ToString(), 256);
                     else
-                        MapAccess.mapSemanticCleare(obj, 34006);
+                        MapAccess.mapSemanticCleare(obj, (int)IDS.CadastralObjectPart);
                     // Each map object is committed here, before the model is touched, so a return
                     // further down leaves the map links written but the model unchanged.
                     MapAccess.mapCommitObject(obj);
@@ -366,23 +365,23 @@ namespace IxroTor
                                 }
                                 break;
                             case ObjType.Construction://Сооружение
-                                ClassConstruction_v07 tp_сonstr = tpObj as ClassConstruction_v07;
-                                if (tp_сonstr != null)
+                                ClassConstruction_v07 tp_constr = tpObj as ClassConstruction_v07;
+                                if (tp_constr != null)
                                 {
                                     if (myTask.StartForm.SubGuid == Guid.Empty)
                                     {
                                         foreach (ClassContour cont in lcont)
                                         {
-                                            if (tp_сonstr.Border.GetContourByGuid(cont.GUID) == null)
+                                            if (tp_constr.Border.GetContourByGuid(cont.GUID) == null)
                                             {
                                                 cont.Status = ContourStatus.Exist;
-                                                tp_сonstr.Border.Contours.Add(cont);
+                                                tp_constr.Border.Contours.Add(cont);
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        ClassSubProperty_v07 sub = tp_сonstr.GetSubByGuid(myTask.StartForm.SubGuid);
+                                        ClassSubProperty_v07 sub = tp_constr.GetSubByGuid(myTask.StartForm.SubGuid);
                                         if (sub == null)
                                             return;
                                         foreach (ClassContour cont in lcont)
