@@ -240,7 +240,6 @@ namespace IxroTor
             {
                 int excode = 0;
                 bool delete = false;
-                OBJLOCAL local = OBJLOCAL.ALL;
                 if (ListHOBJ.Count > 1)
                 {
                     ClassBorder border = new ClassBorder();
@@ -255,10 +254,6 @@ namespace IxroTor
                                 // object gets it whatever codes the other contours have.
                                 if (excode == 0)
                                     excode = MapAccess.mapObjectExcode(obj);
-                                if (local == OBJLOCAL.ALL)
-                                {
-                                    local = MapAccess.mapObjectLocal(obj);
-                                }
                                 // The geometry of all contours is collected before the delete
                                 // question, so deleting the sources does not lose it.
                                 border.Merge(MPLF.CreateMultiContour(obj, false));
