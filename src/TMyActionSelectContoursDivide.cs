@@ -37,7 +37,6 @@ namespace IxroTor
 
             // Each piece gets the class code of the source object.
             int excode = MapAccess.mapObjectExcode(aObj);
-            MapAccess.mapObjectLocal(aObj);
             ClassBorder border = MPLF.CreateMultiContour(aObj, false);
 
             // Only an object with more than one contour is offered for splitting; any other object
@@ -84,14 +83,14 @@ namespace IxroTor
                 }
             }//многоконтурный объект
             //поиск в семантике GUID объекта, к которому привязан текущий
-            int semanticIdent = 34005;
+            int semanticIdent = (int)IDS.CadastralObject;
             System.Guid searchGuid = System.Guid.Empty;
             // The object link 34005 is looked for first, and the part link 34006 only if it is
             // absent.
             int num = MapAccess.mapSemanticNumber(aObj, semanticIdent);
             if (num == 0)//нет привязки к объекту - поиск привязки к части
             {
-                semanticIdent = 34006;
+                semanticIdent = (int)IDS.CadastralObjectPart;
                 num = MapAccess.mapSemanticNumber(aObj, semanticIdent);
             }
             if (num != 0)
@@ -101,11 +100,11 @@ namespace IxroTor
                 {
                     switch (semanticIdent)
                     {
-                        case 34005:
+                        case (int)IDS.CadastralObject:
                             // CleareObject takes the object GUID first and the part GUID second.
                             myTask.PACH.CleareObject(searchGuid, Guid.Empty, Guid.Empty);
                             break;
-                        case 34006:
+                        case (int)IDS.CadastralObjectPart:
                             myTask.PACH.CleareObject(Guid.Empty, searchGuid, Guid.Empty);
                             break;
                     }
