@@ -51,7 +51,7 @@ namespace IxroTor
             return 0;
         }//SelectObject
 
-    }//TMyActionSelectTPM
+    }//TMyActionSelectTP_B
 
     /// <summary>
     /// Мод выделения объекта на карте "Техническое состояние"
@@ -97,7 +97,7 @@ namespace IxroTor
             return 0;
         }//SelectObject
 
-    }//TMyActionSelectTPM
+    }//TMyActionSelectTP_C
 
     /// <summary>
     /// Мод выделения объекта на карте "Техническое состояние"
@@ -141,7 +141,7 @@ namespace IxroTor
                 MessageBox.Show("Выберите объект \"НЕЗАВЕРШЕННОЕ_СТР\" слоя \"ЗДАНИЯ,СООРУЖЕНИЯ\"");
             return 0;
         }//SelectObject
-    }//TMyActionSelectTPM
+    }//TMyActionSelectTP_U
 
     /// <summary>
     /// Мод выделения объекта на карте "Кадастровый план"
