@@ -217,29 +217,29 @@ namespace IxroTor
                     return;
 
                 //Приставляем эти контура к признакам создаваемого объекта
-                Guid guid_parentzu = Guid.Empty;
-                int id_parentzu = 0;
+                Guid parentGuid = Guid.Empty;
+                int parentId = 0;
                 int parentSemantic = 0;
                 // The mode decides the parent link: TP and MP use a GUID and zones use an integer
                 // ID, each under its own semantic code.
                 switch (vp)
                 {
                     case VP.TP_CS:
-                        guid_parentzu = MSF.TP7.GUID;
+                        parentGuid = MSF.TP7.GUID;
                         parentSemantic = (int)IDS.TP_GUID;
                         break;
                     case VP.MP_OKS:
-                        guid_parentzu = MSF.MP9.GUID;
+                        parentGuid = MSF.MP9.GUID;
                         parentSemantic = (int)IDS.MP_GUID;
                         break;
                     case VP.ZP:
-                        id_parentzu = MSF.Zones.ID;
+                        parentId = MSF.Zones.ID;
                         parentSemantic = (int)IDS.Zone_KP;
                         break;
                 }
 
                 // For any other mode, or when the parent is not set, nothing is changed.
-                if (id_parentzu == 0 && guid_parentzu == Guid.Empty)
+                if (parentId == 0 && parentGuid == Guid.Empty)
                     return;
 
                 List<ClassContour> lcont = new List<ClassContour>();
@@ -255,10 +255,10 @@ namespace IxroTor
 
                     // The zone parent is written as the text of its integer ID, and the other
                     // parents as GUID text.
-                    if (id_parentzu != 0)
-                        MapAccess.mapSemanticUpdate(obj, parentSemantic, id_parentzu.ToString(), 18);
-                    else if (guid_parentzu != Guid.Empty)
-                        MapAccess.mapSemanticUpdate(obj, parentSemantic, guid_parentzu.ToString(), 256);
+                    if (parentId != 0)
+                        MapAccess.mapSemanticUpdate(obj, parentSemantic, parentId.ToString(), 18);
+                    else if (parentGuid != Guid.Empty)
+                        MapAccess.mapSemanticUpdate(obj, parentSemantic, parentGuid.ToString(), 256);
 
                     // 34005 receives the target object GUID. 34006 receives the part GUID or is
                     // cleared, so a contour attached to the whole object does not keep an old part
