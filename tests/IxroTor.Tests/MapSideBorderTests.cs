@@ -19,7 +19,7 @@ using Xunit;
 namespace IxroTor.Tests
 {
     /// <summary>
-    /// The map side of the library (PanAppComHelper .cs-.3) as the library's forms reach it through
+    /// The map side of the library (PanAppComHelper.cs, .Selection, .BoundaryPlanLayers) as the library's forms reach it through
     /// IAppComHelper: borders, selections, semantics, cadastral parcels and the plan's layers.
     /// </summary>
     [Collection("task")]
