@@ -52,14 +52,14 @@ namespace IxroTor
 
             try
             {
-                int excode = 34100;
-                if (type == ObjType.Parcel) { excode = 34200; }
-                if (type == ObjType.ParcelSub) { excode = 34201; }
-                if (type == ObjType.ZoneSub) { excode = 34101; }
-                if (type == ObjType.ChildObjectParcel) { excode = 34301; }
+                int semCode = 34100;
+                if (type == ObjType.Parcel) { semCode = 34200; }
+                if (type == ObjType.ParcelSub) { semCode = 34201; }
+                if (type == ObjType.ZoneSub) { semCode = 34101; }
+                if (type == ObjType.ChildObjectParcel) { semCode = 34301; }
                 if (type == ObjType.Parcel || type == ObjType.ParcelSub)
                 {
-                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, excode, id.ToString());
+                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, semCode, id.ToString());
                     int cntObj = MapAccess.mapSeekSelectObjectCount(hMap, ctxObj);
                     // A parcel or part must be a single map object; zero matches return an empty
                     // border, and several are only logged, also leaving it empty.
@@ -81,15 +81,15 @@ namespace IxroTor
                     // must match. A child with index -1 or less falls through to the collecting
                     // branch below.
                     MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, 34001, index.ToString());
-                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, excode, id.ToString());
+                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, semCode, id.ToString());
                     MapAccess.mapSelectSemanticLink(ctxObj, SemHow.CMAND);
                     int cntObj = MapAccess.mapSeekSelectObjectCount(hMap, ctxObj);
                     if (cntObj == 1)
                     {
                         if (MapAccess.mapSeekSelectObject(hMap, lObjMulti, ctxObj, SEEKTYPE.FIRST) <= 0) { return border; }
                         int number = 0;
-                        ClassContour unEdgeData = MPLF.CreateContour(lObjMulti, out number);
-                        border.Contours.Add(unEdgeData);
+                        ClassContour contour = MPLF.CreateContour(lObjMulti, out number);
+                        border.Contours.Add(contour);
                     }
                     else if (cntObj > 1)
                     {
@@ -104,7 +104,7 @@ namespace IxroTor
                 {
                     // Other types may span several objects; the contours of all matches are
                     // concatenated in seek order.
-                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, excode, id.ToString());
+                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, semCode, id.ToString());
                     if (MapAccess.mapSeekSelectObjectCount(hMap, ctxObj) > 0)
                     {
                         SEEKTYPE seekType = SEEKTYPE.FIRST;
@@ -149,16 +149,16 @@ namespace IxroTor
                 {
                     ClassBorder border = new ClassBorder();
 
-                    int excode = 0;
+                    int semCode = 0;
                     switch (type)
                     {
                         case ObjType.Parcel:        //Parcel
                             MapAccess.mapSelectLayer(ctxObj, GetNumberLayer(hMap, LAYERTYPE.Parcel), 1);
-                            excode = 34011;
+                            semCode = (int)IDS.MP_GUID;
                             break;
                         case ObjType.ParcelSub:        //SubParcel
                             MapAccess.mapSelectLayer(ctxObj, GetNumberLayer(hMap, LAYERTYPE.SubParcel), 1);
-                            excode = 34011;
+                            semCode = (int)IDS.MP_GUID;
                             break;
                         case ObjType.OKS:        //OKS
                         case ObjType.SOO:
@@ -167,7 +167,7 @@ namespace IxroTor
                         case ObjType.ZoneSub:
                         case ObjType.SpatialData:
                             MapAccess.mapSelectLayer(ctxObj, GetNumberLayer(hMap, LAYERTYPE.OKS), 1);
-                            excode = 34010;
+                            semCode = (int)IDS.TP_GUID;
                             break;
                     }
 
@@ -175,22 +175,22 @@ namespace IxroTor
                     if (guid != Guid.Empty)
                     {
                         countSemantic++;
-                        MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, excode, guid.ToString());
+                        MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, semCode, guid.ToString());
 
                     }
                     if (guid_obj != Guid.Empty)
                     {
                         countSemantic++;
-                        MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, 34005, guid_obj.ToString());
+                        MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, (int)IDS.CadastralObject, guid_obj.ToString());
                     }
 
                     // A condition on 34006 is always appended, either the exact sub GUID or a
                     // CMBAD condition, so it is counted unconditionally.
                     countSemantic++;
                     if (guid_sub != Guid.Empty)
-                        MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, 34006, guid_sub.ToString());
+                        MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, (int)IDS.CadastralObjectPart, guid_sub.ToString());
                     else
-                        MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMBAD, 34006, "");
+                        MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMBAD, (int)IDS.CadastralObjectPart, "");
                     // Conditions are joined with CMAND only when there are at least two of them.
                     if (countSemantic > 1)
                     {
@@ -208,19 +208,19 @@ namespace IxroTor
                             if (MapAccess.mapGetObjectSiteIdent(hMap, lObj) == hMap)
                             {
                                 int number = 0;
-                                ClassContour unEdgeData = MPLF.CreateContour(lObj, out number);
-                                if (unEdgeData != null && !unEdgeData.Empty)
+                                ClassContour contour = MPLF.CreateContour(lObj, out number);
+                                if (contour != null && !contour.Empty)
                                 {
                                     if (number > 0)
                                     {
                                         // Two contours carrying the same number make
                                         // Dictionary.Add throw ArgumentException, which leaves
                                         // GetBorder through the finally block.
-                                        dicOrder.Add(number, unEdgeData);
+                                        dicOrder.Add(number, contour);
                                     }
                                     else
                                     {
-                                        border.Contours.Add(unEdgeData);
+                                        border.Contours.Add(contour);
                                     }
                                 }
                             }
@@ -285,23 +285,23 @@ namespace IxroTor
                         {
                             ClassBorder border = new ClassBorder();
 
-                            int excode = 0;
+                            int semCode = 0;
                             switch (type)
                             {
                                 case ObjType.Parcel:        //Parcel
                                     MapAccess.mapSelectLayer(ctxObj, GetNumberLayer(hMap, LAYERTYPE.Parcel), 1);
-                                    excode = 34009;
+                                    semCode = 34009;
                                     break;
                                 case ObjType.ParcelSub:        //SubParcel
                                     MapAccess.mapSelectLayer(ctxObj, GetNumberLayer(hMap, LAYERTYPE.SubParcel), 1);
-                                    excode = 34009;
+                                    semCode = 34009;
                                     break;
                                 case ObjType.OKS:        //OKS
                                 case ObjType.Zone:
                                 case ObjType.ZoneSub:
                                 case ObjType.SpatialData:
                                     MapAccess.mapSelectLayer(ctxObj, GetNumberLayer(hMap, LAYERTYPE.OKS), 1);
-                                    excode = 34008;
+                                    semCode = 34008;
                                     break;
                             }
 
@@ -309,13 +309,13 @@ namespace IxroTor
                             if (guid_obj != Guid.Empty)
                             {
                                 countSemantic++;
-                                MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, 34005, guid_obj.ToString());
+                                MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, (int)IDS.CadastralObject, guid_obj.ToString());
                             }
                             countSemantic++;
                             if (guid_sub != Guid.Empty)
-                                MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, 34006, guid_sub.ToString());
+                                MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, (int)IDS.CadastralObjectPart, guid_sub.ToString());
                             else
-                                MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMBAD, 34006, "");
+                                MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMBAD, (int)IDS.CadastralObjectPart, "");
                             if (countSemantic > 1)
                             {
                                 MapAccess.mapSelectSemanticLink(ctxObj, SemHow.CMAND);
@@ -330,20 +330,20 @@ namespace IxroTor
                                     if (MapAccess.mapGetObjectSiteIdent(hMap, lObj) == hMap)
                                     {
                                         int number = 0;
-                                        ClassContour unEdgeData = MPLF.CreateContour(lObj, out number);
-                                        if (unEdgeData != null && !unEdgeData.Empty)
+                                        ClassContour contour = MPLF.CreateContour(lObj, out number);
+                                        if (contour != null && !contour.Empty)
                                         {
                                             // Reading also writes: each found object gets id
-                                            // stored in semantic excode, and the object is
+                                            // stored in semantic semCode, and the object is
                                             // committed only when that update reports success.
-                                            if (MapAccess.mapSemanticUpdate(lObj, excode, id, excode == 32900 ? 255 : 18)) { MapAccess.mapCommitObject(lObj); }
+                                            if (MapAccess.mapSemanticUpdate(lObj, semCode, id, semCode == 32900 ? 255 : 18)) { MapAccess.mapCommitObject(lObj); }
                                             if (number > 0)
                                             {
-                                                dicOrder.Add(number, unEdgeData);
+                                                dicOrder.Add(number, contour);
                                             }
                                             else
                                             {
-                                                border.Contours.Add(unEdgeData);
+                                                border.Contours.Add(contour);
                                             }
                                         }
                                     }
@@ -378,7 +378,7 @@ namespace IxroTor
                             ClassBorder border = new ClassBorder();
                             MapAccess.mapSelectLayer(ctxObj, GetNumberLayer(hMap, LAYERTYPE.Source), 1);
 
-                            MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, 32900, id);
+                            MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, (int)IDS.CadastralNumber, id);
 
                             if (MapAccess.mapSeekSiteSelectCount(hMap, hMap, ctxObj) > 0)
                             {
@@ -389,20 +389,20 @@ namespace IxroTor
                                     if (MapAccess.mapGetObjectSiteIdent(hMap, lObj) == hMap)
                                     {
                                         int number = 0;
-                                        ClassContour unEdgeData = MPLF.CreateContour(lObj, out number);
-                                        if (unEdgeData != null && !unEdgeData.Empty)
+                                        ClassContour contour = MPLF.CreateContour(lObj, out number);
+                                        if (contour != null && !contour.Empty)
                                         {
                                             // Each found source object gets id stored in semantic
                                             // 32900, and is committed only when the update
                                             // succeeds.
-                                            if (MapAccess.mapSemanticUpdate(lObj, 32900, id, 255)) { MapAccess.mapCommitObject(lObj); }
+                                            if (MapAccess.mapSemanticUpdate(lObj, (int)IDS.CadastralNumber, id, 255)) { MapAccess.mapCommitObject(lObj); }
                                             if (number > 0)
                                             {
-                                                dicOrder.Add(number, unEdgeData);
+                                                dicOrder.Add(number, contour);
                                             }
                                             else
                                             {
-                                                border.Contours.Add(unEdgeData);
+                                                border.Contours.Add(contour);
                                             }
                                         }
                                     }
@@ -435,17 +435,17 @@ namespace IxroTor
                                     // Cleared on every pass, otherwise the conditions for earlier
                                     // suffixes would stay in the context.
                                     MapAccess.mapSelectSemanticClear(ctxObj);
-                                    string ID = String.Format("{0}({1})", id, ++count);
-                                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, 32900, ID);
+                                    string suffixedId = String.Format("{0}({1})", id, ++count);
+                                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, (int)IDS.CadastralNumber, suffixedId);
                                     if (MapAccess.mapSeekSiteSelectObject(hMap, hMap, lObj, ctxObj, SEEKTYPE.FIRST) != 0)
                                     {
                                         int number = 0;
                                         if (MapAccess.mapGetObjectSiteIdent(hMap, lObj) == hMap)
                                         {
-                                            ClassContour unEdgeData = MPLF.CreateContour(lObj, out number);
-                                            if (unEdgeData != null && !unEdgeData.Empty)
+                                            ClassContour contour = MPLF.CreateContour(lObj, out number);
+                                            if (contour != null && !contour.Empty)
                                             {
-                                                border.Contours.Add(unEdgeData);
+                                                border.Contours.Add(contour);
                                             }
                                             // Upper bound on the suffix counter; checked only
                                             // after a found object on this map.
@@ -478,10 +478,10 @@ namespace IxroTor
         /// index wins, and -1 means no layer has that name. The hMap parameter hides the field of
         /// the same name.
         /// </summary>
-        public int GetNumberLayer(int hMap, LAYERTYPE source)
+        public int GetNumberLayer(int hMap, LAYERTYPE layerType)
         {
             string layerName = string.Empty;
-            switch (source) {
+            switch (layerType) {
                 case LAYERTYPE.Source: layerName = "КАДАСТРОВЫЙ_УЧАСТОК"; break;
                 case LAYERTYPE.Parcel: layerName = "УЧАСТОК"; break;
                 case LAYERTYPE.SubParcel: layerName = "ЧАСТИ_УЧАСТКА"; break;
@@ -515,11 +515,11 @@ namespace IxroTor
                     case ObjType.Zone:
                     case ObjType.SpatialData:
                     case ObjType.ZoneSub:
-                        sem = 34010;
+                        sem = (int)IDS.TP_GUID;
                         break;
                     case ObjType.Parcel:        //Parcel
                     case ObjType.ParcelSub:        //SubParcel
-                        sem = 34011;
+                        sem = (int)IDS.MP_GUID;
                         break;
                     case ObjType.Source:
                     case ObjType.SourceSub:
@@ -529,7 +529,7 @@ namespace IxroTor
 
                 for (int i = 0; i < border.Contours.Count; i++)
                 {
-                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, 34007, border.Contours[i].GUID.ToString());
+                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, (int)IDS.CadastralBound, border.Contours[i].GUID.ToString());
                     if (MapAccess.mapSeekSelectObjectCount(hMap, ctxObj) > 0)
                     {
                         SEEKTYPE seekType = SEEKTYPE.FIRST;
@@ -543,9 +543,9 @@ namespace IxroTor
                                 // An empty guid_obj or guid_sub leaves the existing 34005 or 34006
                                 // value untouched.
                                 if (guid_obj != Guid.Empty)
-                                    MapAccess.mapSemanticUpdate(lObj, 34005, guid_obj.ToString(), 256);
+                                    MapAccess.mapSemanticUpdate(lObj, (int)IDS.CadastralObject, guid_obj.ToString(), 256);
                                 if (guid_sub != Guid.Empty)
-                                    MapAccess.mapSemanticUpdate(lObj, 34006, guid_sub.ToString(), 256);
+                                    MapAccess.mapSemanticUpdate(lObj, (int)IDS.CadastralObjectPart, guid_sub.ToString(), 256);
                                 MPLF.UpdateObject(hMap, lObj, border.Contours[i]);
                             }
                             else
@@ -561,8 +561,8 @@ namespace IxroTor
                         lSemantic.Add(new SEMANTIC(SemanticType.Type, type));
                         switch (sem)
                         {
-                            case 34010: lSemantic.Add(new SEMANTIC((SemanticType)IDS.TP_GUID, guid)); break;
-                            case 34011: lSemantic.Add(new SEMANTIC((SemanticType)IDS.MP_GUID, guid)); break;
+                            case (int)IDS.TP_GUID: lSemantic.Add(new SEMANTIC((SemanticType)IDS.TP_GUID, guid)); break;
+                            case (int)IDS.MP_GUID: lSemantic.Add(new SEMANTIC((SemanticType)IDS.MP_GUID, guid)); break;
                             case 32900: lSemantic.Add(new SEMANTIC(SemanticType.SKGUID, guid)); break;
                         }
 
@@ -631,7 +631,7 @@ namespace IxroTor
 
                 for (int i = 0; i < border.Contours.Count; i++)
                 {
-                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, 34007, border.Contours[i].GUID.ToString());
+                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, (int)IDS.CadastralBound, border.Contours[i].GUID.ToString());
                     if (MapAccess.mapSeekSelectObjectCount(hMap, ctxObj) > 0)
                     {
                         SEEKTYPE seekType = SEEKTYPE.FIRST;
@@ -643,9 +643,9 @@ namespace IxroTor
                                 // 34006 value untouched.
                                 MapAccess.mapSemanticUpdate(lObj, sem, guid.ToString(), 256);
                                 if (guid_obj != Guid.Empty)
-                                    MapAccess.mapSemanticUpdate(lObj, 34005, guid_obj.ToString(), 256);
+                                    MapAccess.mapSemanticUpdate(lObj, (int)IDS.CadastralObject, guid_obj.ToString(), 256);
                                 if (guid_sub != Guid.Empty)
-                                    MapAccess.mapSemanticUpdate(lObj, 34006, guid_sub.ToString(), 256);
+                                    MapAccess.mapSemanticUpdate(lObj, (int)IDS.CadastralObjectPart, guid_sub.ToString(), 256);
                                 MPLF.UpdateObject(hMap, lObj, border.Contours[i]);
                             }
                             else
@@ -714,16 +714,16 @@ namespace IxroTor
 
             try
             {
-                int excode = 34100;
-                if (type == ObjType.Parcel) { excode = 34200; }
-                if (type == ObjType.ParcelSub) { excode = 34201; }
-                if (type == ObjType.ZoneSub) { excode = 34101; }
-                if (type == ObjType.ChildObjectParcel) { excode = 34300; }
-                if (type == ObjType.Source || type == ObjType.SourceSub) { excode = 32900; }
+                int semCode = 34100;
+                if (type == ObjType.Parcel) { semCode = 34200; }
+                if (type == ObjType.ParcelSub) { semCode = 34201; }
+                if (type == ObjType.ZoneSub) { semCode = 34101; }
+                if (type == ObjType.ChildObjectParcel) { semCode = 34300; }
+                if (type == ObjType.Source || type == ObjType.SourceSub) { semCode = 32900; }
 
                 if (type != ObjType.ChildObjectParcel)
                 {
-                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, excode, id.ToString());
+                    MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, semCode, id.ToString());
                     int cntObj = MapAccess.mapSeekSelectObjectCount(hMap, ctxObj);
                     // Only a single existing object is updated with the whole border; nothing is
                     // created when none matches, and several are only logged.
@@ -746,7 +746,7 @@ namespace IxroTor
                     MapAccess.mapSelectSemanticClear(ctxObj);
                     for (int i = 0; i < border.Contours.Count; i++)
                     {
-                        MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, excode, id.ToString());
+                        MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, semCode, id.ToString());
                         MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, 34001, index.ToString());
                         MapAccess.mapSelectSemanticAppend(ctxObj, SemHow.CMEQUAL, 34002, i.ToString());
                         MapAccess.mapSelectSemanticLink(ctxObj, SemHow.CMAND);
