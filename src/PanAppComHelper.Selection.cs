@@ -69,14 +69,14 @@ namespace IxroTor
                         else if (MapAccess.netSegmentName(hObj) == "КАДАСТРОВЫЙ_УЧАСТОК")
                         {
                             int iSemNumber = 0;
-                            string cad_number = string.Empty;
+                            string cad_block = string.Empty;
 
-                            // cad_number holds the CadastralBlock semantic, and cad_number_read
+                            // cad_block holds the CadastralBlock semantic, and cad_number_read
                             // holds the CadastralNumber semantic. Which one is present decides the
                             // branch below.
                             iSemNumber = MapAccess.mapSemanticNumber(hObj, (int)AppComHelper.IDS.CadastralBlock);
                             if (iSemNumber > 0)
-                                cad_number = MapAccess.netSemanticValue(hObj, iSemNumber);
+                                cad_block = MapAccess.netSemanticValue(hObj, iSemNumber);
 
                             string cad_number_read = string.Empty;
 
@@ -114,15 +114,15 @@ namespace IxroTor
                             if (iSemNumber > 0)
                                 iArea = (int)MapAccess.netSemanticLongValue(hObj, iSemNumber);
 
-                            if (!String.IsNullOrEmpty(cad_number))
+                            if (!String.IsNullOrEmpty(cad_block))
                             {
-                                ClassCadastral cadastral = AppComHelper.MSF.MP9.GetCadastralByNumber(cad_number);
+                                ClassCadastral cadastral = AppComHelper.MSF.MP9.GetCadastralByNumber(cad_block);
 
                                 if (cadastral == null)
                                 {
                                     // A new block entry starts with an empty border. Its area is
                                     // taken from MagistralArea only when that value is positive.
-                                    cadastral = new ClassCadastral(ParcelType.Clarify, cad_number, new ClassBorder());
+                                    cadastral = new ClassCadastral(ParcelType.Clarify, cad_block, new ClassBorder());
                                     iSemNumber = MapAccess.mapSemanticNumber(hObj, (int)AppComHelper.IDS.MagistralArea);
                                     if (iSemNumber > 0)
                                     {
@@ -403,7 +403,7 @@ namespace IxroTor
 
         #endregion
 
-        #region Сontour
+        #region Contour
 
         /// <summary>
         /// Builds contours from selected objects and tags those objects with the document, object
@@ -579,38 +579,38 @@ namespace IxroTor
 
             try
             {
-                int num = 0;
+                int conditionCount = 0;
                 // объект по guidу объекта
                 if (guid_object != Guid.Empty)
                 {
                     MapAccess.mapSelectSemanticAppend(hSelCon, SemHow.CMEQUAL, (int)AppComHelper.IDS.CadastralObject, guid_object.ToString());
-                    num++;
+                    conditionCount++;
                 }
 
                 if (guid_sub != Guid.Empty)
                 {
-                    num++;
+                    conditionCount++;
                     MapAccess.mapSelectSemanticAppend(hSelCon, SemHow.CMEQUAL, (int)AppComHelper.IDS.CadastralObjectPart, guid_sub.ToString());
                 }
                 else // чистим только то что по классу родителя
                 {
-                    num++;
+                    conditionCount++;
                     // Without a part GUID, this condition on the part semantic keeps clearing to
-                    // objects selected by the parent alone. num is therefore always at least 1
+                    // objects selected by the parent alone. conditionCount is therefore always at least 1
                     // past this point.
                     MapAccess.mapSelectSemanticAppend(hSelCon, SemHow.CMBAD, (int)AppComHelper.IDS.CadastralObjectPart, "");
                 }
 
                 if (guid_contour != Guid.Empty)
                 {
-                    num++;
+                    conditionCount++;
                     // объект по guidу контура
                     MapAccess.mapSelectSemanticAppend(hSelCon, SemHow.CMEQUAL, (int)AppComHelper.IDS.CadastralBound, guid_contour.ToString());
                 }
 
                 // The conditions are joined with AND only when there is more than one. Object plus
                 // part, for instance, must both match.
-                if (num > 1)
+                if (conditionCount > 1)
                     MapAccess.mapSelectSemanticLink(hSelCon, SemHow.CMAND);
 
                 // Exceptions are not caught here. The finally block still frees the scratch object
