@@ -32,7 +32,7 @@ namespace IxroTor
                     // other layers are never seen.
                     MapAccess.mapSelectLayer(hSelect, -1, 0);
                     MapAccess.mapSelectLayer(hSelect, this.GetNumberLayer(this.hMap, LAYERTYPE.Source), 1);
-                    MapAccess.mapSelectSemanticAppend(hSelect, SemHow.CMEQUAL, 32900, FilterStr);
+                    MapAccess.mapSelectSemanticAppend(hSelect, SemHow.CMEQUAL, (int)IDS.CadastralNumber, FilterStr);
                     List<String> CadNumbers = new List<string>();
                     SEEKTYPE iseek = SEEKTYPE.FIRST;
                     while (MapAccess.mapSeekSiteSelectObject(this.hMap, this.hMap, hObject, hSelect, iseek) > 0)
@@ -46,22 +46,22 @@ namespace IxroTor
                         {
                             // A zero position means the object has no such semantic, and it is
                             // skipped.
-                            int lenSem = MapAccess.mapSemanticNumber(hObject, 32900);
-                            if (lenSem != 0) { CadNumbers.Add(MapAccess.netSemanticValue(hObject, lenSem)); }
+                            int semNumber = MapAccess.mapSemanticNumber(hObject, (int)IDS.CadastralNumber);
+                            if (semNumber != 0) { CadNumbers.Add(MapAccess.netSemanticValue(hObject, semNumber)); }
                         }
                     }
                     // Numbers are collected first and turned into sub-parcels only after the seek
                     // over the map has finished.
                     foreach (string Number in CadNumbers)
                     {
-                        // IndexOf returns -1 when there is no slash, so SpaceIndex becomes 0 and
+                        // IndexOf returns -1 when there is no slash, so subNumberStart becomes 0 and
                         // the number is skipped.
-                        int SpaceIndex = Number.IndexOf('/') + 1;
-                        if (SpaceIndex != 0)
+                        int subNumberStart = Number.IndexOf('/') + 1;
+                        if (subNumberStart != 0)
                         {
                             // The text between the slash and an optional bracket is the sub-parcel
                             // number. "X/12" and "X/12(3)" both give 12.
-                            int SubParcelNum = !Number.Contains('(') ? MSF.ConvertToInt32(Number.Substring(SpaceIndex).Trim()) : MSF.ConvertToInt32(Number.Substring(SpaceIndex, Number.IndexOf('(') - SpaceIndex).Trim());
+                            int SubParcelNum = !Number.Contains('(') ? MSF.ConvertToInt32(Number.Substring(subNumberStart).Trim()) : MSF.ConvertToInt32(Number.Substring(subNumberStart, Number.IndexOf('(') - subNumberStart).Trim());
                             // A zero sub-parcel number is skipped, and so is a number for which
                             // cadastral already returns a sub-parcel. A repeated call therefore
                             // does not add that sub-parcel again.
@@ -72,9 +72,9 @@ namespace IxroTor
                                 // Sub-parcels without a found or non-empty border are not added.
                                 if (Border != null && !Border.Empty)
                                 {
-                                    ClassSubCadastral MySubCadastral = new ClassSubCadastral(cadastral, SubParcelNum,
+                                    ClassSubCadastral subCadastral = new ClassSubCadastral(cadastral, SubParcelNum,
                                         Border);
-                                    cadastral.SubCadastrals.Add(MySubCadastral);
+                                    cadastral.SubCadastrals.Add(subCadastral);
                                 }
                             }
                         }
@@ -128,11 +128,11 @@ namespace IxroTor
                 // The frame size is scaled by 1200 to get the preview size. A 0.2 x 0.3 frame
                 // gives 240 x 360.
                 Size sizeimage = new Size(Convert.ToInt32(mf.Width * 1200), Convert.ToInt32(mf.Height * 1200));
-                int m = 0;
+                int draftState = 0;
                 // Tells the dialog what already exists: 0 means no draft, 1 means a saved draft,
                 // and 2 means a saved draft whose plan data has changed since.
-                if (mp.Draft != null && !mp.Draft.Empty) { m = mp.isChange ? 2 : 1; }
-                using (FrmSelectOp r = new FrmSelectOp(sizeimage, m, "Чертеж"))
+                if (mp.Draft != null && !mp.Draft.Empty) { draftState = mp.isChange ? 2 : 1; }
+                using (FrmSelectOp r = new FrmSelectOp(sizeimage, draftState, "Чертеж"))
                 {
                     if (r.ShowDialog() == DialogResult.OK)
                     {
@@ -611,7 +611,7 @@ namespace IxroTor
                         }
                     }
                     List<EDGE> outline = new List<EDGE>();
-                    EDGE AnatitikLine = new EDGE();
+                    EDGE shortestLine = new EDGE();
                     // Sentinel for "no distance found yet". It stays at 100000 when no Survey
                     // station exists or no point qualifies, and the label block below then tears
                     // the whole layer down instead of labelling.
@@ -636,13 +636,13 @@ namespace IxroTor
                                                     if (e.Lenght < min)
                                                     {
                                                         min = e.Lenght;
-                                                        AnatitikLine = e;
+                                                        shortestLine = e;
                                                     }
                                                     // Full mode draws a line from every survey station
                                                     // to every qualifying point. Schematic mode (Yes)
                                                     // keeps only the single shortest line across all
                                                     // stations and parcels, chosen through min and
-                                                    // AnatitikLine.
+                                                    // shortestLine.
                                                     if (rs == DialogResult.No) { outline.Add(e); }
                                                 }
                                 foreach (ClassSubParcel_v09 ps in pn.SubParcels)
@@ -658,7 +658,7 @@ namespace IxroTor
                                                         if (e.Lenght < min)
                                                         {
                                                             min = e.Lenght;
-                                                            AnatitikLine = e;
+                                                            shortestLine = e;
                                                         }
                                                         if (rs == DialogResult.No) { outline.Add(e); }
                                                     }
@@ -670,12 +670,12 @@ namespace IxroTor
                     {
                         // In schematic mode, only the shortest line is drawn, and a flag is placed
                         // at its parcel-point end.
-                        outline.Add(AnatitikLine);
+                        outline.Add(shortestLine);
                         //создание флага
                         int hFlag = MapAccess.mapCreateSiteObject(this.hMap, hGeodesic, KIND.IDDOUBLE2, 1);
                         try
                         {
-                            DOUBLEPOINT flagf = AnatitikLine.point2;
+                            DOUBLEPOINT flagf = shortestLine.point2;
                             MapAccess.mapRegisterObject(hFlag, 40063000, OBJLOCAL.POINT);
                             MapAccess.mapAppendPointPlane(hFlag, flagf);
                             MapAccess.mapCommitObject(hFlag);
@@ -706,7 +706,7 @@ namespace IxroTor
                         int hText = MapAccess.mapCreateSiteObject(this.hMap, hGeodesic, KIND.IDDOUBLE2, 1);
                         try
                         {
-                            DOUBLEPOINT tp = AnatitikLine.point2;
+                            DOUBLEPOINT tp = shortestLine.point2;
                             // The distance is written with two decimals in the current culture.
                             // 12.3456 becomes "12.35".
                             MapAccess.mapAppendSemantic(hText, 9, min.ToString("F2"));
