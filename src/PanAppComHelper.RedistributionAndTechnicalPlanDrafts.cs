@@ -22,7 +22,7 @@ namespace IxroTor
             // drawing. Every caught failure is logged and returns false.
             int hMapOther = 0;
             int hMapDefine = 0;
-            object[] NameObj = null;
+            object[] closedSites = null;
             try
             {
                 // определяем данные по чертежу
@@ -42,7 +42,7 @@ namespace IxroTor
                 }
 
                 // закрытие текущих файлов для перекрестного подключения
-                NameObj = MPLF.CloseSiteForMap(hMap);
+                closedSites = MPLF.CloseSiteForMap(hMap);
 
                 // The reused and the new layer share this path, so a saved redistribution is
                 // opened from other.sit in TempPath.
@@ -63,7 +63,7 @@ namespace IxroTor
                     // logging nothing.
                     if (ground.Engine.X509Cert == null)
                     {
-                        MPLF.OpenSiteForMap(hMap, NameObj);
+                        MPLF.OpenSiteForMap(hMap, closedSites);
                         return false;
                     }
                     if (MSF.MP9.Draft == null || MSF.MP9.Draft.Empty || !MSF.MP9.Draft.SaveFile(MSF.TempPath, 0))
@@ -91,7 +91,7 @@ namespace IxroTor
                     if (enginer.X509Cert == null)
                     {
                         MapAccess.mapCloseSiteForMap(hMap, hMapDefine);
-                        MPLF.OpenSiteForMap(hMap, NameObj);
+                        MPLF.OpenSiteForMap(hMap, closedSites);
                         return false;
                     }
 
@@ -170,14 +170,14 @@ namespace IxroTor
                 if (hMapDefine != 0) MapAccess.mapCloseSiteForMap(hMap, hMapDefine);
                 hMapDefine = 0;
 
-                MPLF.OpenSiteForMap(hMap, NameObj);
+                MPLF.OpenSiteForMap(hMap, closedSites);
                 MSF.WriteError("CreateRedistribution", ex);
 
             }
 
             if (hMapOther != 0)
             {
-                SetDraftsSetting(hMapOther, "other", NameObj, VP._800, null);
+                SetDraftsSetting(hMapOther, "other", closedSites, VP._800, null);
                 return true;
             }
             return false;
@@ -252,8 +252,8 @@ namespace IxroTor
                     if (ground.Parcels != null)
                     {
                         // Уч Кварталы, земельные участки
-                        ClassParcel_v09[] Parcels = ground.GetParcels(MPObjectState.New);
-                        foreach (ClassParcel_v09 parcel in Parcels)
+                        ClassParcel_v09[] newParcels = ground.GetParcels(MPObjectState.New);
+                        foreach (ClassParcel_v09 parcel in newParcels)
                         {
                             if (parcel.BorderSpecified)
                             {
@@ -310,8 +310,8 @@ namespace IxroTor
             // regenerates and saves the plan's drawing data, reopens the saved drawing, or builds
             // a new "draft" layer from the titles, points and borders that CreateDraftTP computes.
             int hMapDefine = 0;
-            object[] NameObj = null;
-            CreateDraftTP_v07 CreateDraft = null;
+            object[] closedSites = null;
+            CreateDraftTP_v07 createDraftTp = null;
             try
             {
                 // определяем данные по чертежу
@@ -319,7 +319,7 @@ namespace IxroTor
                 int scale = 500;
                 int iPaper = 0;
                 int orPaper = 0;
-                CreateDraft = new CreateDraftTP_v07(techPlan);
+                createDraftTp = new CreateDraftTP_v07(techPlan);
 
                 // данные об территории и предельных значениях х и ю
                 AppComHelper.DFrame frm = techPlan.Frame;
@@ -357,16 +357,16 @@ namespace IxroTor
 
                 // The regenerate choice saves the plan and returns false before any site is
                 // closed. Nothing needs restoring and no layer is opened.
-                if (tyDraft == 2 && CreateDraft != null)
+                if (tyDraft == 2 && createDraftTp != null)
                 {
-                    CreateDraft.CreateDraftTP(scale);
-                    CreateDraft.SetPropertyPoint();
+                    createDraftTp.CreateDraftTP(scale);
+                    createDraftTp.SetPropertyPoint();
                     techPlan.Save();
                     return false;
                 }
 
                 // закрытие текущих файлов для перекрестного подключения
-                NameObj = MPLF.CloseSiteForMap(hMap);
+                closedSites = MPLF.CloseSiteForMap(hMap);
 
                 string fileName = Path.Combine(MSF.TempPath, "draft.sit");
                 if (tyDraft == 1 && techPlan.Draft.SaveFile(MSF.TempPath, 0))
@@ -378,18 +378,18 @@ namespace IxroTor
                 {
                     if (enginer.X509Cert == null)
                     {
-                        MPLF.OpenSiteForMap(hMap, NameObj);
+                        MPLF.OpenSiteForMap(hMap, closedSites);
                         return false;
                     }
 
                     // The lists below are read only after CreateDraftTP(scale) fills them for the
                     // chosen scale.
-                    CreateDraft.CreateDraftTP(scale);
+                    createDraftTp.CreateDraftTP(scale);
 
-                    List<PointDraft> pointNT = CreateDraft.PointNT.Values.ToList();
-                    List<EdgeDraft> listEdge = CreateDraft.ListEdge;
-                    List<SquareDraft> listSquare = CreateDraft.ListSquare;
-                    List<TitleDraft> listTitle = CreateDraft.ListTitle;
+                    List<PointDraft> pointNT = createDraftTp.PointNT.Values.ToList();
+                    List<EdgeDraft> listEdge = createDraftTp.ListEdge;
+                    List<SquareDraft> listSquare = createDraftTp.ListSquare;
+                    List<TitleDraft> listTitle = createDraftTp.ListTitle;
 
                     // The sheet's Scale field takes the map's scale. The chosen scale appears only
                     // in the name.
@@ -408,7 +408,7 @@ namespace IxroTor
 
                     if (enginer.X509Cert == null)
                     {
-                        MPLF.OpenSiteForMap(hMap, NameObj);
+                        MPLF.OpenSiteForMap(hMap, closedSites);
                         return false;
                     }
                     string rscName = System.IO.Path.Combine(MapAccess.netGetMapPath(hMap), MapAccess.netGetRscName(MapAccess.mapGetRscIdent(hMap, hMap)));
@@ -536,11 +536,11 @@ namespace IxroTor
             }
             catch (Exception ex)
             {
-                // NameObj is reopened even when the failure came before any site was closed.
+                // closedSites is reopened even when the failure came before any site was closed.
                 if (hMapDefine != 0) MapAccess.mapCloseSiteForMap(hMap, hMapDefine);
                 hMapDefine = 0;
 
-                MPLF.OpenSiteForMap(hMap, NameObj);
+                MPLF.OpenSiteForMap(hMap, closedSites);
                 MSF.WriteError("CreateDraftTP", ex);
 
             }
@@ -548,8 +548,8 @@ namespace IxroTor
             if (hMapDefine != 0)
             {
                 // When a saved drawing was reused, CreateDraftTP(scale) has not run on
-                // CreateDraft, yet the object is still passed on.
-                SetDraftsSetting(hMapDefine, "draft", NameObj, VP._700, CreateDraft);
+                // createDraftTp, yet the object is still passed on.
+                SetDraftsSetting(hMapDefine, "draft", closedSites, VP._700, createDraftTp);
                 return true;
             }
             return false;
@@ -610,12 +610,12 @@ namespace IxroTor
                     }
                     // A resource file named by MSF.TP7.Draft.Rsc_Name in TempPath is preferred.
                     // The map's own resource is used when that file is absent.
-                    string fileName1 = Path.Combine(MSF.TempPath, MSF.TP7.Draft.Rsc_Name);
-                    if (!File.Exists(fileName1))
+                    string rscName = Path.Combine(MSF.TempPath, MSF.TP7.Draft.Rsc_Name);
+                    if (!File.Exists(rscName))
                     {
-                        fileName1 = Path.Combine(MapAccess.netGetMapPath(hMap), MapAccess.netGetRscName(MapAccess.mapGetRscIdent(hMap, hMap)));
+                        rscName = Path.Combine(MapAccess.netGetMapPath(hMap), MapAccess.netGetRscName(MapAccess.mapGetRscIdent(hMap, hMap)));
                     }
-                    hMapDefine = MapAccess.mapCreateAndAppendSite(hMap, fileName, fileName1, ref creaSite);
+                    hMapDefine = MapAccess.mapCreateAndAppendSite(hMap, fileName, rscName, ref creaSite);
                     if (hMapDefine == 0)
                     {
                         throw new Exception("Ошибка создания \"Схемы\"");
@@ -640,11 +640,11 @@ namespace IxroTor
                                     if (obj.TP_v07.ParentsSpecified)
                                     {
                                         // определим тип объекта
-                                        int excPoint = 40103009;
+                                        int excLine = 40103009;
                                         // Code 40103009 is used when the resource knows it as a
                                         // line. A zero from mapRscObjectCode falls back to
                                         // 40103001.
-                                        int ex = MapAccess.mapRscObjectCode(hMap, excPoint, OBJLOCAL.LINE) == 0 ? 40103001 : 40103009;
+                                        int exc = MapAccess.mapRscObjectCode(hMap, excLine, OBJLOCAL.LINE) == 0 ? 40103001 : 40103009;
 
                                         List<ClassCadastral> parents = new List<ClassCadastral>();
                                         for (int i = 0; i < obj.TP_v07.Parents.Count; i++)
@@ -662,7 +662,7 @@ namespace IxroTor
                                         {
                                             foreach (ClassPolygon poly in parent.Border.Polys)
                                             {
-                                                MPLF.CreateObjectLine(hMap, hMapDefine, ex, null, poly.Points);
+                                                MPLF.CreateObjectLine(hMap, hMapDefine, exc, null, poly.Points);
                                             }
                                             // A multi-contour parent gets one label per contour,
                                             // holding the contour's Definition. Otherwise one
