@@ -82,12 +82,12 @@ namespace IxroTor
                     }
                     // Uses the classifier saved beside the draft when it exists, and the map's own
                     // classifier otherwise.
-                    string sits = Path.Combine(MSF.TempPath, MSF.TP7.Draft.Rsc_Name);
-                    if (!File.Exists(sits))
+                    string rscFile = Path.Combine(MSF.TempPath, MSF.TP7.Draft.Rsc_Name);
+                    if (!File.Exists(rscFile))
                     {
-                        sits = Path.Combine(MapAccess.netGetMapPath(this.hMap), MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap)));
+                        rscFile = Path.Combine(MapAccess.netGetMapPath(this.hMap), MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap)));
                     }
-                    schema = MapAccess.mapCreateAndAppendSite(this.hMap, fileNameShem, sits, ref createSite);
+                    schema = MapAccess.mapCreateAndAppendSite(this.hMap, fileNameShem, rscFile, ref createSite);
                     if (schema == 0)
                     {
                         throw new Exception("Ошибка создания \"Схемы\"");
@@ -103,14 +103,11 @@ namespace IxroTor
                         {
                             // Uses line code 40103009 when the map classifier knows it, and
                             // otherwise falls back to 40103001.
-                            int height2_code = MapAccess.mapRscObjectCode(this.hMap, 40103009, OBJLOCAL.LINE);
-                            int excode = (height2_code != 0) ? 40103009 : 40103001;
+                            int rscCode = MapAccess.mapRscObjectCode(this.hMap, 40103009, OBJLOCAL.LINE);
+                            int excode = (rscCode != 0) ? 40103009 : 40103001;
                             for (int p = 0; p < techPlan.Parents.Count; p++)
                             {
                                 MainDll.general.ClassCadastral parent = techPlan.Parents[p];
-#pragma warning disable 219
-                                string number = parent.Number;
-#pragma warning restore 219
                                 foreach (MainDll.general.ClassPolygon poly in parent.Border.Polys)
                                 {
                                     MPLF.CreateObjectLine(this.hMap, schema, excode, null, poly.Points, -1);
@@ -197,7 +194,7 @@ namespace IxroTor
                     }
                 }
             }
-            catch (Exception tro)
+            catch (Exception ex)
             {
                 // A partly built schema is closed so it is not left on the map. The method then
                 // returns false.
@@ -206,7 +203,7 @@ namespace IxroTor
                     MapAccess.mapCloseSiteForMap(this.hMap, schema);
                 }
                 schema = 0;
-                MSF.WriteError("CreateSchemaTP", tro, false);
+                MSF.WriteError("CreateSchemaTP", ex, false);
             }
             if (schema != 0)
             {
@@ -290,12 +287,12 @@ namespace IxroTor
                         MPLF.OpenSiteForMap(this.hMap, registerObjs);
                         return false;
                     }
-                    string sitFile = Path.Combine(MSF.TempPath, MSF.TP7.Draft.Rsc_Name);
-                    if (!File.Exists(sitFile))
+                    string rscFile = Path.Combine(MSF.TempPath, MSF.TP7.Draft.Rsc_Name);
+                    if (!File.Exists(rscFile))
                     {
-                        sitFile = Path.Combine(MapAccess.netGetMapPath(this.hMap), MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap)));
+                        rscFile = Path.Combine(MapAccess.netGetMapPath(this.hMap), MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap)));
                     }
-                    geodesic = MapAccess.mapCreateAndAppendSite(this.hMap, filename_sitG, sitFile, ref createSite);
+                    geodesic = MapAccess.mapCreateAndAppendSite(this.hMap, filename_sitG, rscFile, ref createSite);
                     if (geodesic == 0)
                     {
                         throw new Exception("Ошибка создания \"СГП\"");
@@ -354,19 +351,19 @@ namespace IxroTor
                     if (techPlan.SGPSpecified && techPlan.SGP.SaveFile(path, 0))
                     {
                         string filename_sitSGP = Path.Combine(path, techPlan.SGP.Type + ".sit");
-                        int st = MapAccess.mapOpenSiteForMap(this.hMap, filename_sitSGP, 0);
-                        if (st == 0)
+                        int sgpSite = MapAccess.mapOpenSiteForMap(this.hMap, filename_sitSGP, 0);
+                        if (sgpSite == 0)
                         {
                             throw new Exception("Ошибка \"Карты ГП\"");
                         }
                         try
                         {
-                            int selectContext = MapAccess.mapCreateSiteSelectContext(this.hMap, st);
-                            int iObject = MapAccess.mapCreateSiteObject(this.hMap, st, KIND.IDDOUBLE2, 0);
+                            int selectContext = MapAccess.mapCreateSiteSelectContext(this.hMap, sgpSite);
+                            int iObject = MapAccess.mapCreateSiteObject(this.hMap, sgpSite, KIND.IDDOUBLE2, 0);
                             try
                             {
                                 SEEKTYPE s = SEEKTYPE.FIRST;
-                                while (MapAccess.mapSeekSiteSelectObject(this.hMap, st, iObject, selectContext, s) != 0)
+                                while (MapAccess.mapSeekSiteSelectObject(this.hMap, sgpSite, iObject, selectContext, s) != 0)
                                 {
                                     s = SEEKTYPE.NEXT;
                                     byte[] buf = new byte[MapAccess.mapGetObjectRecordLength(iObject)];
@@ -382,14 +379,13 @@ namespace IxroTor
                         }
                         finally
                         {
-                            MapAccess.mapCloseSiteForMap(this.hMap, st);
+                            MapAccess.mapCloseSiteForMap(this.hMap, sgpSite);
                             MPLF.MapDeleteFile(path, techPlan.SGP.Type);
                         }
                     }
                     else if (techPlan.Geodesics != null)
                     {
-                        DOUBLEPOINT ord;
-                        ord = new DOUBLEPOINT();
+                        DOUBLEPOINT ord = new DOUBLEPOINT();
                         foreach (MainDll.general.ClassGeodesic geod in techPlan.Geodesics)
                         {
                             int iObject = MapAccess.mapCreateSiteObject(this.hMap, geodesic, KIND.IDDOUBLE2, 0);
@@ -558,7 +554,7 @@ namespace IxroTor
                     }
                 }
             }
-            catch (Exception tro)
+            catch (Exception ex)
             {
                 // Closes the partly built layer and reopens the sites closed at the start. The map
                 // then shows what it showed before the call.
@@ -568,7 +564,7 @@ namespace IxroTor
                 }
                 geodesic = 0;
                 MPLF.OpenSiteForMap(this.hMap, registerObjs);
-                MSF.WriteError("CreateGeodesicTP", tro, false);
+                MSF.WriteError("CreateGeodesicTP", ex, false);
             }
             if (geodesic != 0)
             {
@@ -806,7 +802,7 @@ namespace IxroTor
                     }
                 }
             }
-            catch (Exception tro)
+            catch (Exception ex)
             {
                 // Closes the partly built draft and reopens the sites closed earlier. If the
                 // failure comes before they were closed, registerObjs is still null when passed to
@@ -817,7 +813,7 @@ namespace IxroTor
                 }
                 draft = 0;
                 MPLF.OpenSiteForMap(this.hMap, registerObjs);
-                MSF.WriteError("CreateDraftTP", tro, false);
+                MSF.WriteError("CreateDraftTP", ex, false);
             }
             if (draft != 0)
             {
