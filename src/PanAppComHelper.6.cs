@@ -24,7 +24,7 @@ namespace IxroTor {
             // schema site, and this.hMap stays the host map used for every MapAccess call. Returns
             // true only when a schema site is open and registered.
             int hMap = 0; //id карты
-            int context = 0; //id контекста
+            int draftSite = 0; //id контекста
 
             try {
                 ClassMap schemaMap = b.Schema;
@@ -42,7 +42,7 @@ namespace IxroTor {
                 }
                 
                 string pathSchemaMap = Path.Combine(MSF.TempPath, "schema.sit");//место расположения Чертежа
-                string driverName = MapAccess.netGetMapPath(this.hMap) + MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap));//RSC для Схемы
+                string rscFile = MapAccess.netGetMapPath(this.hMap) + MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap));//RSC для Схемы
                 // Value 1 from the dialog reuses the saved layer. If saving or opening it fails,
                 // hMap stays 0 and the code below rebuilds the schema instead.
                 if (resultSchema == 1) { 
@@ -57,9 +57,9 @@ namespace IxroTor {
                     if (enginer.X509Cert == null) { return false; }
                     if (!b.DraftSpecified || !b.Draft.SaveFile(MSF.TempPath)) { throw new Exception("Ошибка файлов \"Чертежа\""); }
                     // The draft is the source of the boundary lines and parcel labels copied
-                    // below. Its site handle is kept in context so the catch block can close it.
-                    context = MapAccess.mapOpenSiteForMap(this.hMap, Path.Combine(MSF.TempPath, "draft.sit"), 0);
-                    if (context == 0) { throw new Exception("Ошибка открытия \"Чертежа\""); }
+                    // below. Its site handle is kept in draftSite so the catch block can close it.
+                    draftSite = MapAccess.mapOpenSiteForMap(this.hMap, Path.Combine(MSF.TempPath, "draft.sit"), 0);
+                    if (draftSite == 0) { throw new Exception("Ошибка открытия \"Чертежа\""); }
                     CREATESITE siteData = new CREATESITE();
                     // The native call reads Length to know the size of the structure it receives.
                     siteData.Length = Marshal.SizeOf(typeof(CREATESITE));
@@ -73,16 +73,16 @@ namespace IxroTor {
                     siteData.AxisMeridian = 0;
                     siteData.MainPointParallel = 0;
                     if (enginer.X509Cert == null) { return false; }
-                    hMap = MapAccess.mapCreateAndAppendSite(this.hMap, pathSchemaMap, driverName, ref siteData);
+                    hMap = MapAccess.mapCreateAndAppendSite(this.hMap, pathSchemaMap, rscFile, ref siteData);
                     if (hMap == 0) { throw new Exception("Ошибка создания \"Схемы\""); }
                     // Uses line code 40103009 when the host classifier knows it (nonzero code),
                     // otherwise falls back to 40103001.
-                    int code2 = MapAccess.mapRscObjectCode(this.hMap, 40103009, OBJLOCAL.LINE) == 0 ? 40103001 : 40103009;
+                    int lineCode = MapAccess.mapRscObjectCode(this.hMap, 40103009, OBJLOCAL.LINE) == 0 ? 40103001 : 40103009;
                     if (b.ParentCadastralNumbersSpecified) {
                         foreach (string item in b.ParentCadastralNumbers) {
                             ClassCadastral parent = b.Parent.GetParentByNumber(item);
                             foreach (ClassPolygon poly in parent.Border.Polys)
-                                MPLF.CreateObjectLine(this.hMap, hMap, code2, null, poly.Points, -1);
+                                MPLF.CreateObjectLine(this.hMap, hMap, lineCode, null, poly.Points, -1);
                             // A multi-contour parent gets one label per contour, at its centre of
                             // mass, showing the contour definition. A single parent gets one
                             // label, at its frame centre, showing its cadastral number.
@@ -101,8 +101,8 @@ namespace IxroTor {
                             }
                         }
                     }
-                    int ctxLine = MapAccess.mapCreateSiteSelectContext(this.hMap, context);
-                    int obj = MapAccess.mapCreateSiteObject(this.hMap, context, KIND.IDDOUBLE2, 0);
+                    int ctxLine = MapAccess.mapCreateSiteSelectContext(this.hMap, draftSite);
+                    int obj = MapAccess.mapCreateSiteObject(this.hMap, draftSite, KIND.IDDOUBLE2, 0);
                     try {
                         // The order matters. Level 0 for ALL clears the selection first, then
                         // level 1 enables lines only, so only the draft's lines are copied.
@@ -111,7 +111,7 @@ namespace IxroTor {
                         SEEKTYPE flag = SEEKTYPE.FIRST;
                         // The first seek uses FIRST and every later one uses NEXT. The flag is
                         // switched right after the first hit.
-                        while (MapAccess.mapSeekSiteSelectObject(this.hMap, context, obj, ctxLine, flag) != 0) {
+                        while (MapAccess.mapSeekSiteSelectObject(this.hMap, draftSite, obj, ctxLine, flag) != 0) {
                             flag = SEEKTYPE.NEXT;
                             // The buffer is sized from the record length, and the record is copied
                             // as-is into the schema site. The handle returned by the put is freed
@@ -128,11 +128,11 @@ namespace IxroTor {
                     }
                     // Second pass: only titles carrying the OPISANIE semantic are seeked, and of
                     // those only code 40105002 (parcel labels) are copied.
-                    ctxLine = MPLF.CreateSiteSelectContext(this.hMap, context, OBJLOCAL.TITLE, "OPISANIE");
-                    obj = MapAccess.mapCreateSiteObject(this.hMap, context, KIND.IDDOUBLE2, 0);
+                    ctxLine = MPLF.CreateSiteSelectContext(this.hMap, draftSite, OBJLOCAL.TITLE, "OPISANIE");
+                    obj = MapAccess.mapCreateSiteObject(this.hMap, draftSite, KIND.IDDOUBLE2, 0);
                     try {
                         SEEKTYPE flag = SEEKTYPE.FIRST;
-                        while (MapAccess.mapSeekSiteSelectObject(this.hMap, context, obj, ctxLine, flag) != 0) {
+                        while (MapAccess.mapSeekSiteSelectObject(this.hMap, draftSite, obj, ctxLine, flag) != 0) {
                             flag = SEEKTYPE.NEXT;
                             if (MapAccess.mapObjectExcode(obj) == 40105002) {
                                 byte[] recObj = new byte[MapAccess.mapGetObjectRecordLength(obj)];
@@ -146,7 +146,7 @@ namespace IxroTor {
                     }
                     // The draft site and its temporary files are removed only on the success path.
                     // On failure the catch block closes the site.
-                    MapAccess.mapCloseSiteForMap(this.hMap, context);
+                    MapAccess.mapCloseSiteForMap(this.hMap, draftSite);
                     MPLF.MapDeleteFile(MSF.TempPath, "draft");
                 }
             }
@@ -154,7 +154,7 @@ namespace IxroTor {
                 // On any failure the new site and the draft are closed and both handles reset.
                 // This makes the method return false and skip SetDraftsSetting.
                 if (hMap != 0) { MapAccess.mapCloseSiteForMap(this.hMap, hMap); }; hMap = 0;
-                if (context != 0) { MapAccess.mapCloseSiteForMap(this.hMap, context); }; context = 0;
+                if (draftSite != 0) { MapAccess.mapCloseSiteForMap(this.hMap, draftSite); }; draftSite = 0;
                 MSF.WriteError("CreateSchemaTP", exc);
             }
             if (hMap != 0) { this.SetDraftsSetting(hMap, "schema", null, VP.KPT, new CreateDraftTP_v06(b)); return true; }
@@ -168,7 +168,7 @@ namespace IxroTor {
             // Builds or reopens the "geodesic" layer (СГП). The sites already open on the host map
             // are closed while it is built and are restored on failure.
             int hMap = 0; // id карты
-            int context = 0; //id контекста
+            int sgpSite = 0; //id контекста
             int drContext = 0; //id контекста чертежа
             object[] paramOpenSite = null; // Параметры для отражения открытых карт
 
@@ -188,7 +188,7 @@ namespace IxroTor {
                 // SetDraftsSetting on success.
                 paramOpenSite = MPLF.CloseSiteForMap(this.hMap);
                 string pathGeodesicMap = Path.Combine(MSF.TempPath, "geodesic.sit");//место расположения СГП
-                string driverName = MapAccess.netGetMapPath(this.hMap) + MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap));//RSC для СГП
+                string rscFile = MapAccess.netGetMapPath(this.hMap) + MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap));//RSC для СГП
                 if (resultGeodesic == 1) { 
                     if (geodesicMap.SaveFile(MSF.TempPath)) {
                         hMap = MapAccess.mapOpenSiteForMap(this.hMap, pathGeodesicMap, 0);
@@ -223,7 +223,7 @@ namespace IxroTor {
                         AxisMeridian = 0,
                         MainPointParallel = 0
                     };
-                    hMap = MapAccess.mapCreateAndAppendSite(this.hMap, pathGeodesicMap, driverName, ref siteData);
+                    hMap = MapAccess.mapCreateAndAppendSite(this.hMap, pathGeodesicMap, rscFile, ref siteData);
                     if (hMap == 0) { throw new Exception("Ошибка создания \"СГП\""); }
                     if (msgResult == DialogResult.No) {
                         // No local filter is set on this context, unlike the schema, so every
@@ -253,13 +253,13 @@ namespace IxroTor {
                     if (build.Parent.SGPSpecified&&build.Parent.SGP.SaveFile(dir)) { 
                         // The file name is the SGP Type plus ".sit", inside the SGP subfolder.
                         string pathFile = Path.Combine(dir, build.Parent.SGP.Type + ".sit");
-                        context = MapAccess.mapOpenSiteForMap(this.hMap, pathFile, 0);
-                        if (context == 0) { throw new Exception("Ошибка открытия \"Карты геодезической основы\""); }
-                        int ctxLine = MapAccess.mapCreateSiteSelectContext(this.hMap, context);
-                        int obj = MapAccess.mapCreateSiteObject(this.hMap, context, KIND.IDDOUBLE2, 0);
+                        sgpSite = MapAccess.mapOpenSiteForMap(this.hMap, pathFile, 0);
+                        if (sgpSite == 0) { throw new Exception("Ошибка открытия \"Карты геодезической основы\""); }
+                        int ctxLine = MapAccess.mapCreateSiteSelectContext(this.hMap, sgpSite);
+                        int obj = MapAccess.mapCreateSiteObject(this.hMap, sgpSite, KIND.IDDOUBLE2, 0);
                         try {
                             SEEKTYPE flag = SEEKTYPE.FIRST;
-                            while (MapAccess.mapSeekSiteSelectObject(this.hMap, context, obj, ctxLine, flag) != 0) {
+                            while (MapAccess.mapSeekSiteSelectObject(this.hMap, sgpSite, obj, ctxLine, flag) != 0) {
                                 flag = SEEKTYPE.NEXT;
                                 byte[] recObj = new byte[MapAccess.mapGetObjectRecordLength(obj)];
                                 MapAccess.mapGetObjectRecord(obj, recObj, recObj.Length);
@@ -269,7 +269,7 @@ namespace IxroTor {
                         finally {
                             MapAccess.mapFreeObject(obj); MapAccess.mapDeleteSelectContext(ctxLine);
                         }
-                        MapAccess.mapCloseSiteForMap(this.hMap, context); context = 0;
+                        MapAccess.mapCloseSiteForMap(this.hMap, sgpSite); sgpSite = 0;
                         build.Parent.SGP.DeleteFile(dir);
                     }
                     else if (build.Parent.GeodesicsSpecified) {
@@ -327,7 +327,7 @@ namespace IxroTor {
                     // 100000 is a sentinel. It stays unchanged when no survey point and no P-type
                     // boundary point are found, and then the schematic edge and the length label are
                     // skipped. Edges of 100000 or longer are never chosen.
-                    double newLenght = 100000;
+                    double minLength = 100000;
                     if (build.Parent.GeodesicsSpecified) {
                         foreach (ClassGeodesic geod in build.Parent.Geodesics) {
                             // Only survey points are measured, and only against boundary points of
@@ -343,8 +343,8 @@ namespace IxroTor {
                                                     EDGE newEdg = new EDGE(point, pPolygon.Coord);
                                                     // The comparison is strict, so among equal lengths
                                                     // the first edge found is kept.
-                                                    if (newEdg.Lenght < newLenght) {
-                                                        newLenght = newEdg.Lenght;
+                                                    if (newEdg.Lenght < minLength) {
+                                                        minLength = newEdg.Lenght;
                                                         edgeForDraft = newEdg;
                                                     }
                                                     //Для создания в карте только тех линий, которые нужны для отображения длин 
@@ -360,7 +360,7 @@ namespace IxroTor {
                     }
                     // In schematic mode only the shortest edge is drawn, with a point of code
                     // 40063000 at its boundary end (point2), once an edge was found.
-                    if (msgResult == DialogResult.Yes && newLenght != 100000) {
+                    if (msgResult == DialogResult.Yes && minLength != 100000) {
                         listEdge.Add(edgeForDraft);
                         int geodObj = MapAccess.mapCreateSiteObject(this.hMap, hMap, KIND.IDDOUBLE2, 1);
                         try {
@@ -390,15 +390,15 @@ namespace IxroTor {
                     // The length is written with two decimals in the current culture. For example,
                     // 12.3456 becomes "12.35", or "12,35" where the comma is the separator. It is
                     // placed 2..3 units off the boundary point.
-                    if (newLenght != 100000) {
+                    if (minLength != 100000) {
                         int geodObj = MapAccess.mapCreateSiteObject(this.hMap, hMap, KIND.IDDOUBLE2, 1);
                         try {
                             DOUBLEPOINT point = edgeForDraft.point2;
-                            MapAccess.mapAppendSemantic(geodObj, 9, newLenght.ToString("F2"), 255);
+                            MapAccess.mapAppendSemantic(geodObj, 9, minLength.ToString("F2"), 255);
                             MapAccess.mapRegisterObject(geodObj, 40105002, OBJLOCAL.TITLE);
                             MapAccess.mapAppendPointPlane(geodObj, point.X+2, point.Y+2, 0);
                             MapAccess.mapAppendPointPlane(geodObj, point.X+2, point.Y+3, 0);
-                            MapAccess.netPutText(geodObj, newLenght.ToString("F2"), 0);
+                            MapAccess.netPutText(geodObj, minLength.ToString("F2"), 0);
                             MapAccess.mapPutTextHorizontalAlign(geodObj, FA.CENTER, 0);
                             MapAccess.mapPutTextVerticalAlign(geodObj, FA.MIDDLE, 0);
                             MapAccess.mapCommitObject(geodObj);
@@ -412,7 +412,7 @@ namespace IxroTor {
             catch (Exception exc) {
                 // Cleanup closes the geodetic base, the new site and the draft, then reopens the
                 // sites closed at the start.
-                if (context != 0) { MapAccess.mapCloseSiteForMap(this.hMap, context); }; context = 0;
+                if (sgpSite != 0) { MapAccess.mapCloseSiteForMap(this.hMap, sgpSite); }; sgpSite = 0;
                 if (hMap != 0) { MapAccess.mapCloseSiteForMap(this.hMap, hMap); }; hMap = 0; 
                 if (drContext != 0) { MapAccess.mapCloseSiteForMap(this.hMap, drContext); }; drContext = 0;
                 MPLF.OpenSiteForMap(this.hMap, paramOpenSite);
@@ -471,7 +471,7 @@ namespace IxroTor {
                 }
 
                 string pathDraftZU = Path.Combine(MSF.TempPath, "draft.sit");//место расположения ЧЗУ
-                string driverName = MapAccess.netGetMapPath(this.hMap) + MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap));//RSC для ЧЗУ
+                string rscFile = MapAccess.netGetMapPath(this.hMap) + MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap));//RSC для ЧЗУ
                 if (result == 1) { 
                     if (draftMap.SaveFile(MSF.TempPath)) {
                         hMap = MapAccess.mapOpenSiteForMap(this.hMap, pathDraftZU, 0);
@@ -505,7 +505,7 @@ namespace IxroTor {
                     siteData.AxisMeridian = 0;
                     siteData.MainPointParallel = 0;
                     if (enginer.X509Cert == null) { return false; }
-                    hMap = MapAccess.mapCreateAndAppendSite(this.hMap, pathDraftZU, driverName, ref siteData);
+                    hMap = MapAccess.mapCreateAndAppendSite(this.hMap, pathDraftZU, rscFile, ref siteData);
                     if (hMap == 0) { throw new Exception("Ошибка создания \"Чертежа\""); }
                     progressBar.Minimum = progressBar.Value = 0;
                     // One step per title, two per point (mark and label) and one per edge. For
