@@ -146,7 +146,7 @@ namespace IxroTor
                         {
                             excode = 40105001;
                         }
-                        AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((SemanticType)(-1), definition);
+                        AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(SemanticType.None, definition);
                         MPLF.CreateObjectTitle(hMap, site, excode, semantic, edge);
                         progressBar.Value++;
                     }
@@ -172,7 +172,7 @@ namespace IxroTor
                             {
                                 pointExcode = 40102001;
                             }
-                            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((SemanticType)(-1), definition);
+                            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(SemanticType.None, definition);
                             MPLF.CreateObjectPoint(hMap, site, pointExcode, semantic, lpPoint);
                             progressBar.Value++;
                             pointExcode = 40104001;
@@ -210,7 +210,7 @@ namespace IxroTor
                             {
                                 pointExcode = 40102001;
                             }
-                            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((SemanticType)(-1), definition);
+                            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(SemanticType.None, definition);
                             MPLF.CreateObjectPoint(hMap, site, pointExcode, semantic, lpPoint);
                             progressBar.Value++;
                             pointExcode = 40104001;
@@ -385,7 +385,7 @@ namespace IxroTor
                         {
                             excode = 40105001;
                         }
-                        AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((SemanticType)(-1), definition);
+                        AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(SemanticType.None, definition);
                         MPLF.CreateObjectTitle(hMap, site, excode, semantic, edge);
                         progressBar.Value++;
                     }
@@ -409,7 +409,7 @@ namespace IxroTor
                             {
                                 pointExcode = 40102001;
                             }
-                            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((SemanticType)(-1), definition);
+                            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(SemanticType.None, definition);
                             MPLF.CreateObjectPoint(hMap, site, pointExcode, semantic, lpPoint);
                             progressBar.Value++;
                             pointExcode = 40104001;
@@ -445,7 +445,7 @@ namespace IxroTor
                             {
                                 pointExcode = 40102001;
                             }
-                            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((SemanticType)(-1), definition);
+                            AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(SemanticType.None, definition);
                             MPLF.CreateObjectPoint(hMap, site, pointExcode, semantic, lpPoint);
                             progressBar.Value++;
                             pointExcode = 40104001;
@@ -588,7 +588,7 @@ namespace IxroTor
                         // Codes are taken from each item as built by DraftKP instead of being
                         // chosen by type here.
                         int excode = listTitle[i].Excode;
-                        AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((SemanticType)(-1), definition);
+                        AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(SemanticType.None, definition);
                         MPLF.CreateObjectTitle(hMap, site, excode, semantic, edge);
                         progressBar.Value++;
                     }
@@ -599,7 +599,7 @@ namespace IxroTor
                         AppComHelper.DOUBLEPOINT defPoint = points[j].DefPoint;
                         int pointExcode = points[j].Excode;
                         int defExcode = points[j].DefExcode;
-                        AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC((SemanticType)(-1), definition);
+                        AppComHelper.SEMANTIC semantic = new AppComHelper.SEMANTIC(SemanticType.None, definition);
                         MPLF.CreateObjectPoint(hMap, site, pointExcode, semantic, lpPoint);
                         AppComHelper.EDGE lpEdge = new AppComHelper.EDGE(defPoint, defPoint);
                         MPLF.CreateObjectTitle(hMap, site, defExcode, semantic, lpEdge);
