@@ -117,10 +117,10 @@ namespace IxroTor
                     int map_id = MapAccess.mapOpenSiteForMap(hMap, map_path + ".sit", 0);
                     if (map_id == 0)
                         throw new Exception("Ошибка \"Схемы\"");
-                    // mapSetViewType returns the previous view type, and tp holds it so the
+                    // mapSetViewType returns the previous view type, and viewType holds it so the
                     // finally can restore it. Schema rendering uses type 6 and the geodesic
                     // methods use type 3.
-                    int tp = MapAccess.mapSetViewType(hMap, 6);
+                    int viewType = MapAccess.mapSetViewType(hMap, 6);
                     try
                     {
                         Size sheet = MSF.GetSize(customPaperSize, customPaperOrientation);
@@ -159,15 +159,15 @@ namespace IxroTor
                                         // by an angle after an underscore. "2000_30" gives scale
                                         // 2000 and angle 30, and "1000" gives scale 1000 and angle
                                         // 0.
-                                        int attchNum = MapAccess.mapSemanticNumber(tobj, 9);
-                                        if (attchNum != 0)
+                                        int semanticNumber = MapAccess.mapSemanticNumber(tobj, 9);
+                                        if (semanticNumber != 0)
                                         {
-                                            string attibureValue = MapAccess.netSemanticValue(tobj, attchNum);
+                                            string semanticValue = MapAccess.netSemanticValue(tobj, semanticNumber);
                                             // Empty pieces are dropped, so "2000__30" still splits
                                             // into 2000 and 30.
-                                            if (attibureValue.Contains("_"))
+                                            if (semanticValue.Contains("_"))
                                             {
-                                                string[] parts = attibureValue.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
+                                                string[] parts = semanticValue.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
                                                 if (parts != null)
                                                 {
                                                     newScale = MSF.ConvertToInt32(parts[0]);
@@ -175,7 +175,7 @@ namespace IxroTor
                                                 }
                                             }
                                             else
-                                                newScale = MSF.ConvertToInt32(attibureValue);
+                                                newScale = MSF.ConvertToInt32(semanticValue);
                                         }
 
                                         // A zero scale, including the case where the object has no
@@ -210,7 +210,7 @@ namespace IxroTor
                     }
                     finally
                     {
-                        MapAccess.mapSetViewType(hMap, tp);
+                        MapAccess.mapSetViewType(hMap, viewType);
                         MapAccess.mapCloseSiteForMap(hMap, map_id);
                         // The temp files are deleted even when painting throws.
                         map.DeleteFile();
@@ -249,9 +249,9 @@ namespace IxroTor
             // is either one fitted image with optional insets or two half-sheet images.
             if (enginer.X509Cert == null) return null;
 
-            // obj1 stays null if the method leaves before CloseSiteForMap, and the finally passes
+            // closedSites stays null if the method leaves before CloseSiteForMap, and the finally passes
             // it to OpenSiteForMap in either case.
-            object[] obj1 = null;
+            object[] closedSites = null;
             try
             {
                 List<string> lst = new List<string>();
@@ -287,7 +287,7 @@ namespace IxroTor
                     {
                         // The state returned here goes back to OpenSiteForMap in the outer
                         // finally, after the geodesic site itself is closed.
-                        obj1 = MPLF.CloseSiteForMap(hMap);
+                        closedSites = MPLF.CloseSiteForMap(hMap);
                         string map_path = Path.Combine(MSF.TempPath, "geodesic");
                         if (!geo.SaveFile(MSF.TempPath))
                             throw new Exception("Ошибка файлов \"СГП\"");
@@ -296,7 +296,7 @@ namespace IxroTor
                         int map_id = MapAccess.mapOpenSiteForMap(hMap, map_path + ".sit", 0);
                         if (map_id == 0)
                             throw new Exception("Ошибка \"СГП\"");
-                        int tp = MapAccess.mapSetViewType(hMap, 3);
+                        int viewType = MapAccess.mapSetViewType(hMap, 3);
                         try
                         {
                             // The frames below derive from the full extent of the opened geodesic
@@ -329,11 +329,11 @@ namespace IxroTor
                                                 {
                                                     cnt++;
                                                     int scale2 = 0;
-                                                    int attchnum = MapAccess.mapSemanticNumber(tobj, 9);
+                                                    int semanticNumber = MapAccess.mapSemanticNumber(tobj, 9);
                                                     // Here semantic 9 is read as a plain scale, with no
                                                     // angle part.
-                                                    if (attchnum > 0)
-                                                        scale2 = MSF.ConvertToInt32(MapAccess.netSemanticValue(tobj, attchnum));
+                                                    if (semanticNumber > 0)
+                                                        scale2 = MSF.ConvertToInt32(MapAccess.netSemanticValue(tobj, semanticNumber));
 
                                                     if (scale2 == 0)
                                                         scale2 = 500;
@@ -369,11 +369,11 @@ namespace IxroTor
                                 // × 3000 sheet becomes 2000 × 1500 for both GetScale calls. Size
                                 // is a struct, so only this local copy shrinks.
                                 sheet.Height /= 2;
-                                int scale_mason = MPLF.GetScale(frame, sheet,1.2f);
-                                DFrame frame_print = frame.Centre.GetFrameFromSheet(sheet, scale_mason);
-                                string[] names = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame_print, scale_mason);
+                                int scale_extent = MPLF.GetScale(frame, sheet,1.2f);
+                                DFrame frame_print = frame.Centre.GetFrameFromSheet(sheet, scale_extent);
+                                string[] names = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame_print, scale_extent);
                                 if (names != null)
-                                    lst.Add(GetStrJpgFile(names) + "|" + scale_mason.ToString());
+                                    lst.Add(GetStrJpgFile(names) + "|" + scale_extent.ToString());
                                 // The second image frames the TP7 or MP9 plan frame, drawn from
                                 // the geodesic site that is open now.
                                 DFrame frame2 = vp == VP.TP ? MSF.TP7.Frame : MSF.MP9.Frame;
@@ -388,7 +388,7 @@ namespace IxroTor
                         {
                             // View type, site and temp file are restored in this order on every
                             // exit from the drawing block.
-                            MapAccess.mapSetViewType(hMap, tp);
+                            MapAccess.mapSetViewType(hMap, viewType);
                             MapAccess.mapCloseSiteForMap(hMap, map_id);
                             geo.DeleteFile();
                         }
@@ -402,7 +402,7 @@ namespace IxroTor
             }
             finally
             {
-                MPLF.OpenSiteForMap(hMap, obj1);
+                MPLF.OpenSiteForMap(hMap, closedSites);
                 if (MapAccess.mapGetSiteViewFlag(hMap, hMap) == 0)
                     MapAccess.mapSetSiteViewFlag(hMap, hMap, 1);
             }
@@ -421,7 +421,7 @@ namespace IxroTor
             // Same flow as the VP overload, but the geodesic map and the plan frame come from oks.
             if (enginer.X509Cert == null) return null;
 
-            object[] obj1 = null;
+            object[] closedSites = null;
             try
             {
                 List<string> lst = new List<string>();
@@ -453,14 +453,14 @@ namespace IxroTor
 
                     if (res != DialogResult.Cancel)
                     {
-                        obj1 = MPLF.CloseSiteForMap(hMap);
+                        closedSites = MPLF.CloseSiteForMap(hMap);
                         string map_path = Path.Combine(MSF.TempPath, "geodesic");
                         if (!geo.SaveFile(MSF.TempPath))
                             throw new Exception("Ошибка файлов \"СГП\"");
                         int map_id = MapAccess.mapOpenSiteForMap(hMap, map_path + ".sit", 0);
                         if (map_id == 0)
                             throw new Exception("Ошибка \"СГП\"");
-                        int tp = MapAccess.mapSetViewType(hMap, 3);
+                        int viewType = MapAccess.mapSetViewType(hMap, 3);
                         try
                         {
                                 DFrame frame =MPLF.mapSiteDimensions(hMap,map_id);
@@ -489,9 +489,9 @@ namespace IxroTor
                                                 {
                                                     cnt++;
                                                     int scale2 = 0;
-                                                    int attchnum = MapAccess.mapSemanticNumber(tobj, 9);
-                                                    if (attchnum > 0)
-                                                        scale2 = MSF.ConvertToInt32(MapAccess.netSemanticValue(tobj, attchnum));
+                                                    int semanticNumber = MapAccess.mapSemanticNumber(tobj, 9);
+                                                    if (semanticNumber > 0)
+                                                        scale2 = MSF.ConvertToInt32(MapAccess.netSemanticValue(tobj, semanticNumber));
 
                                                     if (scale2 == 0)
                                                         scale2 = 500;
@@ -521,11 +521,11 @@ namespace IxroTor
                             else
                             {
                                 sheet.Height /= 2;
-                                int scale_mason = MPLF.GetScale(frame, sheet,1.2f);
-                                DFrame frame_print = frame.Centre.GetFrameFromSheet(sheet, scale_mason);
-                                string[] names = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame_print, scale_mason);
+                                int scale_extent = MPLF.GetScale(frame, sheet,1.2f);
+                                DFrame frame_print = frame.Centre.GetFrameFromSheet(sheet, scale_extent);
+                                string[] names = MapAccess.PaintToBmp(customPaperSize, customPaperOrientation, hMap, map_path + (cnt++).ToString(), frame_print, scale_extent);
                                 if (names != null)
-                                    lst.Add(GetStrJpgFile(names) + "|" + scale_mason.ToString());
+                                    lst.Add(GetStrJpgFile(names) + "|" + scale_extent.ToString());
                                 // The plan image uses oks.Frame where the VP overload uses the TP7
                                 // or MP9 frame.
                                 int scale_plan = MPLF.GetScale(oks.Frame, sheet,1.3f);
@@ -537,7 +537,7 @@ namespace IxroTor
                         }
                         finally
                         {
-                            MapAccess.mapSetViewType(hMap, tp);
+                            MapAccess.mapSetViewType(hMap, viewType);
                             MapAccess.mapCloseSiteForMap(hMap, map_id);
                             geo.DeleteFile();
                         }
@@ -551,7 +551,7 @@ namespace IxroTor
             }
             finally
             {
-                MPLF.OpenSiteForMap(hMap, obj1);
+                MPLF.OpenSiteForMap(hMap, closedSites);
                 if (MapAccess.mapGetSiteViewFlag(hMap, hMap) == 0)
                     MapAccess.mapSetSiteViewFlag(hMap, hMap, 1);
             }
@@ -567,7 +567,7 @@ namespace IxroTor
         {
             if (enginer.X509Cert == null) return null;
 
-            object[] obj1 = null;
+            object[] closedSites = null;
             try
             {
                 List<string> lst = new List<string>();
@@ -579,7 +579,7 @@ namespace IxroTor
                 if (draft != null && !draft.Empty)
                 {
                     // Here the other sites are closed before the draft is saved and opened.
-                    obj1 = MPLF.CloseSiteForMap(hMap);
+                    closedSites = MPLF.CloseSiteForMap(hMap);
                     if (!draft.SaveFile(MSF.TempPath))
                         throw new Exception("Ошибка файлов \"Перераспределение\"");
                     // The draft is reopened as TempPath\other.sit, so that must be the name
@@ -642,7 +642,7 @@ namespace IxroTor
             }
             finally
             {
-                MPLF.OpenSiteForMap(hMap, obj1);
+                MPLF.OpenSiteForMap(hMap, closedSites);
                 if (MapAccess.mapGetSiteViewFlag(hMap, hMap) == 0)
                     MapAccess.mapSetSiteViewFlag(hMap, hMap, 1);
             }
@@ -690,7 +690,7 @@ namespace IxroTor
                     int map_id = MapAccess.mapOpenSiteForMap(hMap, map_path + ".sit", 0);
                     if (map_id == 0)
                         throw new Exception("Ошибка \"Схемы\"");
-                    int tp = MapAccess.mapSetViewType(hMap, 6);
+                    int viewType = MapAccess.mapSetViewType(hMap, 6);
                     try
                     {
                         Size sheet = MSF.GetSize(customPaperSize, customPaperOrientation);
@@ -718,13 +718,13 @@ namespace IxroTor
                                     {
                                         int newScale = 0;
                                         int angle = 0;
-                                        int attchNum = MapAccess.mapSemanticNumber(tobj, 9);
-                                        if (attchNum != 0)
+                                        int semanticNumber = MapAccess.mapSemanticNumber(tobj, 9);
+                                        if (semanticNumber != 0)
                                         {
-                                            string attibureValue = MapAccess.netSemanticValue(tobj, attchNum);
-                                            if (attibureValue.Contains("_"))
+                                            string semanticValue = MapAccess.netSemanticValue(tobj, semanticNumber);
+                                            if (semanticValue.Contains("_"))
                                             {
-                                                string[] parts = attibureValue.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
+                                                string[] parts = semanticValue.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
                                                 if (parts != null)
                                                 {
                                                     newScale = MSF.ConvertToInt32(parts[0]);
@@ -732,7 +732,7 @@ namespace IxroTor
                                                 }
                                             }
                                             else
-                                                newScale = MSF.ConvertToInt32(attibureValue);
+                                                newScale = MSF.ConvertToInt32(semanticValue);
                                         }
 
                                         if (newScale == 0)
@@ -758,7 +758,7 @@ namespace IxroTor
                     }
                     finally
                     {
-                        MapAccess.mapSetViewType(hMap, tp);
+                        MapAccess.mapSetViewType(hMap, viewType);
                         MapAccess.mapCloseSiteForMap(hMap, map_id);
                         map.DeleteFile();
 
