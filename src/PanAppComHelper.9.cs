@@ -34,7 +34,7 @@ namespace IxroTor
                 int scale = 0;
                 if (map != null && !map.Empty)
                 {
-                    using (FrmSelectOp frm = new FrmSelectOp(new Size(), 4, "СГП"))//выбор формата, масштаба
+                    using (FrmSelectOp frm = new FrmSelectOp(new Size(), FrmSelectOp.OPERATION_MODE.GeodesicReport, "СГП"))//выбор формата, масштаба
                     {
                         if (frm.ShowDialog() == DialogResult.OK)
                         {
@@ -68,7 +68,7 @@ namespace IxroTor
                             throw new Exception("Ошибка \"СГП\"");
                         // View type 3 is used for painting; the previous type is kept and restored
                         // in the finally below.
-                        int type = MapAccess.mapSetViewType(hMap, 3);
+                        int viewType = MapAccess.mapSetViewType(hMap, 3);
                         try
                         {
                             DFrame mapFrame = MPLF.mapSiteDimensions(hMap, site);
@@ -113,10 +113,10 @@ namespace IxroTor
                                                     int nscale = 0;
                                                     // Semantic 9 holds the inset's own scale. When it is
                                                     // absent or reads as 0, 500 is used instead.
-                                                    int iscale = MapAccess.mapSemanticNumber(obj, 9);
-                                                    if (iscale > Constants.FALSE)
-                                                        nscale = MSF.ConvertToInt32(MapAccess.netSemanticValue(obj, iscale));
-                                                    if (nscale == Constants.FALSE)
+                                                    int semanticNumber = MapAccess.mapSemanticNumber(obj, 9);
+                                                    if (semanticNumber > Constants.FALSE)
+                                                        nscale = MSF.ConvertToInt32(MapAccess.netSemanticValue(obj, semanticNumber));
+                                                    if (nscale == 0)
                                                         nscale = 500;
                                                     DFrame cframe = MPLF.CreateMultiContour(obj, false).Frame;
                                                     DFrame nframe = cframe.Expand(2, nscale);
@@ -164,7 +164,7 @@ namespace IxroTor
                         {
                             // The view type is restored before the site is closed, and the
                             // temporary map files are deleted last, even when painting failed.
-                            MapAccess.mapSetViewType(hMap, type);
+                            MapAccess.mapSetViewType(hMap, viewType);
                             MapAccess.mapCloseSiteForMap(hMap, site);
                             map.DeleteFile();
                         }
@@ -223,7 +223,7 @@ namespace IxroTor
                     {
                         if (!isA4)
                         {
-                            using (FrmSelectOp frm = new FrmSelectOp(new Size(), 4, "Перераспределение"))//выбор формата, масштаба
+                            using (FrmSelectOp frm = new FrmSelectOp(new Size(), FrmSelectOp.OPERATION_MODE.GeodesicReport, "Перераспределение"))//выбор формата, масштаба
                             {
                                 if (frm.ShowDialog() == DialogResult.OK)
                                 {
@@ -493,7 +493,7 @@ namespace IxroTor
                 SEMANTIC sem = semantics.Find(p => p.Type == SemanticType.LAYER);
                 if ((ObjType)sem.Value == ObjType.ZONE_PZZ || (ObjType)sem.Value == ObjType.IDENT_PRED)
                     isDelta = true;
-                int icir = 0;
+                int contourNumber = 0;
                 foreach (ClassContour contour in border.Contours)
                 {
                     // Each contour gets its own copy of the semantics, so the UNDERSIGN and
@@ -503,9 +503,9 @@ namespace IxroTor
                     List<SEMANTIC> newSem = new List<SEMANTIC>(sems); //создаем новый список для контуров дроби
 
                     // Contours of a multi-contour ZONE_PZZ or IDENT_PRED object are numbered 1, 2,
-                    // 3 as UNDERSIGN. Otherwise icir stays 0 and is passed to CreateObject as 0.
+                    // 3 as UNDERSIGN. Otherwise contourNumber stays 0 and is passed to CreateObject as 0.
                     if (isMulti && isDelta)
-                        newSem.Add(new SEMANTIC(SemanticType.UNDERSIGN, ++icir));
+                        newSem.Add(new SEMANTIC(SemanticType.UNDERSIGN, ++contourNumber));
                     if (contour.CadNumberSpecified)
                         newSem.Add(new SEMANTIC(SemanticType.CADNUMBER, contour.CadNumber));
 
@@ -527,7 +527,7 @@ namespace IxroTor
 
                     // Contour types other than Edge, Node and Mass are skipped.
                     if (local != OBJLOCAL.ALL)
-                        MPLF.CreateObject(hMap, hSite, excode, local, newSem, contour, draftDef, icir);
+                        MPLF.CreateObject(hMap, hSite, excode, local, newSem, contour, draftDef, contourNumber);
                 }
             }
             catch (Exception exc)
@@ -570,12 +570,11 @@ namespace IxroTor
                 object obj = MSF.DeserializeXML2Obj(body, typeof(ClassMap), false, false); //десереализация
                 if (obj is ClassMap)
                 {
-                    string temp = path;
                     ClassMap map = obj as ClassMap;
-                    map.SaveFile(temp, 0);
+                    map.SaveFile(path, 0);
                     // The file name comes from map.Type, so it matches whatever name SaveFile
                     // used.
-                    return Path.Combine(temp, map.Type + ".sit");
+                    return Path.Combine(path, map.Type + ".sit");
                 }
             }
             return string.Empty;
