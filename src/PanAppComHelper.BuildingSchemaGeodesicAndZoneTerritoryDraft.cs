@@ -20,10 +20,10 @@ namespace IxroTor {
         /// </summary>
         /// <returns></returns>
         public bool CreateSchemaTP_B(ClassOKSDraft b) {
-            // Builds or reopens the "schema" layer on the host map. The local hMap is the new
+            // Builds or reopens the "schema" layer on the host map. The local site is the new
             // schema site, and this.hMap stays the host map used for every MapAccess call. Returns
             // true only when a schema site is open and registered.
-            int hMap = 0; //id карты
+            int site = 0; //id карты
             int draftSite = 0; //id контекста
 
             try {
@@ -44,15 +44,15 @@ namespace IxroTor {
                 string pathSchemaMap = Path.Combine(MSF.TempPath, "schema.sit");//место расположения Чертежа
                 string rscFile = MapAccess.netGetMapPath(this.hMap) + MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap));//RSC для Схемы
                 // Value 1 from the dialog reuses the saved layer. If saving or opening it fails,
-                // hMap stays 0 and the code below rebuilds the schema instead.
+                // site stays 0 and the code below rebuilds the schema instead.
                 if (resultSchema == 1) { 
                     if (schemaMap.SaveFile(MSF.TempPath)) {
-                        hMap = MapAccess.mapOpenSiteForMap(this.hMap, pathSchemaMap, 0);
+                        site = MapAccess.mapOpenSiteForMap(this.hMap, pathSchemaMap, 0);
                     }
                 }
                 // This runs when the user asked to rebuild, when there is no saved layer, or when
                 // the saved one could not be opened.
-                if (hMap == 0) { 
+                if (site == 0) { 
                     // Without a certificate nothing is built and the method returns false.
                     if (enginer.X509Cert == null) { return false; }
                     if (!b.DraftSpecified || !b.Draft.SaveFile(MSF.TempPath)) { throw new Exception("Ошибка файлов \"Чертежа\""); }
@@ -73,8 +73,8 @@ namespace IxroTor {
                     siteData.AxisMeridian = 0;
                     siteData.MainPointParallel = 0;
                     if (enginer.X509Cert == null) { return false; }
-                    hMap = MapAccess.mapCreateAndAppendSite(this.hMap, pathSchemaMap, rscFile, ref siteData);
-                    if (hMap == 0) { throw new Exception("Ошибка создания \"Схемы\""); }
+                    site = MapAccess.mapCreateAndAppendSite(this.hMap, pathSchemaMap, rscFile, ref siteData);
+                    if (site == 0) { throw new Exception("Ошибка создания \"Схемы\""); }
                     // Uses line code 40103009 when the host classifier knows it (nonzero code),
                     // otherwise falls back to 40103001.
                     int lineCode = MapAccess.mapRscObjectCode(this.hMap, 40103009, OBJLOCAL.LINE) == 0 ? 40103001 : 40103009;
@@ -82,7 +82,7 @@ namespace IxroTor {
                         foreach (string item in b.ParentCadastralNumbers) {
                             ClassCadastral parent = b.Parent.GetParentByNumber(item);
                             foreach (ClassPolygon poly in parent.Border.Polys)
-                                MPLF.CreateObjectLine(this.hMap, hMap, lineCode, null, poly.Points, -1);
+                                MPLF.CreateObjectLine(this.hMap, site, lineCode, null, poly.Points, -1);
                             // A multi-contour parent gets one label per contour, at its centre of
                             // mass, showing the contour definition. A single parent gets one
                             // label, at its frame centre, showing its cadastral number.
@@ -92,12 +92,12 @@ namespace IxroTor {
                                     SEMANTIC semantic = new SEMANTIC(SemanticType.CKOU_OU, contur.Definition);
                                     // The two-point edge, from the centre to a point offset by (0,
                                     // 1), gives the title its anchor and direction.
-                                    MPLF.CreateObjectTitle(this.hMap, hMap, 40105002, semantic, new EDGE(centreConturParent.Coord, centreConturParent.PointInc(0, 1)));
+                                    MPLF.CreateObjectTitle(this.hMap, site, 40105002, semantic, new EDGE(centreConturParent.Coord, centreConturParent.PointInc(0, 1)));
                                 }
                             } else {
                                 ClassPoint centreParent = new ClassPoint(parent.Border.Frame.Centre);
                                 SEMANTIC semantic = new SEMANTIC(SemanticType.CKOU_OU, parent.Number);
-                                MPLF.CreateObjectTitle(this.hMap, hMap, 40105002, semantic, new EDGE(centreParent.Coord, centreParent.PointInc(0, 1)));
+                                MPLF.CreateObjectTitle(this.hMap, site, 40105002, semantic, new EDGE(centreParent.Coord, centreParent.PointInc(0, 1)));
                             }
                         }
                     }
@@ -118,7 +118,7 @@ namespace IxroTor {
                             // at once because it is not used.
                             byte[] recObj = new byte[MapAccess.mapGetObjectRecordLength(obj)];
                             MapAccess.mapGetObjectRecord(obj, recObj, recObj.Length);
-                            MapAccess.mapFreeObject(MapAccess.mapPutObjectRecord(this.hMap, hMap, recObj, recObj.Length, 0));
+                            MapAccess.mapFreeObject(MapAccess.mapPutObjectRecord(this.hMap, site, recObj, recObj.Length, 0));
                         }
                     }
                     finally {
@@ -137,7 +137,7 @@ namespace IxroTor {
                             if (MapAccess.mapObjectExcode(obj) == 40105002) {
                                 byte[] recObj = new byte[MapAccess.mapGetObjectRecordLength(obj)];
                                 MapAccess.mapGetObjectRecord(obj, recObj, recObj.Length);
-                                MapAccess.mapFreeObject(MapAccess.mapPutObjectRecord(this.hMap, hMap, recObj, recObj.Length, 0));
+                                MapAccess.mapFreeObject(MapAccess.mapPutObjectRecord(this.hMap, site, recObj, recObj.Length, 0));
                             }
                         }
                     }
@@ -153,11 +153,11 @@ namespace IxroTor {
             catch (Exception exc) {
                 // On any failure the new site and the draft are closed and both handles reset.
                 // This makes the method return false and skip SetDraftsSetting.
-                if (hMap != 0) { MapAccess.mapCloseSiteForMap(this.hMap, hMap); }; hMap = 0;
+                if (site != 0) { MapAccess.mapCloseSiteForMap(this.hMap, site); }; site = 0;
                 if (draftSite != 0) { MapAccess.mapCloseSiteForMap(this.hMap, draftSite); }; draftSite = 0;
                 MSF.WriteError("CreateSchemaTP", exc);
             }
-            if (hMap != 0) { this.SetDraftsSetting(hMap, "schema", null, VP.KPT, new CreateDraftTP_v06(b)); return true; }
+            if (site != 0) { this.SetDraftsSetting(site, "schema", null, VP.KPT, new CreateDraftTP_v06(b)); return true; }
             return false;
         }
         /// <summary>
@@ -167,7 +167,7 @@ namespace IxroTor {
         public bool CreateGeodesicTP_B(ClassOKSDraft build) {
             // Builds or reopens the "geodesic" layer (СГП). The sites already open on the host map
             // are closed while it is built and are restored on failure.
-            int hMap = 0; // id карты
+            int site = 0; // id карты
             int sgpSite = 0; //id контекста
             int drContext = 0; //id контекста чертежа
             object[] paramOpenSite = null; // Параметры для отражения открытых карт
@@ -191,11 +191,11 @@ namespace IxroTor {
                 string rscFile = MapAccess.netGetMapPath(this.hMap) + MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap));//RSC для СГП
                 if (resultGeodesic == 1) { 
                     if (geodesicMap.SaveFile(MSF.TempPath)) {
-                        hMap = MapAccess.mapOpenSiteForMap(this.hMap, pathGeodesicMap, 0);
+                        site = MapAccess.mapOpenSiteForMap(this.hMap, pathGeodesicMap, 0);
                     }
                 }
                 
-                if (hMap == 0) { 
+                if (site == 0) { 
                     if (enginer.X509Cert == null) { MPLF.OpenSiteForMap(this.hMap, paramOpenSite); return false; }
                     DialogResult msgResult = DialogResult.No;
                     // The question is asked only when the SCHEMA setting is 1, and defaults to No.
@@ -223,8 +223,8 @@ namespace IxroTor {
                         AxisMeridian = 0,
                         MainPointParallel = 0
                     };
-                    hMap = MapAccess.mapCreateAndAppendSite(this.hMap, pathGeodesicMap, rscFile, ref siteData);
-                    if (hMap == 0) { throw new Exception("Ошибка создания \"СГП\""); }
+                    site = MapAccess.mapCreateAndAppendSite(this.hMap, pathGeodesicMap, rscFile, ref siteData);
+                    if (site == 0) { throw new Exception("Ошибка создания \"СГП\""); }
                     if (msgResult == DialogResult.No) {
                         // No local filter is set on this context, unlike the schema, so every
                         // object it selects is copied.
@@ -236,7 +236,7 @@ namespace IxroTor {
                                 flag = SEEKTYPE.NEXT;
                                 byte[] recObj = new byte[MapAccess.mapGetObjectRecordLength(obj)];
                                 MapAccess.mapGetObjectRecord(obj, recObj, recObj.Length);
-                                MapAccess.mapFreeObject(MapAccess.mapPutObjectRecord(this.hMap, hMap, recObj, recObj.Length, 0));
+                                MapAccess.mapFreeObject(MapAccess.mapPutObjectRecord(this.hMap, site, recObj, recObj.Length, 0));
                             }
                         }
                         finally {
@@ -263,7 +263,7 @@ namespace IxroTor {
                                 flag = SEEKTYPE.NEXT;
                                 byte[] recObj = new byte[MapAccess.mapGetObjectRecordLength(obj)];
                                 MapAccess.mapGetObjectRecord(obj, recObj, recObj.Length);
-                                MapAccess.mapFreeObject(MapAccess.mapPutObjectRecord(this.hMap, hMap, recObj, recObj.Length, 0));
+                                MapAccess.mapFreeObject(MapAccess.mapPutObjectRecord(this.hMap, site, recObj, recObj.Length, 0));
                             }
                         }
                         finally {
@@ -275,7 +275,7 @@ namespace IxroTor {
                     else if (build.Parent.GeodesicsSpecified) {
                         DOUBLEPOINT point = new DOUBLEPOINT();//Точка предыдущего знака
                         foreach (ClassGeodesic geod in build.Parent.Geodesics) {
-                            int geodObj = MapAccess.mapCreateSiteObject(this.hMap, hMap, KIND.IDDOUBLE2, 0);
+                            int geodObj = MapAccess.mapCreateSiteObject(this.hMap, site, KIND.IDDOUBLE2, 0);
                             try {
                                 // Strong points named with "ОМЗ" get 40120, other strong points
                                 // 40130, and the rest 40110.
@@ -288,7 +288,7 @@ namespace IxroTor {
                             finally {
                                 MapAccess.mapFreeObject(geodObj);
                             }
-                            int titleObj = MapAccess.mapCreateSiteObject(this.hMap, hMap, KIND.IDDOUBLE2, 1);
+                            int titleObj = MapAccess.mapCreateSiteObject(this.hMap, site, KIND.IDDOUBLE2, 1);
                             try {
                                 MapAccess.mapAppendSemantic(titleObj, 9, geod.PName, 255);
                                 MapAccess.mapRegisterObject(titleObj, 40101003, OBJLOCAL.TITLE);
@@ -306,7 +306,7 @@ namespace IxroTor {
                             }
                             if (!point.Empty)
                             {
-                                int objLine = MapAccess.mapCreateSiteObject(this.hMap, hMap, KIND.IDDOUBLE2, 0);
+                                int objLine = MapAccess.mapCreateSiteObject(this.hMap, site, KIND.IDDOUBLE2, 0);
                                 try
                                 {
                                     MapAccess.mapRegisterObject(objLine, 40220, OBJLOCAL.LINE);
@@ -362,7 +362,7 @@ namespace IxroTor {
                     // 40063000 at its boundary end (point2), once an edge was found.
                     if (msgResult == DialogResult.Yes && minLength != 100000) {
                         listEdge.Add(edgeForDraft);
-                        int geodObj = MapAccess.mapCreateSiteObject(this.hMap, hMap, KIND.IDDOUBLE2, 1);
+                        int geodObj = MapAccess.mapCreateSiteObject(this.hMap, site, KIND.IDDOUBLE2, 1);
                         try {
                             DOUBLEPOINT point = edgeForDraft.point2;
                             MapAccess.mapRegisterObject(geodObj, 40063000, OBJLOCAL.POINT);
@@ -375,7 +375,7 @@ namespace IxroTor {
                     }
                     if (listEdge.Count > 0) {
                         foreach (EDGE edge in listEdge) {
-                            int objGraphic = MapAccess.mapCreateSiteObject(this.hMap, hMap, KIND.IDDOUBLE2, 0);
+                            int objGraphic = MapAccess.mapCreateSiteObject(this.hMap, site, KIND.IDDOUBLE2, 0);
                             try {
                                 MapAccess.mapRegisterObject(objGraphic, 40230, OBJLOCAL.LINE);
                                 MapAccess.mapAppendPointPlane(objGraphic, edge.point1, 0);
@@ -391,7 +391,7 @@ namespace IxroTor {
                     // 12.3456 becomes "12.35", or "12,35" where the comma is the separator. It is
                     // placed 2..3 units off the boundary point.
                     if (minLength != 100000) {
-                        int geodObj = MapAccess.mapCreateSiteObject(this.hMap, hMap, KIND.IDDOUBLE2, 1);
+                        int geodObj = MapAccess.mapCreateSiteObject(this.hMap, site, KIND.IDDOUBLE2, 1);
                         try {
                             DOUBLEPOINT point = edgeForDraft.point2;
                             MapAccess.mapAppendSemantic(geodObj, 9, minLength.ToString("F2"), 255);
@@ -413,14 +413,14 @@ namespace IxroTor {
                 // Cleanup closes the geodetic base, the new site and the draft, then reopens the
                 // sites closed at the start.
                 if (sgpSite != 0) { MapAccess.mapCloseSiteForMap(this.hMap, sgpSite); }; sgpSite = 0;
-                if (hMap != 0) { MapAccess.mapCloseSiteForMap(this.hMap, hMap); }; hMap = 0; 
+                if (site != 0) { MapAccess.mapCloseSiteForMap(this.hMap, site); }; site = 0; 
                 if (drContext != 0) { MapAccess.mapCloseSiteForMap(this.hMap, drContext); }; drContext = 0;
                 MPLF.OpenSiteForMap(this.hMap, paramOpenSite);
                 MSF.WriteError("CreateGeodesicTP", exc);
             }
             // paramOpenSite is passed on so the previously open sites can be restored together
             // with the new layer.
-            if (hMap != 0) { this.SetDraftsSetting(hMap, "geodesic", paramOpenSite, VP.KPT, new CreateDraftTP_v06(build)); return true; }
+            if (site != 0) { this.SetDraftsSetting(site, "geodesic", paramOpenSite, VP.KPT, new CreateDraftTP_v06(build)); return true; }
             return false;
         }
         /// <summary>
@@ -429,7 +429,7 @@ namespace IxroTor {
         public bool CreateDraftZone(ClassZoneAndTerritory zone, ProgressBar progressBar) {
             // Builds or reopens the zone drawing (ЧЗУ). Scale, paper and orientation come from the
             // dialog, and 500 is only the starting value.
-            int hMap = 0; //id карты
+            int site = 0; //id карты
             DraftKP draftZone = null;
             try {
                 ClassMap draftMap = zone.Draft;
@@ -474,7 +474,7 @@ namespace IxroTor {
                 string rscFile = MapAccess.netGetMapPath(this.hMap) + MapAccess.netGetRscName(MapAccess.mapGetRscIdent(this.hMap, this.hMap));//RSC для ЧЗУ
                 if (result == 1) { 
                     if (draftMap.SaveFile(MSF.TempPath)) {
-                        hMap = MapAccess.mapOpenSiteForMap(this.hMap, pathDraftZU, 0);
+                        site = MapAccess.mapOpenSiteForMap(this.hMap, pathDraftZU, 0);
                     }
                 } else if (result == 2) {
                     // Result 2 only recomputes the drawing data, stores the point types and saves
@@ -485,7 +485,7 @@ namespace IxroTor {
                     return false;
                 }
 
-                if (hMap == 0) { 
+                if (site == 0) { 
                     if (enginer.X509Cert == null) { return false; }
                     // This fills PointNT, ListEdge and ListTitle, which are read right below.
                     draftZone.CreateDraftZoneAndTerritory(scalePlan, progressBar);
@@ -505,8 +505,8 @@ namespace IxroTor {
                     siteData.AxisMeridian = 0;
                     siteData.MainPointParallel = 0;
                     if (enginer.X509Cert == null) { return false; }
-                    hMap = MapAccess.mapCreateAndAppendSite(this.hMap, pathDraftZU, rscFile, ref siteData);
-                    if (hMap == 0) { throw new Exception("Ошибка создания \"Чертежа\""); }
+                    site = MapAccess.mapCreateAndAppendSite(this.hMap, pathDraftZU, rscFile, ref siteData);
+                    if (site == 0) { throw new Exception("Ошибка создания \"Чертежа\""); }
                     progressBar.Minimum = progressBar.Value = 0;
                     // One step per title, two per point (mark and label) and one per edge. For
                     // example, 3 titles, 10 points and 12 edges give 35. Skipped points and SPZ
@@ -524,7 +524,7 @@ namespace IxroTor {
                         if (titleType == ExistenceType.Земельный_участок) { exCode = 40105002; }
                         if (titleType == ExistenceType.Пункт_ГГС_или_МГС) { exCode = 40105001; }
                         SEMANTIC semantic = new SEMANTIC(SemanticType.CKOU_OU, itemDefinition);
-                        MPLF.CreateObjectTitle(this.hMap, hMap, exCode, semantic, titleLine);
+                        MPLF.CreateObjectTitle(this.hMap, site, exCode, semantic, titleLine);
                         progressBar.Value += 1;
                     }
                     //Прорежение точек
@@ -543,7 +543,7 @@ namespace IxroTor {
                             if (pointType == PointType.V) { exCode = 40102002; }
                             if (pointType == PointType.P) { exCode = 40102001; }
                             SEMANTIC semantic = new SEMANTIC(SemanticType.CKOU_OU, itemDefinition);
-                            MPLF.CreateObjectPoint(this.hMap, hMap, exCode, semantic, point);
+                            MPLF.CreateObjectPoint(this.hMap, site, exCode, semantic, point);
                             progressBar.Value += 1;
                             exCode = 40104001;
                             // Label codes: V and G get 40104002, P gets 40101003, and any other
@@ -553,7 +553,7 @@ namespace IxroTor {
                             // Both ends of the edge are the label point, so the title is anchored
                             // at DefPoint rather than at the mark.
                             EDGE edgeForTitle = new EDGE(defPoint, defPoint);
-                            MPLF.CreateObjectTitle(this.hMap, hMap, exCode, semantic, edgeForTitle);
+                            MPLF.CreateObjectTitle(this.hMap, site, exCode, semantic, edgeForTitle);
                             progressBar.Value += 1;
                         }
                     }
@@ -567,13 +567,13 @@ namespace IxroTor {
                             if (pointType == PointType.V) { exCode = 40102002; }
                             if (pointType == PointType.P) { exCode = 40102001; }
                             SEMANTIC semantic = new SEMANTIC(SemanticType.CKOU_OU, itemDefinition);
-                            MPLF.CreateObjectPoint(this.hMap, hMap, exCode, semantic, point);
+                            MPLF.CreateObjectPoint(this.hMap, site, exCode, semantic, point);
                             progressBar.Value += 1;
                             exCode = 40104001;
                             if (pointType == PointType.V || pointType == PointType.G) { exCode = 40104002; }
                             if (pointType == PointType.P) { exCode = 40101003; }
                             EDGE edgeForTitle = new EDGE(defPoint, defPoint);
-                            MPLF.CreateObjectTitle(this.hMap, hMap, exCode, semantic, edgeForTitle);
+                            MPLF.CreateObjectTitle(this.hMap, site, exCode, semantic, edgeForTitle);
                             progressBar.Value += 1;
                         }
                     }
@@ -586,18 +586,18 @@ namespace IxroTor {
                         int exCode = 40103003;
                         if (edgeType == EdgeType.Граница_ЗУ) { exCode = 40103001; }
                         if (edgeType == EdgeType.Граница_ТЗ) { exCode = 40103002; }
-                        MPLF.CreateObjectLine(this.hMap, hMap, exCode, null, edge.Points, -1);
+                        MPLF.CreateObjectLine(this.hMap, site, exCode, null, edge.Points, -1);
                         progressBar.Value += 1;
                     }
                 }
             }
             catch (Exception exc) {
-                if (hMap != 0) { MapAccess.mapCloseSiteForMap(this.hMap, hMap); }; hMap = 0;
+                if (site != 0) { MapAccess.mapCloseSiteForMap(this.hMap, site); }; site = 0;
                 MSF.WriteError("CreateDraftKP", exc);
             }
             // draftZone is handed on together with the new site so its computed data stays with
             // the layer.
-            if (hMap != 0) { this.SetDraftsSetting(hMap, "draft", null, VP.KPZ, draftZone); return true; }
+            if (site != 0) { this.SetDraftsSetting(site, "draft", null, VP.KPZ, draftZone); return true; }
             return false;
         }
     }
