@@ -1521,15 +1521,15 @@ namespace IxroTor
             MapAccess.mapSemanticUpdate(aObj, 34011, mpGUID.ToString(), 256);
             MapAccess.mapSemanticUpdate(aObj, 34005, objGuid.ToString(), 256);
 
-            Guid Evelgid = Guid.Empty;
-            int evelobjn = MapAccess.mapSemanticNumber(aObj, 34006);
-            if (evelobjn == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, evelobjn), out Evelgid))
+            Guid subParcelGuid = Guid.Empty;
+            int semanticNumber = MapAccess.mapSemanticNumber(aObj, 34006);
+            if (semanticNumber == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, semanticNumber), out subParcelGuid))
             {
-                Evelgid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, 34006, Evelgid.ToString(), 256);
+                subParcelGuid = Guid.NewGuid();
+                MapAccess.mapSemanticUpdate(aObj, 34006, subParcelGuid.ToString(), 256);
             }
             MapAccess.mapCommitObject(aObj);
-            return Evelgid;
+            return subParcelGuid;
         }
 
         /// <summary>
@@ -1564,14 +1564,14 @@ namespace IxroTor
             // Semantic 34011 holds the boundary plan GUID. When it is missing or does not parse, a
             // new GUID is appended, and isNew tells the caller to build a fresh plan. An existing
             // GUID also returns the name from semantic 9.
-            int evelobjn = MapAccess.mapSemanticNumber(aObj, 34011);
-            Guid Evelgid;
-            if (evelobjn == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, evelobjn), out Evelgid))
+            int semanticNumber = MapAccess.mapSemanticNumber(aObj, 34011);
+            Guid groundGuid;
+            if (semanticNumber == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, semanticNumber), out groundGuid))
             {
                 isNew = true;
                 name = string.Empty;
-                Evelgid = Guid.NewGuid();
-                MapAccess.mapAppendSemantic(aObj, 34011, Evelgid.ToString(), 256);
+                groundGuid = Guid.NewGuid();
+                MapAccess.mapAppendSemantic(aObj, 34011, groundGuid.ToString(), 256);
                 MapAccess.mapCommitObject(aObj);
             }
             else
@@ -1580,7 +1580,7 @@ namespace IxroTor
                 int num9 = MapAccess.mapSemanticNumber(aObj, 9);
                 name = MapAccess.netSemanticValue(aObj, num9);
             }
-            return Evelgid;
+            return groundGuid;
         }
 
         /// <summary>
@@ -1591,21 +1591,21 @@ namespace IxroTor
         public int GetGroundID(int aObj, ref bool isNew, ref bool ver4)
         {
             //проверяется только гуид, для импортированных предварительно проверить по ID
-            int Evelid = 0;
+            int groundId = 0;
             // Here semantic 34011 is read as an integer record ID in tground, while GetGroundGUID
             // reads the same code as GUID text.
-            int evelobjn = MapAccess.mapSemanticNumber(aObj, 34011);
-            if (evelobjn > 0)
+            int semanticNumber = MapAccess.mapSemanticNumber(aObj, 34011);
+            if (semanticNumber > 0)
             {
-                Evelid = MapAccess.netSemanticLongValue(aObj, evelobjn);
+                groundId = MapAccess.netSemanticLongValue(aObj, semanticNumber);
 
                 // A stored ID with no matching tground row returns 0 without creating a record.
                 // The log text tells a missing row apart from a lost connection.
-                if (MSF.SelectObjByID("ID", "tground", Evelid) == null)
+                if (MSF.SelectObjByID("ID", "tground", groundId) == null)
                 {
                     if (MSF.IsConnect)
                     {
-                        MSF.logWriter(string.Format("Запись ID = {0} в БД отсутствует", Evelid), true);
+                        MSF.logWriter(string.Format("Запись ID = {0} в БД отсутствует", groundId), true);
                     }
                     else
                     {
@@ -1619,18 +1619,18 @@ namespace IxroTor
                 // Without 34011, the parcel ID in semantic 34200 leads to its ground through
                 // tparcel.GROUND_ID. ver4 is set only when this route finds an existing tground
                 // row.
-                evelobjn = MapAccess.mapSemanticNumber(aObj, 34200);
-                if (evelobjn > 0)
+                semanticNumber = MapAccess.mapSemanticNumber(aObj, 34200);
+                if (semanticNumber > 0)
                 {
-                    int parcelid = MapAccess.netSemanticLongValue(aObj, evelobjn);
-                    Evelid = MSF.SelectInt32("select GROUND_ID from tparcel where ID = :0", parcelid);
-                    if (Evelid > 0)
+                    int parcelid = MapAccess.netSemanticLongValue(aObj, semanticNumber);
+                    groundId = MSF.SelectInt32("select GROUND_ID from tparcel where ID = :0", parcelid);
+                    if (groundId > 0)
                     {
-                        if (MSF.SelectObjByID("ID", "tground", Evelid) == null)
+                        if (MSF.SelectObjByID("ID", "tground", groundId) == null)
                         {
                             if (MSF.IsConnect)
                             {
-                                MSF.logWriter(string.Format("Запись ID = {0} в БД отсутствует", Evelid), true);
+                                MSF.logWriter(string.Format("Запись ID = {0} в БД отсутствует", groundId), true);
                             }
                             else
                             {
@@ -1645,7 +1645,7 @@ namespace IxroTor
                         // A parcel without a ground falls back to 0, so a new tground record is
                         // created below. This differs from the 34011 route, which returns 0 on a
                         // missing row.
-                        Evelid = 0;
+                        groundId = 0;
                         if (MSF.IsConnect)
                         {
                             MSF.logWriter(string.Format("Запись ID = {0} в БД отсутствует", parcelid), true);
@@ -1661,13 +1661,13 @@ namespace IxroTor
             // found nothing. The new record is stamped with the engineer's SNILS, and its sequence
             // value becomes the ID. isNew is only ever set to true here, so callers must
             // initialise it.
-            if (Evelid == 0)
+            if (groundId == 0)
             {
                 isNew = true;
                 //ID пользователя кадастрового инженера
-                Evelid = MSF.SelectSeq("insert into tground (SNILS) values (:0)", PACH.Enginer.ShotSnils);
+                groundId = MSF.SelectSeq("insert into tground (SNILS) values (:0)", PACH.Enginer.ShotSnils);
             }
-            return Evelid;
+            return groundId;
         }
 
         /// <summary>
@@ -1680,8 +1680,8 @@ namespace IxroTor
             {
                 bool isNew; // признак Новый
                 string name; // название
-                Guid EvelGid = GetGroundGUID(aObj, out isNew, out name);
-                if (EvelGid != Guid.Empty)
+                Guid groundGuid = GetGroundGUID(aObj, out isNew, out name);
+                if (groundGuid != Guid.Empty)
                 {
                     MSF.ACH = PACH;
                     using (ClassWait panel = new ClassWait())
@@ -1721,10 +1721,10 @@ namespace IxroTor
                         else
                         {
                             //не новый
-                            if (ClassSaveMPs_v09.Exists(EvelGid))
+                            if (ClassSaveMPs_v09.Exists(groundGuid))
                             {
                                 //очистка предыдущих данных
-                                MSF.MP9 = ClassMP_v09.Create(EvelGid, name);
+                                MSF.MP9 = ClassMP_v09.Create(groundGuid, name);
                             }
                         }
                     }
