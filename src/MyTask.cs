@@ -1318,14 +1318,14 @@ namespace IxroTor
             // The tech-plan GUID in semantic 34010 is always overwritten. The contour GUID in
             // 34005 is kept when it parses and is added new otherwise, so repeated calls return
             // the same contour GUID.
-            MapAccess.mapSemanticUpdate(aObj, 34010, TP_GUID.ToString(), 256);
+            MapAccess.mapSemanticUpdate(aObj, (int)IDS.TP_GUID, TP_GUID.ToString(), 256);
 
             Guid TPObjectGUID;
-            int objn = MapAccess.mapSemanticNumber(aObj, 34005);
+            int objn = MapAccess.mapSemanticNumber(aObj, (int)IDS.CadastralObject);
             if (objn == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, objn), out TPObjectGUID))
             {
                 TPObjectGUID = Guid.NewGuid();
-                MapAccess.mapAppendSemantic(aObj, 34005, TPObjectGUID.ToString(), 256);
+                MapAccess.mapAppendSemantic(aObj, (int)IDS.CadastralObject, TPObjectGUID.ToString(), 256);
             }
 
             // A single commit stores both semantics.
@@ -1339,7 +1339,7 @@ namespace IxroTor
         public Guid GetTechPlanGUID(int aObj, ref ObjType o, ref string name)
         {
             Guid TP_GUID = Guid.Empty;
-            int objn0 = MapAccess.mapSemanticNumber(aObj, 34010);
+            int objn0 = MapAccess.mapSemanticNumber(aObj, (int)IDS.TP_GUID);
             // An object that already has a parseable GUID in 34010 keeps it, and its name is read
             // from semantic 9. o stays as passed, and callers take that as an existing plan.
             if (objn0 == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, objn0), out TP_GUID))
@@ -1368,7 +1368,7 @@ namespace IxroTor
                     {
                         o = form.objType;
                         TP_GUID = Guid.NewGuid();
-                        MapAccess.mapAppendSemantic(aObj, 34010, TP_GUID.ToString(), 256);
+                        MapAccess.mapAppendSemantic(aObj, (int)IDS.TP_GUID, TP_GUID.ToString(), 256);
                         MapAccess.mapCommitObject(aObj);
                     }
                 }
@@ -1518,15 +1518,15 @@ namespace IxroTor
         {
             // The plan GUID and parent parcel GUID are overwritten on every call. Only the
             // subparcel GUID in 34006 is kept between calls, and only when it parses.
-            MapAccess.mapSemanticUpdate(aObj, 34011, mpGUID.ToString(), 256);
-            MapAccess.mapSemanticUpdate(aObj, 34005, objGuid.ToString(), 256);
+            MapAccess.mapSemanticUpdate(aObj, (int)IDS.MP_GUID, mpGUID.ToString(), 256);
+            MapAccess.mapSemanticUpdate(aObj, (int)IDS.CadastralObject, objGuid.ToString(), 256);
 
             Guid subParcelGuid = Guid.Empty;
-            int semanticNumber = MapAccess.mapSemanticNumber(aObj, 34006);
+            int semanticNumber = MapAccess.mapSemanticNumber(aObj, (int)IDS.CadastralObjectPart);
             if (semanticNumber == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, semanticNumber), out subParcelGuid))
             {
                 subParcelGuid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, 34006, subParcelGuid.ToString(), 256);
+                MapAccess.mapSemanticUpdate(aObj, (int)IDS.CadastralObjectPart, subParcelGuid.ToString(), 256);
             }
             MapAccess.mapCommitObject(aObj);
             return subParcelGuid;
@@ -1541,14 +1541,14 @@ namespace IxroTor
         public Guid GetParcelGUID(int aObj, Guid mpGUID)
         {
             // The plan GUID is overwritten, while the parcel GUID in 34005 is kept when it parses.
-            MapAccess.mapSemanticUpdate(aObj, 34011, mpGUID.ToString(), 256);
+            MapAccess.mapSemanticUpdate(aObj, (int)IDS.MP_GUID, mpGUID.ToString(), 256);
             //Для объекта (контура), проверяем есть ли у него семантика
             Guid Parcelguid;
-            int objn = MapAccess.mapSemanticNumber(aObj, 34005);
+            int objn = MapAccess.mapSemanticNumber(aObj, (int)IDS.CadastralObject);
             if (objn == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, objn), out Parcelguid))
             {
                 Parcelguid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, 34005, Parcelguid.ToString(), 256);
+                MapAccess.mapSemanticUpdate(aObj, (int)IDS.CadastralObject, Parcelguid.ToString(), 256);
             }
             MapAccess.mapCommitObject(aObj);
             return Parcelguid;
@@ -1564,14 +1564,14 @@ namespace IxroTor
             // Semantic 34011 holds the boundary plan GUID. When it is missing or does not parse, a
             // new GUID is appended, and isNew tells the caller to build a fresh plan. An existing
             // GUID also returns the name from semantic 9.
-            int semanticNumber = MapAccess.mapSemanticNumber(aObj, 34011);
+            int semanticNumber = MapAccess.mapSemanticNumber(aObj, (int)IDS.MP_GUID);
             Guid groundGuid;
             if (semanticNumber == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, semanticNumber), out groundGuid))
             {
                 isNew = true;
                 name = string.Empty;
                 groundGuid = Guid.NewGuid();
-                MapAccess.mapAppendSemantic(aObj, 34011, groundGuid.ToString(), 256);
+                MapAccess.mapAppendSemantic(aObj, (int)IDS.MP_GUID, groundGuid.ToString(), 256);
                 MapAccess.mapCommitObject(aObj);
             }
             else
@@ -1594,7 +1594,7 @@ namespace IxroTor
             int groundId = 0;
             // Here semantic 34011 is read as an integer record ID in tground, while GetGroundGUID
             // reads the same code as GUID text.
-            int semanticNumber = MapAccess.mapSemanticNumber(aObj, 34011);
+            int semanticNumber = MapAccess.mapSemanticNumber(aObj, (int)IDS.MP_GUID);
             if (semanticNumber > 0)
             {
                 groundId = MapAccess.netSemanticLongValue(aObj, semanticNumber);
@@ -1778,13 +1778,13 @@ namespace IxroTor
         {
             // The zone ID in 34301 is always overwritten, while the contour GUID in 34007 is kept
             // when it parses.
-            MapAccess.mapSemanticUpdate(aObj, 34301, zonesID.ToString(), 18);
+            MapAccess.mapSemanticUpdate(aObj, (int)IDS.Zone_KP, zonesID.ToString(), 18);
             Guid zone_guid = Guid.Empty;
-            int objn = MapAccess.mapSemanticNumber(aObj, 34007);
+            int objn = MapAccess.mapSemanticNumber(aObj, (int)IDS.CadastralBound);
             if (objn == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, objn), out zone_guid))
             {
                 zone_guid = Guid.NewGuid();
-                MapAccess.mapSemanticUpdate(aObj, 34007, zone_guid.ToString(), 256);
+                MapAccess.mapSemanticUpdate(aObj, (int)IDS.CadastralBound, zone_guid.ToString(), 256);
             }
             MapAccess.mapCommitObject(aObj);
             return zone_guid;
@@ -1798,7 +1798,7 @@ namespace IxroTor
         public int GetZoneID(int aObj, ref bool isNew, ref ZoneType type)
         {
             int zone_id = 0;
-            int zone_idobjn = MapAccess.mapSemanticNumber(aObj, 34301);
+            int zone_idobjn = MapAccess.mapSemanticNumber(aObj, (int)IDS.Zone_KP);
             // A zone ID stored on the object must have a tzone row. Otherwise 0 is returned and
             // nothing is created.
             if (zone_idobjn > 0)
@@ -1840,11 +1840,11 @@ namespace IxroTor
                 // 0 is returned.
                 while (zone_id != 0)
                 {
-                    MapAccess.mapAppendSemantic(aObj, 34301, zone_id.ToString(), 18); //уникальный код Зоны
-                    MapAccess.mapAppendSemantic(aObj, 34001, "0", 18); //порядковый номер
-                    MapAccess.mapAppendSemantic(aObj, 34002, "0", 18); //порядковый номер
+                    MapAccess.mapAppendSemantic(aObj, (int)IDS.Zone_KP, zone_id.ToString(), 18); //уникальный код Зоны
+                    MapAccess.mapAppendSemantic(aObj, (int)IDS.GroupBordersZone, "0", 18); //порядковый номер
+                    MapAccess.mapAppendSemantic(aObj, (int)IDS.IndexInGroupBorderZone, "0", 18); //порядковый номер
                     MapAccess.mapCommitObject(aObj);
-                    if (MapAccess.mapSemanticNumber(aObj, 34301) != 0)
+                    if (MapAccess.mapSemanticNumber(aObj, (int)IDS.Zone_KP) != 0)
                     {
                         break;
                     }
@@ -2879,7 +2879,7 @@ namespace IxroTor
                     {
                         break;
                     }
-                    int isSem = MapAccess.mapSemanticNumber(aObj, 32900);
+                    int isSem = MapAccess.mapSemanticNumber(aObj, (int)IDS.CadastralNumber);
                     string account = isSem > 0 ? MapAccess.netSemanticValue(aObj, isSem) : string.Empty;
                     // An empty account is never looked up, so every object without an account
                     // becomes a zone of its own. Objects that share a non-empty account add their
@@ -2907,7 +2907,7 @@ namespace IxroTor
                             // zone's old border.
                             MapAccess.mapSelectLayer(context, -1, 0);
                             MapAccess.mapSelectLayer(context, numberLayer, 1);
-                            MapAccess.mapSelectSemanticAppend(context, SemHow.CMEQUAL, 32900, account);
+                            MapAccess.mapSelectSemanticAppend(context, SemHow.CMEQUAL, (int)IDS.CadastralNumber, account);
 
                             for (SEEKTYPE s1 = SEEKTYPE.FIRST; MapAccess.mapSeekSelectObject(HMap, cObj, context, s1) > 0; s1 = SEEKTYPE.NEXT)
                             {
