@@ -2851,13 +2851,12 @@ namespace IxroTor
         private void TestPathMenuItem_Click(object sender, EventArgs e)
         {
             string path = String.Empty;
-            FolderBrowserDialog fbd = new FolderBrowserDialog();
-            fbd.SelectedPath = @"N:\Дела\Организация\TERZONE\ВРИ";
-            using (FolderBrowserDialog ofd = fbd)
+            using (FolderBrowserDialog fbd = new FolderBrowserDialog())
             {
-                if (ofd.ShowDialog() == DialogResult.OK)
+                fbd.SelectedPath = @"N:\Дела\Организация\TERZONE\ВРИ";
+                if (fbd.ShowDialog() == DialogResult.OK)
                 {
-                    path = ofd.SelectedPath;
+                    path = fbd.SelectedPath;
                 }
                 else
                 {
@@ -2879,13 +2878,13 @@ namespace IxroTor
                     {
                         break;
                     }
-                    int isSem = MapAccess.mapSemanticNumber(aObj, (int)IDS.CadastralNumber);
-                    string account = isSem > 0 ? MapAccess.netSemanticValue(aObj, isSem) : string.Empty;
+                    int semanticNumber = MapAccess.mapSemanticNumber(aObj, (int)IDS.CadastralNumber);
+                    string account = semanticNumber > 0 ? MapAccess.netSemanticValue(aObj, semanticNumber) : string.Empty;
                     // An empty account is never looked up, so every object without an account
                     // becomes a zone of its own. Objects that share a non-empty account add their
                     // contours to the first zone created for it.
-                    int exitIndex = !string.IsNullOrEmpty(account) ? list.FindIndex(p => p.Account == account) : -1;
-                    if (exitIndex == -1)
+                    int existingIndex = !string.IsNullOrEmpty(account) ? list.FindIndex(p => p.Account == account) : -1;
+                    if (existingIndex == -1)
                     {
                         ClassZoneAndTerritory zone = new ClassZoneAndTerritory()
                         {
@@ -2897,7 +2896,7 @@ namespace IxroTor
                         // "16:52".
                         zone.CadDistrict = string.IsNullOrEmpty(account)
                             ? "16:52"
-                            : zone.CadDistrict = account.Substring(0, 5);
+                            : account.Substring(0, 5);
                         int context = MapAccess.mapCreateMapSelectContext(HMap);
                         int cObj = MapAccess.mapCreateObject(HMap, 1, KIND.IDDOUBLE2, 0);
                         try
@@ -2972,8 +2971,8 @@ namespace IxroTor
                     else
                     {
                         ClassContour contour = MPLF.CreateContour(aObj, out _);
-                        contour.Border = list[exitIndex].Border;
-                        list[exitIndex].Border.Contours.Add(contour);
+                        contour.Border = list[existingIndex].Border;
+                        list[existingIndex].Border.Contours.Add(contour);
                     }
                 }
                 // When nothing was collected, the handler returns before any temp folder is
@@ -2989,19 +2988,19 @@ namespace IxroTor
                     // at 1 for the next zone. The last point of a polygon takes the name of that
                     // polygon's first point. For polygons of 5 and 4 points the names are
                     // 1,2,3,4,1 and then 5,6,7,5.
-                    int ss = 1;
+                    int pointNumber = 1;
                     for (int j = 0; j < list[i].Border.ContourCount; j++)
                     {
                         for (int k = 0; k < list[i].Border.Contours[j].PolyCount; k++)
                         {
-                            int start = ss;
+                            int start = pointNumber;
                             for (int n = 0; n < list[i].Border.Contours[j].Polygons[k].PointCount; n++)
                             {
-                                var temp = list[i].Border.Contours[j].Polygons[k].Points[n];
-                                temp.Name = n != list[i].Border.Contours[j].Polygons[k].PointCount - 1 ? (ss++).ToString() : start.ToString();
+                                var point = list[i].Border.Contours[j].Polygons[k].Points[n];
+                                point.Name = n != list[i].Border.Contours[j].Polygons[k].PointCount - 1 ? (pointNumber++).ToString() : start.ToString();
                                 // Every renamed point gets the same fixed value in Opred.
-                                temp.Opred = "692003000000";
-                                list[i].Border.Contours[j].Polygons[k].Points[n] = temp;
+                                point.Opred = "692003000000";
+                                list[i].Border.Contours[j].Polygons[k].Points[n] = point;
                             }
                         }
                     }
@@ -3081,13 +3080,12 @@ namespace IxroTor
         private void Test2PathMenuItem_Click(object sender, EventArgs e)
         {
             string path = String.Empty;
-            FolderBrowserDialog fbd = new FolderBrowserDialog();
-            fbd.SelectedPath = @"C:\Users\user\AppData\Local\Temp\ASKI\Test";
-            using (FolderBrowserDialog ofd = fbd)
+            using (FolderBrowserDialog fbd = new FolderBrowserDialog())
             {
-                if (ofd.ShowDialog() == DialogResult.OK)
+                fbd.SelectedPath = @"C:\Users\user\AppData\Local\Temp\ASKI\Test";
+                if (fbd.ShowDialog() == DialogResult.OK)
                 {
-                    path = ofd.SelectedPath;
+                    path = fbd.SelectedPath;
                 }
                 else
                 {
