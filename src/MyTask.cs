@@ -2064,15 +2064,15 @@ namespace IxroTor
                 // Yes tags the found objects as contours of one multi-contour object, and No tags
                 // them as contours of one multi-contour part. Cancel moves on to the offer to
                 // merge them into a single common object.
-                DialogResult resume = MessageBox.Show(
+                DialogResult answer = MessageBox.Show(
                     "Для создания \"Многоконтурного\" объекта нажмите \"Да\"\n\nДля создания \"Многоконтурной\" части нажмите \"Нет\"\n\nИначе нажмите \"Отмена\"\n",
                     "Внимание!!!",
                     MessageBoxButtons.YesNoCancel,
                     MessageBoxIcon.Exclamation
                     );
-                if (resume != DialogResult.Cancel)
+                if (answer != DialogResult.Cancel)
                 {
-                    bool newObj = resume == DialogResult.Yes;
+                    bool newObj = answer == DialogResult.Yes;
                     // aObj is a work object that each seek refills with the next found object. It
                     // is freed in finally whatever happens in the loop.
                     int aObj = MapAccess.mapCreateObject(HMap, 1, KIND.IDFLOAT2, 0);
@@ -2082,18 +2082,18 @@ namespace IxroTor
                         // One GUID is shared by all found objects, and each object gets a running
                         // number from 1 up. Yes and No differ only in which GUID argument of
                         // SetSemantic receives it.
-                        Guid mPGUID = Guid.NewGuid();
+                        Guid multiContourGuid = Guid.NewGuid();
                         int i = 0;
                         for (SEEKTYPE s = SEEKTYPE.FIRST; MapAccess.mapTotalSeekObject(HMap, aObj, s) != 0; s = SEEKTYPE.NEXT)
                         {
                             if (newObj)
                             {
-                                MPLF.SetSemantic(aObj, ObjType.Non, Guid.Empty, mPGUID, Guid.Empty, Guid.Empty,
+                                MPLF.SetSemantic(aObj, ObjType.Non, Guid.Empty, multiContourGuid, Guid.Empty, Guid.Empty,
                                                  ++i);
                             }
                             else
                             {
-                                MPLF.SetSemantic(aObj, ObjType.Non, Guid.Empty, Guid.Empty, mPGUID, Guid.Empty,
+                                MPLF.SetSemantic(aObj, ObjType.Non, Guid.Empty, Guid.Empty, multiContourGuid, Guid.Empty,
                                                  ++i);
                             }
                         }
