@@ -1339,10 +1339,10 @@ namespace IxroTor
         public Guid GetTechPlanGUID(int aObj, ref ObjType o, ref string name)
         {
             Guid TP_GUID = Guid.Empty;
-            int objn0 = MapAccess.mapSemanticNumber(aObj, (int)IDS.TP_GUID);
+            int semanticNumber = MapAccess.mapSemanticNumber(aObj, (int)IDS.TP_GUID);
             // An object that already has a parseable GUID in 34010 keeps it, and its name is read
             // from semantic 9. o stays as passed, and callers take that as an existing plan.
-            if (objn0 == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, objn0), out TP_GUID))
+            if (semanticNumber == 0 || !Guid.TryParse(MapAccess.netSemanticValue(aObj, semanticNumber), out TP_GUID))
             {
                 ObjType type = ObjType.Non;
                 int icode = MapAccess.mapObjectExcode(aObj);
@@ -1704,14 +1704,14 @@ namespace IxroTor
                                 case ObjType.SubParcel:
                                     // For a subparcel the parent parcel gets a new GUID, which is
                                     // written to the object as its parcel GUID.
-                                    Guid contourguid = Guid.NewGuid();
-                                    Guid sparcelguid = GetSubParcelGUID(aObj, MSF.MP9.GUID, contourguid);
-                                    ClassParcel_v09 parcel1 = new ClassParcel_v09(MSF.MP9, contourguid);
+                                    Guid parentParcelGuid = Guid.NewGuid();
+                                    Guid subParcelGuid = GetSubParcelGUID(aObj, MSF.MP9.GUID, parentParcelGuid);
+                                    ClassParcel_v09 parcel1 = new ClassParcel_v09(MSF.MP9, parentParcelGuid);
                                     MSF.MP9.Parcels.Add(parcel1);
-                                    ClassSubParcel_v09 parcel11 = new ClassSubParcel_v09(parcel1, sparcelguid);
+                                    ClassSubParcel_v09 subParcel = new ClassSubParcel_v09(parcel1, subParcelGuid);
                                     // Parcels[0] is the parcel added just above only while the new
                                     // plan holds no other parcel.
-                                    MSF.MP9.Parcels[0].SubParcels.Add(parcel11);
+                                    MSF.MP9.Parcels[0].SubParcels.Add(subParcel);
                                     break;
                             }
                             // UpdateParent runs before Save.
