@@ -18,8 +18,8 @@ using Xunit;
 namespace IxroTor.Tests
 {
     /// <summary>
-    /// The map side's drawing layers, pictures and map jobs (PanAppComHelper .4-.9), tried through
-    /// IAppComHelper as the library's document forms call them.
+    /// The map side's drawing layers, pictures and map jobs (the PanAppComHelper files of drafts,
+    /// layers and pictures), tried through IAppComHelper as the library's document forms call them.
     /// </summary>
     [Collection("task")]
     public class MapSideDraftTests : IDisposable
